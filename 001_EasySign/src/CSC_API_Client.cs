@@ -212,7 +212,7 @@ namespace EasySign
                         jsonMemoryStream = null;
 
                         //FMessage-ul
-                        FMessage fmessage = new FMessage(errorResponse.error_description + "!", "OK");
+                        FMessage fmessage = new FMessage(errorResponse.error_description + "!", "Accepta");
                         fmessage.ShowDialog();
                         // Dispose is skipped if ShowDialog throws, since there is no using block
                         // here.

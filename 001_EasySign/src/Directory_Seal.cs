@@ -1296,7 +1296,7 @@ namespace EasySign
                     // Daca fisierul e pdf si este sa semnam
                     if ((calea_fisierului_semnat.Substring(calea_fisierului_semnat.Length - 3, 3) == "pdf") && (SemnarePDF == true))
                     {
-                        if (EasySign.PKCS7.PKCS7_Helper.SignPDFFile((string)(lista[i]), calea_fisierului_semnat, SigningCertificate, Optiune_Rimestamp_PDF, Proxy_IP, Proxy_Port, Proxy_Username, Proxy_Password, EasySign.Properties.Settings.Default.Timestamp_Server, EasySign.Properties.Settings.Default.Signature_Hash_Algorithm))
+                        if (EasySign.PKCS7.PKCS7_Helper.SignPDFFile((string)(lista[i]), calea_fisierului_semnat, SigningCertificate, Optiune_Rimestamp_PDF, Proxy_IP, Proxy_Port, Proxy_Username, Proxy_Password, EasySign.Properties.Settings.Default.Timestamp_Server, EasySign.Properties.Settings.Default.Signature_Hash_Algorithm, (EasySign.Properties.Settings.Default.PDFSig_Logo_Is_Used && File.Exists(EasySign.Properties.Settings.Default.PDFSig_Logo_Path)) ? EasySign.Properties.Settings.Default.PDFSig_Logo_Path : null, EasySign.Properties.Settings.Default.PDFSig_Position_First_Page, EasySign.Properties.Settings.Default.PDFSig_Position_Last_Page, EasySign.Properties.Settings.Default.PDFSig_Position_Left, EasySign.Properties.Settings.Default.PDFSig_Position_Up, EasySign.Properties.Settings.Default.PDFSig_Widget_Height, EasySign.Properties.Settings.Default.PDFSig_Widget_Width))
                         {
                             // Aici nu mai are rost sa stiu daca e semnat sau nu
                         }

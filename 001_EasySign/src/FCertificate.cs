@@ -19,9 +19,7 @@ using SBCryptoProv;
 using SBUtils;
 using SBSMIMECommon;
 
-using EasySign_Components.Exceptions;
 using EasySign.PKCS7;
-using EasySign.Reader;
 
 namespace EasySign
 {

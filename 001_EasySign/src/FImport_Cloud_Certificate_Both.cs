@@ -835,7 +835,7 @@ namespace EasySign
           // Property id 2 attaches the CRYPT_KEY_PROV_INFO to this in-memory context, so the store
           // entry added next carries the link to the cloud key provider; if the call fails,
           // nothing is added to the store and the general error is shown.
-          if (Win32.CertSetCertificateContextProperty(certificate.Handle, 2U, 0U, provInfoPointer))
+          if (Win32.CertSetCertificateContextProperty(certificate.Handle, 2, 0, provInfoPointer))
           {
             X509Store x509Store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             x509Store.Open(OpenFlags.ReadWrite);
@@ -894,7 +894,7 @@ namespace EasySign
         structure.dwKeySpec = 2U;
         provInfoPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof (Win32.CRYPT_KEY_PROV_INFO)));
         Marshal.StructureToPtr<Win32.CRYPT_KEY_PROV_INFO>(structure, provInfoPointer, false);
-        if (Win32.CertSetCertificateContextProperty(certificate.Handle, 2U, 0U, provInfoPointer))
+        if (Win32.CertSetCertificateContextProperty(certificate.Handle, 2, 0, provInfoPointer))
         {
           X509Store x509Store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
           x509Store.Open(OpenFlags.ReadWrite);

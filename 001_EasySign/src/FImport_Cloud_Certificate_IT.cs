@@ -17,7 +17,6 @@ using System.Runtime.InteropServices.ComTypes;
 using static EasySign.Win32;
 using System.Net.Http;
 using System.Collections.Generic;
-using EasySign_Components;
 using System.Security.Policy;
 using System.Runtime.Serialization.Json;
 

@@ -925,7 +925,7 @@ namespace EasySign
         private void FStart_Shown(object sender, EventArgs e)
         {
             string updateXml = null;
-            updateXml = "https://updates.example/Files/EasySign/release.xml";
+            updateXml = Properties.Settings.Default.Update_Feed_URL;
 
             try
             {

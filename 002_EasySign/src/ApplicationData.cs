@@ -4,11 +4,11 @@ using System.IO;
 using System.Windows.Forms;
 using System.Security.Cryptography;
 using nsoftware.SecureBlackbox;
-using SBX509=nsoftware.SecureBlackbox.SBX509;
 using log4net;
 
 namespace EasySign
 {
+using SBX509=nsoftware.SecureBlackbox.SBX509;
 /// <summary>
 /// Create it through the constructor, because a default instance leaves the strings and DSLicense
 /// null. As a struct, copies get their own fields but share the one DSLicense.
@@ -378,7 +378,7 @@ public struct ApplicationData
 			{
 				System.IO.FileInfo fi = new System.IO.FileInfo(Path);
 				System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(System.IO.Path.GetPathRoot(fi.FullName));
-				string[] cArr = fi.FullName.Split('\\');
+				string[] cArr = fi.FullName.Split('\\', System.IO.Path.DirectorySeparatorChar);
 				// Index 0 is the drive and the last element is the file name, so only the folders
 				// in between are walked. For example, "C:\DOCUME~1\a.pdf" splits into three parts
 				// and only "DOCUME~1" is looked up here.
@@ -427,7 +427,7 @@ public struct ApplicationData
 			{
 				System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(Path.Replace(System.IO.Path.GetFileName(Path), ""));
 				System.IO.DirectoryInfo temp_di = new System.IO.DirectoryInfo(System.IO.Path.GetPathRoot(di.FullName));
-				string[] cArr = di.FullName.Split('\\');
+				string[] cArr = di.FullName.Split('\\', System.IO.Path.DirectorySeparatorChar);
 				for (int J = 1; J <= cArr.Length - 1 - 1; J++)
 				{
 					if (temp_di.GetDirectories(cArr[J]).Length == 1)

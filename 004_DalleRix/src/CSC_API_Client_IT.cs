@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 
-namespace DalleRix
+namespace EasySign
 {
    /// <summary>
    /// Each method opens its own HttpClient and disposes it when the call ends, so no headers or
@@ -75,7 +75,7 @@ namespace DalleRix
 
                      // The popup is modal, so this method returns only after the user closes it.
                      // On every failure path the caller receives null.
-                     FMessage_IT popup_finestra = new FMessage_IT( previewResponse.error_description, "Accepta" );
+                     FMessage popup_finestra = new FMessage( previewResponse.error_description, "Accepta" );
                      popup_finestra.ShowDialog();
                      popup_finestra.Dispose();
                      access_token = null;
@@ -125,7 +125,7 @@ namespace DalleRix
                   Error_Response_IT previewResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
                   stream.Dispose();
                   stream = null;
-                  FMessage_IT popup_finestra = new FMessage_IT(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                   return null;
@@ -174,7 +174,7 @@ namespace DalleRix
                   stream.Dispose();
                   stream = null;
 
-                  FMessage_IT popup_finestra = new FMessage_IT(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                   return null;
@@ -217,7 +217,7 @@ namespace DalleRix
                   stream.Dispose();
                   stream = null;
 
-                  FMessage_IT popup_finestra = new FMessage_IT(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                      
@@ -275,7 +275,7 @@ namespace DalleRix
                   Error_Response_IT previewResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
                   stream.Dispose();
                   stream = null;
-                  FMessage_IT popup_finestra = new FMessage_IT(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                   return null;
@@ -370,7 +370,7 @@ namespace DalleRix
                   stream.Dispose();
                   stream = null;
 
-                  FMessage_IT popup_finestra = new FMessage_IT(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                   return null;

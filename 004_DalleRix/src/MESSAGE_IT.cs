@@ -1,4 +1,4 @@
-namespace DalleRix
+namespace EasySign
 {
     using System;
     using System.ComponentModel;
@@ -8,7 +8,7 @@ namespace DalleRix
     using System.Windows.Forms;
  
 
-public class FMessage_IT : Form
+public class FMessage : Form
 {
     private string SMessage;
     private string SButtons;
@@ -57,7 +57,7 @@ public class FMessage_IT : Form
     /// Only this overload sets UsePasswordChar. The other overloads leave it false, so the typed
     /// text is shown in plain view.
     /// </summary>
-    public FMessage_IT(string Message, string Buttons, string Controls, bool UsePasswordChar)
+    public FMessage(string Message, string Buttons, string Controls, bool UsePasswordChar)
     {
         this.SMessage = Message;
         this.SButtons = Buttons;
@@ -66,7 +66,7 @@ public class FMessage_IT : Form
         this.InitializeComponent();
     }
 
-    public FMessage_IT(string Message, string Buttons, string Controls)
+    public FMessage(string Message, string Buttons, string Controls)
     {
         this.SMessage = Message;
         this.SButtons = Buttons;
@@ -74,14 +74,14 @@ public class FMessage_IT : Form
         this.InitializeComponent();
     }
 
-    public FMessage_IT(string Message, string Buttons)
+    public FMessage(string Message, string Buttons)
     {
         this.SMessage = Message;
         this.SButtons = Buttons;
         this.InitializeComponent();
     }
 
-    public FMessage_IT(string Message, string Buttons, bool textBox)
+    public FMessage(string Message, string Buttons, bool textBox)
     {
         this.SMessage = Message;
         this.SButtons = Buttons;
@@ -102,7 +102,7 @@ public class FMessage_IT : Form
 
     private void InitializeComponent()
     {
-        ComponentResourceManager resources = new ComponentResourceManager(typeof(FMessage_IT));
+        ComponentResourceManager resources = new ComponentResourceManager(typeof(FMessage));
         this.grpUserInfo = new GroupBox();
         this.messageBox = new RichTextBox();
         this.txtText = new TextBox();

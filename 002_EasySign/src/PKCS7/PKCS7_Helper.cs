@@ -36,6 +36,7 @@ using SBOCSPCommon;
 using SBHTTPTSPClient;
 using SBUtils;
 using SBPDFSecurity;
+using EasySign.Helpers;
 
 namespace EasySign.PKCS7
 {
