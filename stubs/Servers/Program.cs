@@ -1,6 +1,6 @@
 // Stand-in for the remote services EasySign calls (update feed; later the time-stamp authority,
 // test CA with CRL and OCSP, cloud signature API and renewal services). Listens on 127.0.0.1 only.
-// Usage: Servers.exe <port> [latestVersion]
+// Usage: Servers.exe <port> [latestVersion|-]; keys are kept in standin-data beside it. Each service is a part of StandInServer in its own file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -13,17 +13,18 @@ namespace Servers
     {
         public static void Main(string[] args)
         {
-            var server = new StandInServer(int.Parse(args[0]), args.Length > 1 ? args[1] : null);
+            var server = new StandInServer(int.Parse(args[0]), args.Length > 1 && args[1] != "-" ? args[1] : null,
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "standin-data"));
             server.Start();
             Console.WriteLine("Listening on " + server.BaseUrl);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
     }
 
-    public class StandInServer
+    public partial class StandInServer
     {
         private readonly HttpListener listener = new HttpListener();
-        private readonly Dictionary<string, Func<HttpListenerRequest, byte[], Reply>> routes = new Dictionary<string, Func<HttpListenerRequest, byte[], Reply>>();
+        public readonly Dictionary<string, Func<HttpListenerRequest, byte[], Reply>> routes = new Dictionary<string, Func<HttpListenerRequest, byte[], Reply>>();
         public string BaseUrl { get; }
         public string LatestVersion { get; set; }
 
@@ -35,13 +36,27 @@ namespace Servers
             public static Reply Text(string text, string type) => new Reply { ContentType = type, Body = Encoding.UTF8.GetBytes(text) };
         }
 
-        public StandInServer(int port, string latestVersion)
+        /// <param name="dataFolder">where the test CA and the services keep their keys between starts (null: nowhere)</param>
+        public StandInServer(int port, string latestVersion, string dataFolder = null)
         {
             BaseUrl = "http://127.0.0.1:" + port + "/";
             LatestVersion = latestVersion;
             listener.Prefixes.Add(BaseUrl);
             routes["/release.xml"] = ReleaseFeed;
+            Ca = new TestCa(BaseUrl, dataFolder);
+            AddTimeStampRoutes();
+            AddCaRoutes();
+            AddCloudSignatureRoutes();
+            AddRenewalRoutes();
         }
+
+        /// <summary>The test CA whose certificates name this server's CRL and OCSP addresses.</summary>
+        public TestCa Ca { get; }
+
+        partial void AddTimeStampRoutes();
+        partial void AddCaRoutes();
+        partial void AddCloudSignatureRoutes();
+        partial void AddRenewalRoutes();
 
         public void Start()
         {

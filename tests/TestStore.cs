@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Servers;
+
+namespace EasySign.Tests
+{
+    /// <summary>Puts certificates of the stand-in's test CA into Mono's stores, as a user's setup would.</summary>
+    public static class TestStore
+    {
+        static void Certmgr(string arguments)
+        {
+            var start = new ProcessStartInfo("certmgr", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true };
+            using (var process = Process.Start(start))
+            {
+                process.StandardInput.Close();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0) throw new Exception("certmgr " + arguments + ": " + output);
+            }
+        }
+
+        /// <summary>The test CA trusted (user's ROOT store).</summary>
+        public static void TrustCa(StandInServer server)
+        {
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(new X509Certificate2(server.Ca.Certificate.GetEncoded()));
+            }
+        }
+
+        /// <summary>
+        /// A signer issued by the test CA, with its private key, in the user's "My" store; returned
+        /// as the store shows it. Remove it with Remove when done.
+        /// </summary>
+        public static X509Certificate2 AddSigner(StandInServer server, string commonName, DateTime? notAfter = null)
+        {
+            var keys = TestCa.NewKeyPair();
+            var certificate = server.Ca.Issue("CN=" + commonName + ", O=Test Organisation, OU=Tests, C=RO", keys.Public, DateTime.UtcNow.AddDays(-1), notAfter ?? DateTime.UtcNow.AddYears(1));
+            string folder = Path.Combine(Path.GetTempPath(), "signer-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            var pkcs12 = new Pkcs12StoreBuilder()
+                .SetKeyAlgorithm(PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc)
+                .SetCertAlgorithm(PkcsObjectIdentifiers.PbeWithShaAnd3KeyTripleDesCbc).Build();
+            var entry = new X509CertificateEntry(certificate);
+            pkcs12.SetKeyEntry("signer", new AsymmetricKeyEntry(keys.Private), new[] { entry });
+            using (var pfx = new MemoryStream())
+            {
+                pkcs12.Save(pfx, "test".ToCharArray(), new SecureRandom());
+                // Mono's certmgr reads definite-length DER only.
+                File.WriteAllBytes(Path.Combine(folder, "signer.pfx"), Pkcs12Utilities.ConvertToDefiniteLength(pfx.ToArray(), "test".ToCharArray()));
+            }
+            File.WriteAllBytes(Path.Combine(folder, "signer.cer"), certificate.GetEncoded());
+            Certmgr("-add -c My " + Path.Combine(folder, "signer.cer"));
+            Certmgr("-importKey -c -p test My " + Path.Combine(folder, "signer.pfx"));
+            Directory.Delete(folder, true);
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                return store.Certificates.Find(X509FindType.FindBySerialNumber, certificate.SerialNumber.ToString(16), false)[0];
+            }
+        }
+
+        public static void Remove(X509Certificate2 certificate)
+        {
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Remove(certificate);
+            }
+        }
+    }
+}
