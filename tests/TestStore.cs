@@ -62,7 +62,8 @@ namespace EasySign.Tests
             using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
             {
                 store.Open(OpenFlags.ReadOnly);
-                return store.Certificates.Find(X509FindType.FindBySerialNumber, certificate.SerialNumber.ToString(16), false)[0];
+                // found by thumbprint: a serial whose hex has an odd length or a leading zero is not found by FindBySerialNumber
+                return store.Certificates.Find(X509FindType.FindByThumbprint, new X509Certificate2(certificate.GetEncoded()).Thumbprint, false)[0];
             }
         }
 

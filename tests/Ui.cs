@@ -20,7 +20,7 @@ namespace EasySign.Tests
             Properties.Settings.Default.Migrate_User_Settings = false;
         }
 
-        public static void Run(Action body, Action<Form> answer)
+        public static void Run(Action body, Action<Form> answer, bool messageBoxes = false)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -35,8 +35,9 @@ namespace EasySign.Tests
                         // Answered after this tick returns, so a window the answer opens is answered too.
                         form.BeginInvoke((Action)(() =>
                         {
-                            // A plain message box is the start's report of an unexpected error.
-                            if (form.GetType().Name == "MessageBoxForm") { error = error ?? new Exception(Field<string>(form, "msgbox_text")); form.Close(); return; }
+                            // A plain message box is the start's report of an unexpected error (with
+                            // messageBoxes, a program that answers with message boxes: handed to answer).
+                            if (!messageBoxes && form.GetType().Name == "MessageBoxForm") { error = error ?? new Exception(Field<string>(form, "msgbox_text")); form.Close(); return; }
                             try { answer(form); }
                             catch (Exception ex) { error = error ?? ex; form.Close(); }
                         }));

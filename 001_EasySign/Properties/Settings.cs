@@ -400,5 +400,13 @@ namespace EasySign.Properties {
         public string Update_Feed_URL {
             get { return ((string)(this["Update_Feed_URL"])); }
         }
+        
+        /// <summary>Address of the cloud signature service (CSC API) CSC_API_Client calls; ends with "/".</summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://msign.dradavel.ro/csc/v0/local/")]
+        public string CSC_API_Base_URL {
+            get { return ((string)(this["CSC_API_Base_URL"])); }
+        }
     }
 }

@@ -18,7 +18,7 @@ namespace EasySign
     public class CSC_API_Client
     {
         private System.Net.WebProxy webProxy;
-        private const string BASE_URL = "https://msign.dradavel.ro/csc/v0/local/";
+        private readonly string BASE_URL = EasySign.Properties.Settings.Default.CSC_API_Base_URL;
 
         public CSC_API_Client()
         {
@@ -38,7 +38,7 @@ namespace EasySign
             FMessage fmessage;
 
             //URL-ul
-            String url = @"https://msign.dradavel.ro/csc/v0/local/credentials/list";
+            String url = BASE_URL + "credentials/list";
 
             //Se apeleaza in HttpClient, care stie ce proxy-uri sa foloseasca
             using (HttpClient httpClient = new HttpClient())
@@ -118,7 +118,7 @@ namespace EasySign
         public Credentials_Info_Response Credentials_Info(string credentialId)
         {
             //URL-ul
-            String url = @"https://msign.dradavel.ro/csc/v0/local/credentials/info";
+            String url = BASE_URL + "credentials/info";
 
             //Se apeleaza in HttpClient, care stie ce proxy-uri sa foloseasca
             using (HttpClient httpClient = new HttpClient())
@@ -179,7 +179,7 @@ namespace EasySign
         public bool Credentials_SendOTP(string credentialId)
         {
             //URL-ul
-            String url = @"https://msign.dradavel.ro/csc/v0/local/credentials/sendOTP";
+            String url = BASE_URL + "credentials/sendOTP";
 
             //Se apeleaza in HttpClient, care stie ce proxy-uri sa foloseasca
             using (HttpClient httpClient = new HttpClient())
@@ -231,7 +231,7 @@ namespace EasySign
         public string Credentials_Authorize(string credentialId, string pin, string otp, string hash, int hash_number)
         {
             //URL-ul
-            String url = @"https://msign.dradavel.ro/csc/v0/local/credentials/authorize";
+            String url = BASE_URL + "credentials/authorize";
             MemoryStream jsonMemoryStream = null;
 
             //Se apeleaza in HttpClient, care stie ce proxy-uri sa foloseasca
@@ -306,7 +306,7 @@ namespace EasySign
         public string[] Sign_Hash(string credentialId, string sad, string hash, int hashLength)
         {
             //URL-ul
-            String url = @"https://msign.dradavel.ro/csc/v0/local/signatures/signHash";
+            String url = BASE_URL + "signatures/signHash";
 
             //Se apeleaza in HttpClient, care stie ce proxy-uri sa foloseasca
             using (HttpClient httpClient = new HttpClient())
@@ -403,7 +403,7 @@ namespace EasySign
         public string Credentials_ExtendTransactions(string credentialId, string currentSAD)
         {
             //URL-ul
-            String url = @"https://msign.dradavel.ro/csc/v0/local/credentials/extendTransaction";
+            String url = BASE_URL + "credentials/extendTransaction";
 
             //Se apeleaza in HttpClient, care stie ce proxy-uri sa foloseasca
             using (HttpClient httpClient = new HttpClient())

@@ -902,7 +902,7 @@ namespace EasySign
             {
                 if (Path.GetExtension(fisiere[i]).ToLower().Equals(".pdf"))
                 {
-                    lista.Add(fisiere[i]);
+                    lista.Add(fisiere[i].Replace('/', '\\'));
                 }
             }
 
@@ -955,6 +955,8 @@ namespace EasySign
         private bool VerificaCaIesireaNuEInIntrare(string intrare, string iesire)
         {
             string separator = "\\";
+            intrare = intrare.Replace('/', '\\');
+            iesire = iesire.Replace('/', '\\');
 
             intrare = intrare.Substring(0, intrare.LastIndexOf(separator));
             iesire = iesire.Substring(0, iesire.LastIndexOf(separator));
@@ -1093,8 +1095,6 @@ namespace EasySign
                 fMessage.ShowDialog();
                 return false;
             }
-
-            SigningCertificate = SystemStore.get_Certificates(Convert.ToInt32(cmbCertificate.SelectedValue.ToString()));
 
             if(!Directory.Exists(this.Imput_Directory))
             {

@@ -707,6 +707,8 @@ namespace EasySign
                     lsvMain.Items.Add(Rev2);
                     lsvMain.Items.Add(TSS1);
                     lsvMain.Items.Add(TSS2);
+                    // The rows are laid out (and their cells get bounds) only once the update ends.
+                    lsvMain.EndUpdate();
 
                     // The button is built in code after the rows exist, because its bounds come
                     // from a cell that has to be laid out first.
@@ -729,8 +731,6 @@ namespace EasySign
                         // so the click handler's null branch is reached only if this is bypassed.
                         VizualizareCertificatTSA.Enabled = false;
                     }
-
-                    lsvMain.EndUpdate();
 
                 }
                 catch (Exception excep)

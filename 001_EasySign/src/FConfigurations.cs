@@ -825,6 +825,7 @@ namespace EasySign
 			this.chkUseLogoForPDFSig.TabIndex = 34;
 			this.chkUseLogoForPDFSig.Text = " Use selected logo";
 			this.chkUseLogoForPDFSig.UseVisualStyleBackColor = true;
+			this.chkUseLogoForPDFSig.CheckedChanged += new System.EventHandler(chkUseLogoForPDFSig_CheckedChanged);
 			this.lblPDFLogo.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
 			this.lblPDFLogo.Font = new Font("Microsoft Sans Serif", 9f);
 			this.lblPDFLogo.Location = new System.Drawing.Point(6, 29);
@@ -843,6 +844,7 @@ namespace EasySign
 			this.txtPDFLogo.TabStop = false;
 			this.btnAlegeSigla.Anchor = System.Windows.Forms.AnchorStyles.None;
 			this.btnAlegeSigla.Cursor = System.Windows.Forms.Cursors.Hand;
+			this.btnAlegeSigla.Enabled = false;
 			this.btnAlegeSigla.Image = (System.Drawing.Image)componentResourceManager.GetObject("btnAlegeSigla.Image");
 			this.btnAlegeSigla.ImageAlign = System.Drawing.ContentAlignment.MiddleRight;
 			this.btnAlegeSigla.Location = new System.Drawing.Point(489, 29);
@@ -1082,7 +1084,7 @@ namespace EasySign
 			// settings; cleared at the end even if reading fails.
 			_Loading = true;
 			DataTable hashAlgorithms = new DataTable();
-			hashAlgorithms.Columns.Add("ID");
+			hashAlgorithms.Columns.Add("ID", typeof(short));
 			hashAlgorithms.Columns.Add("Label");
 			DataRow sha1Row = hashAlgorithms.NewRow();
 			// The IDs stored in Signature_Hash_Algorithm are shorts. The combo's values are
@@ -1252,7 +1254,7 @@ namespace EasySign
 					{
 						// Writing under HKEY_CLASSES_ROOT usually needs elevated rights; any
 						// failure here lands in the catch and unticks the box.
-						RegistryKey starKey = Registry.ClassesRoot.OpenSubKey("*", true);
+						RegistryKey starKey = Registry.ClassesRoot.CreateSubKey("*");
 						starKey.CreateSubKey("Shell");
 						starKey.OpenSubKey("Shell", true).CreateSubKey("EasySign");
 						RegistryKey easySignKey = Registry.ClassesRoot.OpenSubKey("*\\Shell\\EasySign", true);

@@ -636,6 +636,11 @@ namespace EasySign {
 			log = LogManager.GetLogger(typeof(FRobotic));
 			log.Info("EasySign Robotic started.\r\n");
 
+			// This must run exactly once per load, before the saved slider value is restored
+			// below. It scales the designer range of 1..120 up to 1..7200. Running it again would
+			// multiply the range a second time.
+			Interval_Track_Bar.Maximum *= 60;
+
 			try {
 				if (!ApelatPtIE) {
 					txtImputFile.Text = Imput_Directory = EasySign.Properties.Settings.Default.Directory_Seal_Input_Folder;
@@ -676,10 +681,6 @@ namespace EasySign {
 			SemnarePDF = true;
 			licentaFull = true;
 
-			// This must run exactly once per load, after the saved slider value was restored
-			// above. It scales the designer range of 1..120 up to 1..7200. Running it again would
-			// multiply the range a second time.
-			Interval_Track_Bar.Maximum *= 60;
 			lblInterval_Valoare.Text = TimeIntervalToString();
 
 			SystemStore = new TElWinCertStorage();
@@ -892,6 +893,7 @@ namespace EasySign {
 				CautaFisiere(Imput_Directory, Files);
 				SorteazaLista(Files);
 				ConstruiesteIesirea(Files);
+				Directory_Seal_Started = false;
 				Close();
 				return;
 			}
@@ -900,8 +902,7 @@ namespace EasySign {
 		}
 
 		/// <summary>
-		/// Work also calls this after an error, through the timer's SynchronizingObject thread
-		/// context. It aborts Worker even when Worker is the calling thread.
+		/// Work also calls this after an error, through BeginInvoke on the form's thread.
 		/// </summary>
 		private void Application_Stop_Click(object sender, System.EventArgs e) {
 			try {
@@ -1012,8 +1013,8 @@ namespace EasySign {
 
 				Main_Timer.Start();
 			} catch (Exception Ex) {
-				Application_Stop_Click(null, null);
 				log.Error("", Ex);
+				BeginInvoke(new EventHandler(Application_Stop_Click), null, EventArgs.Empty);
 			}
 		}
 
@@ -1038,7 +1039,7 @@ namespace EasySign {
 
 		private void CautaFisiere(string start, ArrayList lista) {
 			foreach (string File in Directory.GetFiles(start))
-				lista.Add(File);
+				lista.Add(File.Replace('/', '\\'));
 
 			foreach (string SubDirectory in Directory.GetDirectories(start))
 				CautaFisiere(SubDirectory, lista);
@@ -1193,6 +1194,8 @@ namespace EasySign {
 		/// </summary>
 		private bool VerificaCaIesireaNuEInIntrare(string intrare, string iesire) {
 			string Separator = "\\";
+			intrare = intrare.Replace('/', '\\');
+			iesire = iesire.Replace('/', '\\');
 			intrare = intrare.Substring(0, intrare.LastIndexOf(Separator));
 			iesire = iesire.Substring(0, iesire.LastIndexOf(Separator));
 
@@ -1209,6 +1212,7 @@ namespace EasySign {
 		/// with Replace, so the input path must match the file path exactly, including case.
 		/// </summary>
 		private string ConstruiesteCaleFisierIesire(string intrare, string cale_intrare, string cale_iesire) {
+			cale_intrare = cale_intrare.Replace('/', '\\');
 			string[] Parts = intrare.Split('\\');
 			string[] RelativeParts = intrare.Replace(cale_intrare + "\\", "").Split('\\');
 			string OutputPath = cale_iesire + "\\";

@@ -1,6 +1,6 @@
 // Stand-in for the SecureBlackbox library (commercial, not served), written from its callers in EasySign:
 // CMS signed messages (SBCMS), their validity values (SBPKICommon) and time-stamp token info (SBTSPCommon).
-// Reading and validating are handed on to BouncyCastle; making signatures and time stamps is not done yet.
+// Reading and validating are handed on to BouncyCastle; making signatures too (Core_CMSSign.cs); time stamps are asked for through SBHTTPTSPClient (Core_TSP.cs).
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -230,13 +230,30 @@ namespace SBCMS
         /// <summary>Makes the signature with Certificate's private key; Storage gives the chain to embed.</summary>
         public void Sign(TElX509Certificate Certificate, TElCustomCertStorage Storage)
         {
-            throw new NotImplementedException();
+            SignContent(Certificate, Storage);
         }
 
-        /// <summary>Asks the TSA for a time stamp of the signature value and adds it as an unsigned attribute.</summary>
+        /// <summary>Asks the TSA for a time stamp of the signature value and adds it as an unsigned attribute.
+        /// Throws when the signature is not made yet or the TSA gives no valid token. The signature's
+        /// SignerInformation (and the message's, when it holds this signer) is replaced by the stamped one.</summary>
         public void AddTimestamp(SBHTTPTSPClient.TElHTTPTSPClient TSPClient)
         {
-            throw new NotImplementedException();
+            if (BC == null)
+                throw new InvalidOperationException("The signature is not made yet");
+            byte[] token = TSPClient.StampData(BC.GetSignature());
+            int index = UnsignedAttributes.Count++;
+            UnsignedAttributes.set_Attributes(index, global::SecureBlackbox.Core.Der.Content(Org.BouncyCastle.Asn1.Pkcs.PkcsObjectIdentifiers.IdAASignatureTimeStampToken.GetDerEncoded()));
+            UnsignedAttributes.get_Values(index).Add(token);
+            SignerInformation stamped = SignerInformation.ReplaceUnsignedAttributes(BC, UnsignedAttributes.ToAttributeTable());
+            if (Message != null && Message.BC != null)
+            {
+                List<SignerInformation> signers = new List<SignerInformation>();
+                foreach (SignerInformation si in Message.BC.GetSignerInfos().GetSigners())
+                    signers.Add(global::SecureBlackbox.Core.Der.Equal(si.GetSignature(), BC.GetSignature()) ? stamped : si);
+                Message.BC = CmsSignedData.ReplaceSigners(Message.BC, new SignerInformationStore(signers));
+            }
+            BC = stamped;
+            timestamps.Add(new TElCMSTimestamp(token));
         }
 
         private TElX509Certificate SignerCertificate()
@@ -398,19 +415,19 @@ namespace SBCMS
         /// <summary>Starts a new message over Count bytes of DataStream from Offset.</summary>
         public void CreateNew(Stream DataStream, long Offset, long Count)
         {
-            throw new NotImplementedException();
+            StartNew(DataStream, Offset, Count);
         }
 
         /// <summary>Adds a new, unsigned signature; returns its index.</summary>
         public int AddSignature()
         {
-            throw new NotImplementedException();
+            return NewSignature();
         }
 
         /// <summary>Writes the message (DER).</summary>
         public void Save(Stream Stream)
         {
-            throw new NotImplementedException();
+            Write(Stream);
         }
 
         /// <summary>Forgets the message.</summary>
@@ -482,22 +499,19 @@ namespace SecureBlackbox.Core
                     return roots.IndexOf(current) >= 0 ? SBPKICommon.TSBCMSAdvancedSignatureValidity.asvValid
                         : SBPKICommon.TSBCMSAdvancedSignatureValidity.asvUntrusted;
                 }
+                // Certificates of the same name but another key are not the issuer: without the
+                // issuer the chain ends untrusted.
                 TElX509Certificate issuer = null;
-                bool nameFound = false;
                 foreach (TElX509Certificate c in pool)
                 {
-                    if (!c.Certificate.SubjectDN.Equivalent(current.Certificate.IssuerDN))
-                        continue;
-                    nameFound = true;
-                    if (c.IsIssuerOf(current))
+                    if (c.Certificate.SubjectDN.Equivalent(current.Certificate.IssuerDN) && c.IsIssuerOf(current))
                     {
                         issuer = c;
                         break;
                     }
                 }
                 if (issuer == null)
-                    return nameFound ? SBPKICommon.TSBCMSAdvancedSignatureValidity.asvBrokenCertificateChain
-                        : SBPKICommon.TSBCMSAdvancedSignatureValidity.asvUntrusted;
+                    return SBPKICommon.TSBCMSAdvancedSignatureValidity.asvUntrusted;
                 if (roots.IndexOf(issuer) >= 0)
                     return moment < issuer.ValidFrom || moment > issuer.ValidTo
                         ? SBPKICommon.TSBCMSAdvancedSignatureValidity.asvBrokenCertificateChain

@@ -271,7 +271,7 @@ namespace SBCertValidator
         /// <summary>Validates Certificate's chain now; Validity and Reason get the outcome.</summary>
         public void Validate(TElX509Certificate Certificate, ref TSBCertificateValidity Validity, ref int Reason)
         {
-            throw new NotImplementedException();
+            ValidateChain(Certificate, ref Validity, ref Reason); // Core_Validator.cs
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the SecureBlackbox library (commercial, not served), written from its callers in EasySign:
 // the HTTP(S) client and the clients built on it (SBHTTPSClient, SBHTTPTSPClient, SBOCSPClient,
 // SBHTTPOCSPClient, SBHTTPCRL, SBHTTPCertRetriever, SBLDAPCRL, SBLDAPCertRetriever).
-// Settings are kept; requests over the network are not made yet.
+// Settings are kept here; the requests are made in Core_TSP.cs (time stamps) and Core_OCSP.cs (OCSP).
 using System;
 using System.ComponentModel;
 using SBCustomCertStorage;
@@ -74,31 +74,13 @@ namespace SBOCSPClient
         /// <summary>0 good, 1 revoked, 2 unknown.</summary>
         public int CertStatus { get; internal set; }
         public DateTime RevocationTime { get; internal set; }
-
-        /// <summary>True when this entry is about Certificate, issued by Issuer.</summary>
-        public bool CertMatches(TElX509Certificate Certificate, TElX509Certificate Issuer)
-        {
-            throw new NotImplementedException();
-        }
+        // CertMatches: in Core_OCSP.cs
     }
 
     /// <summary>A parsed OCSP response.</summary>
     public partial class TElOCSPResponse
     {
-        internal TElOCSPResponse()
-        {
-        }
-
-        public TElOCSPSingleResponse get_Responses(int Index)
-        {
-            throw new NotImplementedException();
-        }
-
-        /// <summary>Checks the response's signature.</summary>
-        public TSBCMSSignatureValidity Validate()
-        {
-            throw new NotImplementedException();
-        }
+        // constructor, get_Responses and Validate: in Core_OCSP.cs
     }
 
     /// <summary>OCSP client: asks about the certificates of CertStorage, issued by those of IssuerCertStorage.</summary>
@@ -151,12 +133,7 @@ namespace SBHTTPOCSPClient
         public SBHTTPSClient.TElHTTPSClient HTTPClient { get; set; }
         public string URL { get; set; }
 
-        /// <summary>Sends the request to URL. ServerResult gets the OCSP response status (0 successful),
-        /// Reply the response bytes; the reply's details go to the client's properties.</summary>
-        public int PerformRequest(ref short ServerResult, ref byte[] Reply)
-        {
-            throw new NotImplementedException();
-        }
+        // PerformRequest: in Core_OCSP.cs
     }
 }
 

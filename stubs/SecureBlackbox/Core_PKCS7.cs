@@ -333,7 +333,7 @@ namespace SBMessages
         /// Returns 0, or 8196 with OutCount set to the size needed when the buffer is too small.</summary>
         public int Sign(byte[] InBuffer, int InIndex, int InCount, byte[] OutBuffer, int OutIndex, ref int OutCount, bool Detached)
         {
-            throw new NotImplementedException();
+            return SignBuffer(InBuffer, InIndex, InCount, OutBuffer, OutIndex, ref OutCount, Detached);
         }
     }
 

@@ -178,7 +178,7 @@ namespace SBPublicKeyCrypto
         /// <summary>Generates a key pair of Bits bits on the provider.</summary>
         public void Generate(int Bits)
         {
-            throw new NotImplementedException();
+            GenerateOnProvider(Bits); // on the token: Pkcs11_Request.cs
         }
 
         public void Dispose()

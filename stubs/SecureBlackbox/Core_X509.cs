@@ -108,6 +108,7 @@ namespace nsoftware.SecureBlackbox.SBX509
             {
                 Target.SystemCertificate = SystemCertificate;
                 Target.BCPrivateKey = BCPrivateKey;
+                Target.TokenKey = TokenKey;
             }
         }
 
@@ -186,10 +187,10 @@ namespace nsoftware.SecureBlackbox.SBX509
         /// <summary>Name of the system store the certificate was read from ("MY", "ROOT"...); empty otherwise.</summary>
         public string StorageName { get; set; } = "";
 
-        /// <summary>True when a private key is attached (store key or PKCS#12 key).</summary>
+        /// <summary>True when a private key is attached (store key, PKCS#12 key or token key).</summary>
         public bool PrivateKeyExists
         {
-            get { return BCPrivateKey != null || (SystemCertificate != null && SystemCertificate.HasPrivateKey); }
+            get { return BCPrivateKey != null || TokenKey != null || (SystemCertificate != null && SystemCertificate.HasPrivateKey); }
         }
 
         /// <summary>True when the certificate may be used to sign: its key usage (when present) allows

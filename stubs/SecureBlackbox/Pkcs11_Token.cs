@@ -1,9 +1,12 @@
 // Stand-in for the SecureBlackbox library (commercial, not served): crypto providers and PKCS#11 token access (SBCryptoProv, SBCryptoProvPKCS11, SBPKCS11Base, SBPKCS11CertStorage), written from their callers in EasySign.
-// Token work (loading the module, sessions, login, objects, certificate import) is to be done with
-// Pkcs11Interop over softhsm2; until then the operations throw NotImplementedException.
+// The token work (loading the module, slots, sessions, login, objects, key generation, signing and
+// certificate import) is handed on to Pkcs11Interop; here the token device is SoftHSM2.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
+using Net.Pkcs11Interop.Common;
+using Net.Pkcs11Interop.HighLevelAPI;
 
 namespace SBCryptoProv
 {
@@ -46,6 +49,9 @@ namespace SBCryptoProvPKCS11
             : base(new TElPKCS11CryptoProviderOptions())
         {
         }
+
+        /// <summary>The token session the provider's key operations run in (the last one opened with it).</summary>
+        internal ISession Session;
     }
 }
 
@@ -66,6 +72,7 @@ namespace SBPKCS11Base
         {
         }
 
+        internal ISlot Slot;
         public bool TokenPresent { get; internal set; }
         public string SlotDescription { get; internal set; }
     }
@@ -74,6 +81,8 @@ namespace SBPKCS11Base
     public partial class TElPKCS11Module
     {
         internal readonly List<TElPKCS11SlotInfo> Slots = new List<TElPKCS11SlotInfo>();
+        internal IPkcs11Library Library;
+        internal string Path;
 
         internal TElPKCS11Module()
         {
@@ -93,6 +102,8 @@ namespace SBPKCS11Base
     /// <summary>An open session on a slot's token.</summary>
     public partial class TElPKCS11SessionInfo : Component
     {
+        internal ISession Session;
+
         internal TElPKCS11SessionInfo()
         {
         }
@@ -103,23 +114,29 @@ namespace SBPKCS11Base
         /// <summary>Logs in; UserType is the PKCS#11 user type (CKU_USER = 1).</summary>
         public void Login(int UserType, string Pin)
         {
-            throw new NotImplementedException();
+            Session.Login((CKU)UserType, Pin);
         }
 
         public void Logout()
         {
-            throw new NotImplementedException();
+            Session.Logout();
         }
 
         public void Close()
         {
-            throw new NotImplementedException();
+            if (Session == null)
+                return;
+            Session.CloseSession();
+            Session = null;
         }
     }
 
     /// <summary>An object (key, certificate...) found on the token.</summary>
     public partial class TElPKCS11Object
     {
+        internal ISession Session;
+        internal IObjectHandle Handle;
+
         internal TElPKCS11Object()
         {
         }
@@ -130,7 +147,11 @@ namespace SBPKCS11Base
         public string ObjectLabel
         {
             get { return label; }
-            set { throw new NotImplementedException(); }
+            set
+            {
+                Session.SetAttributeValue(Handle, new List<IObjectAttribute> { Session.Factories.ObjectAttributeFactory.Create(CKA.CKA_LABEL, value) });
+                label = value;
+            }
         }
 
         internal string label;
@@ -160,6 +181,7 @@ namespace SBPKCS11Base
 namespace SBPKCS11CertStorage
 {
     using SBCryptoProv;
+    using SBCryptoProvPKCS11;
     using SBPKCS11Base;
     using SBX509;
 
@@ -168,6 +190,7 @@ namespace SBPKCS11CertStorage
     {
         // the token's certificates are kept in the base storage's list (Count, get_Certificates)
         internal readonly List<TElPKCS11Object> Objects = new List<TElPKCS11Object>();
+        private readonly List<TElPKCS11SessionInfo> sessions = new List<TElPKCS11SessionInfo>();
 
         public TElPKCS11CertStorage()
         {
@@ -181,30 +204,101 @@ namespace SBPKCS11CertStorage
         /// <summary>The loaded module; null until Open.</summary>
         public TElPKCS11Module Module { get; private set; }
 
-        /// <summary>Loads the module named by DLLName.</summary>
+        /// <summary>Loads the module named by DLLName: the file the name leads to on this machine (a
+        /// Windows path taken the way file access takes it here: backslashes as slashes).</summary>
         public void Open()
         {
-            throw new NotImplementedException();
+            if (!File.Exists(DLLName))
+                throw new FileNotFoundException("PKCS#11 module not found", DLLName);
+            string path = Path.GetFullPath(DLLName.Replace('\\', '/'));
+            var factories = new Pkcs11InteropFactories();
+            var module = new TElPKCS11Module();
+            lock (Loaded)
+            {
+                // A storage left open (not closed) holds the module initialized; it is closed first, so the
+                // module starts afresh for this one.
+                foreach (TElPKCS11CertStorage previous in Loaded.FindAll(l => l.Module.Path == path))
+                    try { previous.Close(); } catch (Pkcs11Exception) { }
+                module.Library = factories.Pkcs11LibraryFactory.LoadPkcs11Library(factories, path, AppType.MultiThreaded);
+                module.Path = path;
+                Loaded.Add(this);
+            }
+            foreach (ISlot slot in module.Library.GetSlotList(SlotsType.WithOrWithoutTokenPresent))
+            {
+                ISlotInfo info = slot.GetSlotInfo();
+                module.Slots.Add(new TElPKCS11SlotInfo { Slot = slot, TokenPresent = info.SlotFlags.TokenPresent, SlotDescription = info.SlotDescription.Trim() });
+            }
+            Module = module;
         }
 
-        /// <summary>Unloads the module, if one is loaded.</summary>
+        /// <summary>Closes the sessions and unloads the module, if one is loaded.</summary>
         public void Close()
         {
             if (Module == null)
                 return;
-            throw new NotImplementedException();
+            foreach (TElPKCS11SessionInfo session in sessions)
+                try { session.Close(); } catch (Pkcs11Exception) { }
+            sessions.Clear();
+            Objects.Clear();
+            lock (Loaded) Loaded.Remove(this);
+            TElPKCS11Module module = Module;
+            Module = null;
+            module.Library.Dispose();
         }
 
-        /// <summary>Opens a session on the slot; ReadOnly false gives write access (key generation, labels, import).</summary>
+        /// <summary>The storages whose module is loaded (kept here until closed).</summary>
+        private static readonly List<TElPKCS11CertStorage> Loaded = new List<TElPKCS11CertStorage>();
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                try { Close(); } catch (Pkcs11Exception) { }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>Opens a session on the slot; ReadOnly false gives write access (key generation, labels, import).
+        /// The token's certificates are read into the storage.</summary>
         public TElPKCS11SessionInfo OpenSession(int SlotIndex, bool ReadOnly)
         {
-            throw new NotImplementedException();
+            ISession session = Module.Slots[SlotIndex].Slot.OpenSession(ReadOnly ? SessionType.ReadOnly : SessionType.ReadWrite);
+            TElPKCS11CryptoProvider provider = CryptoProvider as TElPKCS11CryptoProvider;
+            if (provider == null)
+                CryptoProvider = provider = new TElPKCS11CryptoProvider();
+            provider.Session = session;
+            var info = new TElPKCS11SessionInfo { Session = session, CryptoProvider = provider };
+            sessions.Add(info);
+
+            List.Clear();
+            var search = new List<IObjectAttribute> { session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE) };
+            foreach (IObjectHandle handle in session.FindAllObjects(search))
+            {
+                List<IObjectAttribute> values = session.GetAttributeValue(handle, new List<CKA> { CKA.CKA_VALUE, CKA.CKA_ID });
+                TElX509Certificate certificate = TElX509Certificate.FromDer(values[0].GetValueAsByteArray());
+                certificate.TokenKey = new SecureBlackbox.Pkcs11.TokenKey(session, values[1].GetValueAsByteArray());
+                List.Add(certificate);
+            }
+            return info;
         }
 
-        /// <summary>Reads the token's object list again (after a key pair was generated).</summary>
+        /// <summary>Reads the token's key objects again (after a key pair was generated).</summary>
         public void RefreshObjectList(int SessionIndex)
         {
-            throw new NotImplementedException();
+            ISession session = sessions[SessionIndex].Session;
+            Objects.Clear();
+            foreach (CKO type in new[] { CKO.CKO_PUBLIC_KEY, CKO.CKO_PRIVATE_KEY })
+                foreach (IObjectHandle handle in session.FindAllObjects(new List<IObjectAttribute> { session.Factories.ObjectAttributeFactory.Create(CKA.CKA_CLASS, type) }))
+                {
+                    List<IObjectAttribute> values = session.GetAttributeValue(handle, new List<CKA> { CKA.CKA_ID, CKA.CKA_LABEL });
+                    TElPKCS11Object item;
+                    if (type == CKO.CKO_PUBLIC_KEY)
+                        item = new TElPKCS11PublicKeyObject { ObjectType = TSBPKCS11ObjectType.otPublicKey, KeyID = values[0].GetValueAsByteArray() ?? new byte[0] };
+                    else
+                        item = new TElPKCS11PrivateKeyObject { ObjectType = TSBPKCS11ObjectType.otPrivateKey, KeyID = values[0].GetValueAsByteArray() ?? new byte[0] };
+                    item.Session = session;
+                    item.Handle = handle;
+                    item.label = values[1].GetValueAsString();
+                    Objects.Add(item);
+                }
         }
 
         public int ObjectCount
@@ -221,7 +315,139 @@ namespace SBPKCS11CertStorage
         /// The callers pass false for both flags.</summary>
         public void Add(int SessionIndex, TElX509Certificate Certificate, bool CopyPrivateKey, bool Exportable, byte[] ID, byte[] Label)
         {
-            throw new NotImplementedException();
+            ISession session = sessions[SessionIndex].Session;
+            var f = session.Factories.ObjectAttributeFactory;
+            var structure = Certificate.Certificate.CertificateStructure;
+            session.CreateObject(new List<IObjectAttribute>
+            {
+                f.Create(CKA.CKA_CLASS, CKO.CKO_CERTIFICATE),
+                f.Create(CKA.CKA_CERTIFICATE_TYPE, CKC.CKC_X_509),
+                f.Create(CKA.CKA_TOKEN, true),
+                f.Create(CKA.CKA_PRIVATE, false),
+                f.Create(CKA.CKA_SUBJECT, structure.Subject.GetEncoded()),
+                f.Create(CKA.CKA_ISSUER, structure.Issuer.GetEncoded()),
+                f.Create(CKA.CKA_SERIAL_NUMBER, structure.SerialNumber.GetEncoded()),
+                f.Create(CKA.CKA_VALUE, Certificate.CertificateBinary),
+                f.Create(CKA.CKA_ID, ID),
+                f.Create(CKA.CKA_LABEL, Label),
+            });
+        }
+    }
+}
+
+namespace nsoftware.SecureBlackbox.SBX509
+{
+    public partial class TElX509Certificate
+    {
+        /// <summary>The token key that goes with a certificate read from a token (null otherwise).</summary>
+        internal global::SecureBlackbox.Pkcs11.TokenKey TokenKey;
+    }
+}
+
+namespace SecureBlackbox.Pkcs11
+{
+    using Org.BouncyCastle.Asn1;
+    using Org.BouncyCastle.Asn1.Nist;
+    using Org.BouncyCastle.Asn1.Oiw;
+    using Org.BouncyCastle.Asn1.Pkcs;
+    using Org.BouncyCastle.Asn1.X509;
+    using Org.BouncyCastle.Crypto;
+    using Org.BouncyCastle.Security;
+
+    /// <summary>A private key on a token, found by its CKA_ID in a session (logged in when it signs):
+    /// RSA PKCS#1 v1.5 signatures made by the token.</summary>
+    internal sealed class TokenKey
+    {
+        internal readonly ISession Session;
+        internal readonly byte[] Id;
+
+        internal TokenKey(ISession session, byte[] id)
+        {
+            Session = session;
+            Id = id;
+        }
+
+        /// <summary>Signs Digest (the hash named DigestName of the data) with the token key.</summary>
+        internal byte[] SignDigest(string DigestName, byte[] Digest)
+        {
+            var f = Session.Factories.ObjectAttributeFactory;
+            List<IObjectHandle> keys = Session.FindAllObjects(new List<IObjectAttribute> { f.Create(CKA.CKA_CLASS, CKO.CKO_PRIVATE_KEY), f.Create(CKA.CKA_ID, Id) });
+            if (keys.Count == 0)
+                throw new System.Security.Cryptography.CryptographicException("The token holds no private key for this certificate (or it is not logged in)");
+            byte[] digestInfo = new DigestInfo(new AlgorithmIdentifier(DigestOid(DigestName), DerNull.Instance), Digest).GetEncoded(Asn1Encodable.Der);
+            return Session.Sign(Session.Factories.MechanismFactory.Create(CKM.CKM_RSA_PKCS), keys[0], digestInfo);
+        }
+
+        internal static DerObjectIdentifier DigestOid(string DigestName)
+        {
+            switch (DigestName.Replace("-", "").ToUpperInvariant())
+            {
+                case "SHA1": return OiwObjectIdentifiers.IdSha1;
+                case "SHA256": return NistObjectIdentifiers.IdSha256;
+                case "SHA384": return NistObjectIdentifiers.IdSha384;
+                case "SHA512": return NistObjectIdentifiers.IdSha512;
+                default: throw new NotSupportedException("Hash algorithm " + DigestName + " is not supported by the stand-in");
+            }
+        }
+
+        /// <summary>A BouncyCastle signature factory (DigestName with RSA) signing with the token key.</summary>
+        internal ISignatureFactory SignatureFactory(string DigestName)
+        {
+            return new Factory(this, DigestName.Replace("-", "").ToUpperInvariant());
+        }
+
+        private sealed class Factory : ISignatureFactory
+        {
+            private readonly TokenKey key;
+            private readonly string digest;
+
+            internal Factory(TokenKey Key, string Digest)
+            {
+                key = Key;
+                digest = Digest;
+            }
+
+            public object AlgorithmDetails
+            {
+                get
+                {
+                    DerObjectIdentifier oid;
+                    switch (digest)
+                    {
+                        case "SHA1": oid = PkcsObjectIdentifiers.Sha1WithRsaEncryption; break;
+                        case "SHA384": oid = PkcsObjectIdentifiers.Sha384WithRsaEncryption; break;
+                        case "SHA512": oid = PkcsObjectIdentifiers.Sha512WithRsaEncryption; break;
+                        default: oid = PkcsObjectIdentifiers.Sha256WithRsaEncryption; break;
+                    }
+                    return new AlgorithmIdentifier(oid, DerNull.Instance);
+                }
+            }
+
+            public IStreamCalculator<IBlockResult> CreateCalculator()
+            {
+                return new Calculator(key, digest);
+            }
+        }
+
+        private sealed class Calculator : IStreamCalculator<IBlockResult>
+        {
+            private readonly TokenKey key;
+            private readonly string digestName;
+            private readonly MemoryStream stream = new MemoryStream();
+
+            internal Calculator(TokenKey Key, string Digest)
+            {
+                key = Key;
+                digestName = Digest;
+            }
+
+            public Stream Stream { get { return stream; } }
+
+            public IBlockResult GetResult()
+            {
+                byte[] hash = DigestUtilities.CalculateDigest(DigestOid(digestName), stream.ToArray());
+                return new Org.BouncyCastle.Crypto.SimpleBlockResult(key.SignDigest(digestName, hash));
+            }
         }
     }
 }

@@ -44,11 +44,15 @@ namespace Servers
             listener.Prefixes.Add(BaseUrl);
             routes["/release.xml"] = ReleaseFeed;
             Ca = new TestCa(BaseUrl, dataFolder);
+            DataFolder = dataFolder;
             AddTimeStampRoutes();
             AddCaRoutes();
             AddCloudSignatureRoutes();
             AddRenewalRoutes();
         }
+
+        /// <summary>Where the services keep their keys between starts (null: nowhere).</summary>
+        public string DataFolder { get; }
 
         /// <summary>The test CA whose certificates name this server's CRL and OCSP addresses.</summary>
         public TestCa Ca { get; }

@@ -756,7 +756,7 @@ namespace EasySign.PKCS7
 
 
                 //Choose the first CRL
-                string CRL_URL = _TCertificate.Extensions.CRLDistributionPoints.get_DistributionPoints(0).Name.get_Names(1).UniformResourceIdentifier;
+                string CRL_URL = _TCertificate.Extensions.CRLDistributionPoints.get_DistributionPoints(0).Name.get_Names(0).UniformResourceIdentifier;
 
                 //Folder + Nume_fisier_CRL
                 string Locatie_CRL = Application.LocalUserAppDataPath + "\\" + CApplication.SHA1Hash(CRL_URL) + ".crl";
@@ -2715,8 +2715,16 @@ namespace EasySign.PKCS7
 
                 if (ASN1DEREncoded[0].Equals((byte)0x04))
                 {
+                    // lungimea DER: un octet (sub 128) sau 0x8N urmat de N octeti de lungime
+                    int Inceput = 2, Lungime = ASN1DEREncoded[1];
+                    if (Lungime > 0x80)
+                    {
+                        Inceput = 2 + (Lungime & 0x7F);
+                        Lungime = 0;
+                        for (int k = 2; k < Inceput; k++) Lungime = (Lungime << 8) | ASN1DEREncoded[k];
+                    }
 
-                    Hashtable Properties = PKCS7_Helper.ParseQueryString(Encoding.Unicode.GetString(SBUtils.__Global.CloneArray(ASN1DEREncoded, 2, ASN1DEREncoded[1])));
+                    Hashtable Properties = PKCS7_Helper.ParseQueryString(Encoding.Unicode.GetString(SBUtils.__Global.CloneArray(ASN1DEREncoded, Inceput, Lungime)));
 
 
                     string numefisier = "";
