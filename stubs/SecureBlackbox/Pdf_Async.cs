@@ -146,25 +146,8 @@ namespace SBPDF
             const int Reserved = 32768; // room for the signature value (CMS with chain and time-stamp)
             PdfReader reader = new PdfReader(Pdf);
             MemoryStream output = new MemoryStream();
-            PdfStamper stamper = PdfStamper.CreateSignature(reader, output, '\0', null, true);
-            PdfSignatureAppearance appearance = stamper.SignatureAppearance;
-            DateTime when = SigningTime == default(DateTime) ? DateTime.Now : SigningTime;
-            appearance.SignDate = when;
-            if (!string.IsNullOrEmpty(Reason))
-                appearance.Reason = Reason;
-            if (!Invisible)
-            {
-                iTextSharp.text.Rectangle page = reader.GetPageSize(Page + 1);
-                float x = WidgetProps.OffsetX, y = WidgetProps.OffsetY;
-                if (WidgetProps.AutoPos)
-                {
-                    x = Math.Max(0, Math.Min(x, page.Width - WidgetProps.Width));
-                    y = Math.Max(0, Math.Min(y, page.Height - WidgetProps.Height));
-                }
-                appearance.Acro6Layers = true; // only the drawn box, no "not verified" mark layers
-                appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(x, y, x + WidgetProps.Width, y + WidgetProps.Height), Page + 1, null);
-                WidgetProps.Draw(appearance.GetLayer(2), when);
-            }
+            DateTime when;
+            PdfSignatureAppearance appearance = BeginAppearance(reader, output, out when);
             PdfSignature dictionary = new PdfSignature(PdfName.AdobePpklite, new PdfName(Handler.SubFilter));
             dictionary.Date = new PdfDate(when);
             if (!string.IsNullOrEmpty(WidgetProps.Header))

@@ -251,16 +251,11 @@ namespace SBPDF
             }
         }
 
-        /// <summary>Writes this new signature into Pdf as an incremental update: the field with its widget,
-        /// then the value Handler makes over the signed byte ranges. Returns the signed document.</summary>
-        internal byte[] WriteInto(byte[] Pdf, SBPDFSecurity.TElPDFPublicKeySecurityHandler Handler)
+        /// <summary>Starts the incremental update of this new signature: its appearance, with the widget drawn unless invisible.</summary>
+        private PdfSignatureAppearance BeginAppearance(PdfReader reader, MemoryStream output, out DateTime when)
         {
-            const int Reserved = 32768; // room for the signature value (CMS with chain and time-stamp)
-            PdfReader reader = new PdfReader(Pdf);
-            MemoryStream output = new MemoryStream();
-            PdfStamper stamper = PdfStamper.CreateSignature(reader, output, '\0', null, true);
-            PdfSignatureAppearance appearance = stamper.SignatureAppearance;
-            DateTime when = SigningTime == default(DateTime) ? DateTime.Now : SigningTime;
+            PdfSignatureAppearance appearance = PdfStamper.CreateSignature(reader, output, '\0', null, true).SignatureAppearance;
+            when = SigningTime == default(DateTime) ? DateTime.Now : SigningTime;
             appearance.SignDate = when;
             if (!string.IsNullOrEmpty(Reason))
                 appearance.Reason = Reason;
@@ -278,6 +273,18 @@ namespace SBPDF
                 appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(x, y, x + WidgetProps.Width, y + WidgetProps.Height), Page + 1, null);
                 WidgetProps.Draw(appearance.GetLayer(2), when);
             }
+            return appearance;
+        }
+
+        /// <summary>Writes this new signature into Pdf as an incremental update: the field with its widget,
+        /// then the value Handler makes over the signed byte ranges. Returns the signed document.</summary>
+        internal byte[] WriteInto(byte[] Pdf, SBPDFSecurity.TElPDFPublicKeySecurityHandler Handler)
+        {
+            const int Reserved = 32768; // room for the signature value (CMS with chain and time-stamp)
+            PdfReader reader = new PdfReader(Pdf);
+            MemoryStream output = new MemoryStream();
+            DateTime when;
+            PdfSignatureAppearance appearance = BeginAppearance(reader, output, out when);
             TElX509Certificate signer = Handler.SigningCertificate();
             PdfSignature dictionary = new PdfSignature(PdfName.AdobePpklite, new PdfName(Handler.SubFilter));
             dictionary.Date = new PdfDate(when);
