@@ -221,6 +221,9 @@ namespace SBPKCS11CertStorage
                     try { previous.Close(); } catch (Pkcs11Exception) { }
                 module.Library = factories.Pkcs11LibraryFactory.LoadPkcs11Library(factories, path, AppType.MultiThreaded);
                 module.Path = path;
+                // Set at once, so Close unloads it even when reading the slots fails: a module left to the
+                // finalizer would be finalized under another storage still using it.
+                Module = module;
                 Loaded.Add(this);
             }
             foreach (ISlot slot in module.Library.GetSlotList(SlotsType.WithOrWithoutTokenPresent))
@@ -228,7 +231,6 @@ namespace SBPKCS11CertStorage
                 ISlotInfo info = slot.GetSlotInfo();
                 module.Slots.Add(new TElPKCS11SlotInfo { Slot = slot, TokenPresent = info.SlotFlags.TokenPresent, SlotDescription = info.SlotDescription.Trim() });
             }
-            Module = module;
         }
 
         /// <summary>Closes the sessions and unloads the module, if one is loaded.</summary>
