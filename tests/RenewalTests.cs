@@ -210,7 +210,7 @@ namespace EasySign.Tests
         [Theory]
         [InlineData(45, Pin, null, "Certificate_Not_In_Last_Validity_Month")]
         [InlineData(20, "9999", null, "General_Error")]
-        [InlineData(20, Pin, "00000000", "User_Notification_OK")]
+        [InlineData(20, Pin, "00000000", "User_Notification_Invalid_Code")]
         public void EachRefusal_GivesItsMessage_AndNothingIsIssued(int daysLeft, string pin, string code, string message)
         {
             var server = new StandInServer(18190, null);

@@ -54,7 +54,7 @@ namespace Servers
             switch (call.Name.LocalName)
             {
                 case "CheckIfRenewalRequestForCertificateIsNew":
-                    return SoapReply(call.Name.LocalName, true);
+                    return SoapReply(call.Name.LocalName, true, "User_Notification_OK");
                 case "RegisterRenewalRequest":
                     string error;
                     RenewalRecord record;
@@ -70,7 +70,7 @@ namespace Servers
                     }
                     if (record == null)
                         Console.WriteLine("Renewal request refused: " + error);
-                    return SoapReply(call.Name.LocalName, record != null);
+                    return SoapReply(call.Name.LocalName, record != null, "User_Notification_OK");
                 default:
                     return new Reply { Status = 400 };
             }
@@ -86,7 +86,7 @@ namespace Servers
             lock (Renewals) record = Renewals.LastOrDefault(r => r.Code == code);
             if (record == null)
                 Console.WriteLine("Renewal code unknown: " + code);
-            return SoapReply(call.Name.LocalName, record != null,
+            return SoapReply(call.Name.LocalName, record != null, record != null ? "User_Notification_OK" : "User_Notification_Invalid_Code",
                 new XElement(Tempuri + "Certificate_BASE64", record == null ? "" : Convert.ToBase64String(record.Issued.GetEncoded())),
                 new XElement(Tempuri + "Key_ID", record == null ? "" : record.KeyId));
         }
@@ -163,12 +163,12 @@ namespace Servers
             return (string)call.Element(Tempuri + name) ?? "";
         }
 
-        /// <summary>The operation's response: its result, the ref values, and the notification (always the service's OK).</summary>
-        private static Reply SoapReply(string operation, bool result, params XElement[] values)
+        /// <summary>The operation's response: its result, the ref values, and the notification.</summary>
+        private static Reply SoapReply(string operation, bool result, string notification, params XElement[] values)
         {
             var response = new XElement(Tempuri + operation + "Response", new XElement(Tempuri + operation + "Result", result ? "true" : "false"));
             response.Add(values);
-            response.Add(new XElement(Tempuri + "notifications", "User_Notification_OK"));
+            response.Add(new XElement(Tempuri + "notifications", notification));
             var envelope = new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "s", Soap), new XElement(Soap + "Body", response));
             return Reply.Text(envelope.ToString(SaveOptions.DisableFormatting), "text/xml; charset=utf-8");
         }

@@ -58,7 +58,8 @@ namespace Servers
         private static X509V3CertificateGenerator Builder(X509Name subject, AsymmetricKeyParameter publicKey, DateTime notBefore, DateTime notAfter)
         {
             var builder = new X509V3CertificateGenerator();
-            builder.SetSerialNumber(new BigInteger(64, random).Add(BigInteger.One));
+            // 8 bytes whose first is 0x40-0x7F: the same length and no sign byte for every certificate
+            builder.SetSerialNumber(new BigInteger(62, random).SetBit(62));
             builder.SetSubjectDN(subject);
             builder.SetNotBefore(notBefore);
             builder.SetNotAfter(notAfter);

@@ -15,6 +15,9 @@ namespace EasySign.Online_Renewal_Certificate_Service {
         
         [global::System.Runtime.Serialization.EnumMemberAttribute()]
         User_Notification_OK = 0,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        User_Notification_Invalid_Code = 1,
     }
     
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
