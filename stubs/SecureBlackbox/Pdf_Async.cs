@@ -147,27 +147,7 @@ namespace SBPDF
             PdfReader reader = new PdfReader(Pdf);
             MemoryStream output = new MemoryStream();
             DateTime when;
-            PdfSignatureAppearance appearance = BeginAppearance(reader, output, out when);
-            PdfSignature dictionary = new PdfSignature(PdfName.AdobePpklite, new PdfName(Handler.SubFilter));
-            dictionary.Date = new PdfDate(when);
-            if (!string.IsNullOrEmpty(WidgetProps.Header))
-                dictionary.Name = WidgetProps.Header;
-            if (!string.IsNullOrEmpty(Reason))
-                dictionary.Reason = Reason;
-            if (!string.IsNullOrEmpty(AuthorName))
-                dictionary.Contact = AuthorName;
-            if (!string.IsNullOrEmpty(Handler.CustomName))
-            {
-                PdfDictionary app = new PdfDictionary();
-                app.Put(PdfName.Name, new PdfName(Handler.CustomName));
-                PdfDictionary build = new PdfDictionary();
-                build.Put(new PdfName("App"), app);
-                dictionary.Put(new PdfName("Prop_Build"), build);
-            }
-            appearance.CryptoDictionary = dictionary;
-            System.util.NullValueDictionary<PdfName, int> exclusions = new System.util.NullValueDictionary<PdfName, int>();
-            exclusions[PdfName.Contents] = Reserved * 2 + 2;
-            appearance.PreClose(exclusions);
+            PdfSignatureAppearance appearance = BeginAppearance(reader, output, Handler, WidgetProps.Header, Reserved, out when);
 
             Org.BouncyCastle.Crypto.IDigest digest = global::SecureBlackbox.Core.Algorithms.Digest(HashAlgorithm);
             Stream range = appearance.RangeStream;

@@ -251,8 +251,9 @@ namespace SBPDF
             }
         }
 
-        /// <summary>Starts the incremental update of this new signature: its appearance, with the widget drawn unless invisible.</summary>
-        private PdfSignatureAppearance BeginAppearance(PdfReader reader, MemoryStream output, out DateTime when)
+        /// <summary>Starts the incremental update of this new signature: its appearance, with the widget drawn unless
+        /// invisible, and its signature dictionary, with Reserved bytes of /Contents left for the value.</summary>
+        private PdfSignatureAppearance BeginAppearance(PdfReader reader, MemoryStream output, SBPDFSecurity.TElPDFPublicKeySecurityHandler Handler, string Name, int Reserved, out DateTime when)
         {
             PdfSignatureAppearance appearance = PdfStamper.CreateSignature(reader, output, '\0', null, true).SignatureAppearance;
             when = SigningTime == default(DateTime) ? DateTime.Now : SigningTime;
@@ -273,22 +274,10 @@ namespace SBPDF
                 appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(x, y, x + WidgetProps.Width, y + WidgetProps.Height), Page + 1, null);
                 WidgetProps.Draw(appearance.GetLayer(2), when);
             }
-            return appearance;
-        }
-
-        /// <summary>Writes this new signature into Pdf as an incremental update: the field with its widget,
-        /// then the value Handler makes over the signed byte ranges. Returns the signed document.</summary>
-        internal byte[] WriteInto(byte[] Pdf, SBPDFSecurity.TElPDFPublicKeySecurityHandler Handler)
-        {
-            const int Reserved = 32768; // room for the signature value (CMS with chain and time-stamp)
-            PdfReader reader = new PdfReader(Pdf);
-            MemoryStream output = new MemoryStream();
-            DateTime when;
-            PdfSignatureAppearance appearance = BeginAppearance(reader, output, out when);
-            TElX509Certificate signer = Handler.SigningCertificate();
             PdfSignature dictionary = new PdfSignature(PdfName.AdobePpklite, new PdfName(Handler.SubFilter));
             dictionary.Date = new PdfDate(when);
-            dictionary.Name = signer.SubjectName.CommonName;
+            if (!string.IsNullOrEmpty(Name))
+                dictionary.Name = Name;
             if (!string.IsNullOrEmpty(Reason))
                 dictionary.Reason = Reason;
             if (!string.IsNullOrEmpty(AuthorName))
@@ -305,6 +294,19 @@ namespace SBPDF
             System.util.NullValueDictionary<PdfName, int> exclusions = new System.util.NullValueDictionary<PdfName, int>();
             exclusions[PdfName.Contents] = Reserved * 2 + 2;
             appearance.PreClose(exclusions);
+            return appearance;
+        }
+
+        /// <summary>Writes this new signature into Pdf as an incremental update: the field with its widget,
+        /// then the value Handler makes over the signed byte ranges. Returns the signed document.</summary>
+        internal byte[] WriteInto(byte[] Pdf, SBPDFSecurity.TElPDFPublicKeySecurityHandler Handler)
+        {
+            const int Reserved = 32768; // room for the signature value (CMS with chain and time-stamp)
+            PdfReader reader = new PdfReader(Pdf);
+            MemoryStream output = new MemoryStream();
+            DateTime when;
+            TElX509Certificate signer = Handler.SigningCertificate();
+            PdfSignatureAppearance appearance = BeginAppearance(reader, output, Handler, signer.SubjectName.CommonName, Reserved, out when);
 
             MemoryStream signed = new MemoryStream();
             Stream range = appearance.RangeStream;
