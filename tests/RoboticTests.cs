@@ -114,7 +114,7 @@ namespace EasySign.Tests
                     Ui.Handler(form, "Main_Notify_Icon_DoubleClick");
                     Ui.Handler(form, "btnInchide_Click");
                 });
-                Assert.True(running, "Stop shown while running");
+                Assert.True(running, "Stop shown while running; message: " + trayMessage);
                 Assert.Empty(Directory.GetFiles(input, "*", SearchOption.AllDirectories));
                 Assert.Equal(1, VerifiedSigners(File.ReadAllBytes(Path.Combine(output, "sub", "note.txt.p7m"))));
                 Assert.Equal(2, VerifiedSigners(File.ReadAllBytes(Path.Combine(output, "signed.p7m"))));
