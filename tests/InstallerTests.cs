@@ -33,6 +33,18 @@ namespace EasySign.Tests
             return folder;
         }
 
+        /// <summary>Takes away the log the installer starts beside the runner, with its appenders in this process's log4net.</summary>
+        static void RemoveLog()
+        {
+            var root = ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root;
+            foreach (var appender in root.Appenders.OfType<log4net.Appender.FileAppender>().Where(a => a.File.EndsWith("Installer.log")).ToList())
+            {
+                root.RemoveAppender(appender);
+                appender.Close();
+            }
+            File.Delete(Path.Combine(Application.StartupPath, "Installer.log"));
+        }
+
         static CheckBox Box(Form installer, string name) => Ui.Field<CheckBox>(installer, name);
 
         static readonly string[] Boxes = { "checkBoxCertificate", "checkBoxDrivere", "checkBoxDocumentatie", "checkBoxEasySign" };
@@ -102,6 +114,7 @@ namespace EasySign.Tests
                         store.Open(OpenFlags.ReadWrite);
                         store.Remove(certificates[i]);
                     }
+                RemoveLog();
                 Directory.Delete(folder, true);
             }
         }
@@ -138,6 +151,7 @@ namespace EasySign.Tests
             finally
             {
                 File.Delete(nextStart);
+                RemoveLog();
                 Directory.Delete(folder, true);
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -80,7 +81,9 @@ namespace EasySign.Tests
                 if (form is FMessage) { messages.Add(Ui.Answer(form, overwrite)); return; }
                 var store = Ui.Field<TElWinCertStorage>(form, "SystemStore");
                 int index = Enumerable.Range(0, store.Count).First(i => store.Certificates[i].CertificateBinary.SequenceEqual(signer.RawData));
-                Ui.Field<ComboBox>(form, "cmbCertificate").SelectedValue = index;
+                // the row past the blank one (whose Value is 0 too) that holds the signer's store index
+                var combo = Ui.Field<ComboBox>(form, "cmbCertificate");
+                combo.SelectedIndex = ((DataTable)combo.DataSource).Rows.Cast<DataRow>().ToList().FindIndex(1, r => (int)r["Value"] == index);
                 Ui.Field<CheckBox>(form, "chkTimestamp").Checked = timestamp;
                 Ui.Handler(form, "btnSemneaza_Click");
                 if (!form.IsDisposed) form.Close();

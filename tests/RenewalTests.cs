@@ -34,15 +34,18 @@ namespace EasySign.Tests
             public readonly X509Certificate2 InMy;
             readonly string folder = Path.Combine(Path.GetTempPath(), "softhsm-" + Guid.NewGuid());
             readonly string[] before;
+            readonly StandInServer server;
+            readonly bool linked = !File.Exists(ModuleLink);
             static readonly string Trusted = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "new-certs", "Trust");
 
             public Token(StandInServer server, DateTime notAfter)
             {
+                this.server = server;
                 Directory.CreateDirectory(Path.Combine(folder, "tokens"));
                 File.WriteAllText(Path.Combine(folder, "softhsm2.conf"), "directories.tokendir = " + Path.Combine(folder, "tokens") + "\nobjectstore.backend = file\nlog.level = ERROR\n");
                 Environment.SetEnvironmentVariable("SOFTHSM2_CONF", Path.Combine(folder, "softhsm2.conf"));
                 Run("softhsm2-util", "--init-token --free --label \"Test Token\" --pin " + Pin + " --so-pin 5678");
-                if (!File.Exists(ModuleLink)) Run("ln", "-sf " + SoftHsm + " " + ModuleLink);
+                if (linked) Run("ln", "-sf " + SoftHsm + " " + ModuleLink);
 
                 var keys = TestCa.NewKeyPair();
                 var certificate = server.Ca.Issue("CN=Renewal Holder, O=Test Organisation, OU=Tests, C=RO", keys.Public, DateTime.UtcNow.AddDays(-300), notAfter);
@@ -100,6 +103,8 @@ namespace EasySign.Tests
             public void Dispose()
             {
                 TestStore.Remove(InMy);
+                TestStore.Distrust(server);
+                if (linked) File.Delete(ModuleLink);
                 // a module the program left initialized ends here, before its token folder goes
                 new Pkcs11InteropFactories().Pkcs11LibraryFactory.LoadPkcs11Library(new Pkcs11InteropFactories(), SoftHsm, AppType.MultiThreaded).Dispose();
                 foreach (string file in Directory.GetFiles(Trusted).Except(before)) File.Delete(file);
@@ -122,24 +127,10 @@ namespace EasySign.Tests
             ConfigurationManager.RefreshSection("system.serviceModel/bindings");
         }
 
-        /// <summary>Stops the stand-in.</summary>
-        static void Stop(StandInServer server)
-        {
-            server.Stop();
-            DropIdleConnections(server);
-        }
-
-        /// <summary>Drops the idle connections this process keeps to the stand-in: each run of -r is a new
-        /// process for a user, and Mono's client hangs on a kept connection the listener has let go.</summary>
-        static void DropIdleConnections(StandInServer server)
-        {
-            System.Net.ServicePointManager.FindServicePoint(new Uri(server.BaseUrl)).CloseConnectionGroup(null);
-        }
 
         /// <summary>Runs -r: chooses the token's certificate and 1 year, then Request (code null) or Load (with the code); returns the messages shown.</summary>
-        static List<string> Renew(StandInServer server, string pin, string code)
+        static List<string> Renew(string pin, string code)
         {
-            DropIdleConnections(server);
             var messages = new List<string>();
             Ui.Run(() => Ui.Main("-r"), form =>
             {
@@ -184,12 +175,12 @@ namespace EasySign.Tests
                 PointRenewalServicesAt(server);
                 using (new Token(server, DateTime.UtcNow.AddDays(20)))
                 {
-                    Assert.Equal(Ui.Text("Renewal_Finished"), Renew(server, Pin, null).Last());
+                    Assert.Equal(Ui.Text("Renewal_Finished"), Renew(Pin, null).Last());
                     StandInServer.RenewalRecord record = server.Renewals.Single();
                     var request = new Org.BouncyCastle.Pkcs.Pkcs10CertificationRequest(record.Request);
                     Assert.Equal("CN=Renewal Holder,O=Test Organisation,OU=Tests,C=RO", record.Issued.SubjectDN.ToString());
 
-                    Assert.Equal(Ui.Text("Import_Finished"), Renew(server, Pin, server.LastRenewalCode).Last());
+                    Assert.Equal(Ui.Text("Import_Finished"), Renew(Pin, server.LastRenewalCode).Last());
                     Token.WithSession(session =>
                     {
                         var f = session.Factories.ObjectAttributeFactory;
@@ -204,25 +195,60 @@ namespace EasySign.Tests
                     });
                 }
             }
-            finally { Stop(server); }
+            finally { server.Stop(); }
+        }
+
+        /// <summary>FCertificate_Renewal calls the services from its window thread, which waits in the call:
+        /// each call answers (Mono's HTTP client must not wait for that thread).</summary>
+        [Fact]
+        public void ServiceCalls_FromTheWindowThread_EachAnswer()
+        {
+            var server = new StandInServer(18190, null);
+            server.Start();
+            int answered = 0;
+            try
+            {
+                PointRenewalServicesAt(server);
+                Ui.Run(() =>
+                {
+                    using (new Form())   // the window thread's synchronization context
+                        for (int i = 0; i < 20; i++)
+                        {
+                            var client = new EasySign.Online_Renewal_Request_Service.Online_Renewal_Request_ServiceClient();
+                            client.InnerChannel.OperationTimeout = TimeSpan.FromSeconds(5);
+                            var notifications = EasySign.Online_Renewal_Request_Service.User_Notifications.User_Notification_Request_Refused;
+                            if (client.CheckIfRenewalRequestForCertificateIsNew(ref notifications) && notifications == EasySign.Online_Renewal_Request_Service.User_Notifications.User_Notification_OK) answered++;
+                        }
+                }, form => { });
+            }
+            finally { server.Stop(); }
+            Assert.Equal(20, answered);
         }
 
         [Theory]
         [InlineData(45, Pin, null, "Certificate_Not_In_Last_Validity_Month")]
         [InlineData(20, "9999", null, "General_Error")]
         [InlineData(20, Pin, "00000000", "User_Notification_Invalid_Code")]
-        public void EachRefusal_GivesItsMessage_AndNothingIsIssued(int daysLeft, string pin, string code, string message)
+        [InlineData(20, Pin, null, "User_Notification_Request_Refused", true)]
+        public void EachRefusal_GivesItsMessage_AndNothingIsIssued(int daysLeft, string pin, string code, string message, bool otherCa = false)
         {
             var server = new StandInServer(18190, null);
             server.Start();
+            // otherCa: the token's certificate is of another (trusted) CA, whose renewal service this is not
+            var issuer = otherCa ? new StandInServer(18191, null) : server;
+            if (otherCa) issuer.Start();
             try
             {
                 PointRenewalServicesAt(server);
-                using (new Token(server, DateTime.UtcNow.AddDays(daysLeft)))
-                    Assert.Equal(Ui.Text(message), Renew(server, pin, code).Last());
+                using (new Token(issuer, DateTime.UtcNow.AddDays(daysLeft)))
+                    Assert.Equal(Ui.Text(message), Renew(pin, code).Last());
                 Assert.Empty(server.Renewals);
             }
-            finally { Stop(server); }
+            finally
+            {
+                server.Stop();
+                if (otherCa) issuer.Stop();
+            }
         }
     }
 }

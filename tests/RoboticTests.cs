@@ -169,11 +169,13 @@ namespace EasySign.Tests
                     Directory.Delete(input, true);
                     Ui.Handler(form, "Main_Timer_Elapsed");
                     var timer = new System.Windows.Forms.Timer { Interval = 200 };
+                    int ticks = 0;
                     timer.Tick += (s, e) =>
                     {
-                        if (Ui.Field<Thread>(form, "Worker").IsAlive || message == null) return;
-                        timer.Stop();
+                        // the batch ends by posting Application_Stop_Click: wait (up to 20 s) for the stopped state it shows
                         startShown = Ui.Field<Button>(form, "Application_Start").Visible;
+                        if ((message == null || !startShown) && ++ticks < 100) return;
+                        timer.Stop();
                         Ui.Handler(form, "btnInchide_Click");
                     };
                     timer.Start();

@@ -111,11 +111,20 @@ namespace EasySign.Tests
     [Collection("UI")]
     public class StartMenuTests
     {
-        /// <summary>The command lines of the EasySign.exe processes running now (Mono shows them as "mono EasySign.exe ...").</summary>
-        static string[] EasySignProcesses()
+        /// <summary>The EasySign.exe processes this test process started, by id with their command lines (Mono shows them as "mono EasySign.exe ...").</summary>
+        static System.Collections.Generic.Dictionary<int, string> EasySignProcesses()
         {
-            return Directory.GetDirectories("/proc").Select(d => { try { return File.ReadAllText(d + "/cmdline").Replace('\0', ' ').Trim(); } catch { return ""; } })
-                .Where(c => c.Contains("EasySign.exe")).ToArray();
+            var started = new System.Collections.Generic.Dictionary<int, string>();
+            foreach (string folder in Directory.GetDirectories("/proc"))
+                try
+                {
+                    // stat: "pid (name) state ppid ..."
+                    string[] stat = File.ReadAllText(folder + "/stat").Split(')').Last().Trim().Split(' ');
+                    string command = File.ReadAllText(folder + "/cmdline").Replace('\0', ' ').Trim();
+                    if (int.Parse(stat[1]) == Process.GetCurrentProcess().Id && command.Contains("EasySign.exe")) started[int.Parse(Path.GetFileName(folder))] = command;
+                }
+                catch { }
+            return started;
         }
 
         static ApplicationData Robotic()
@@ -130,7 +139,11 @@ namespace EasySign.Tests
         {
             string refusal = null, hint = null;
             int pages = 0;
-            string[] started = null;
+            System.Collections.Generic.Dictionary<int, string> started = null;
+            // the update check asks the stand-in, which has no feed
+            var server = new StandInServer(18080, null);
+            server.Start();
+            Properties.Settings.Default["Update_Feed_URL"] = server.BaseUrl + "release.xml";
             Ui.Run(() => Ui.Main(), form =>
             {
                 if (form is FMessage) { refusal = Ui.Answer(form); return; }
@@ -138,16 +151,17 @@ namespace EasySign.Tests
                 Ui.Handler(form, "pcbS_MouseEnter");
                 hint = Ui.Field<StatusBar>(form, "stbMain").Panels[0].Text.Trim();
                 Ui.Handler(form, "pcbV_Click");
-                for (int i = 0; i < 50 && !EasySignProcesses().Any(c => c.EndsWith("EasySign.exe -v")); i++) Thread.Sleep(100);
+                for (int i = 0; i < 50 && !EasySignProcesses().Values.Any(c => c.EndsWith("EasySign.exe -v")); i++) Thread.Sleep(100);
                 started = EasySignProcesses();
                 Ui.Handler(form, "pcb_BulkSign_Click");
                 form.Close();
             });
-            foreach (var p in Process.GetProcessesByName("mono").Concat(Process.GetProcessesByName("EasySign")))
-                try { if (File.ReadAllText("/proc/" + p.Id + "/cmdline").Contains("EasySign.exe")) p.Kill(); } catch { }
+            server.Stop();
+            foreach (int id in EasySignProcesses().Keys)
+                try { Process.GetProcessById(id).Kill(); } catch { }
             Assert.Equal(2, pages);
             Assert.Equal(Ui.Text("stbMain_Sign"), hint);
-            Assert.Contains(started, c => c.EndsWith("EasySign.exe -v"));
+            Assert.Contains(started.Values, c => c.EndsWith("EasySign.exe -v"));
             Assert.Equal(Ui.Text("Robotic_License"), refusal);
 
             Ui.Run(() => { using (var menu = new FStart(Robotic())) pages = Ui.Field<TabControl>(menu, "Tab_Control_Actiuni").TabPages.Count; }, form => { });
@@ -180,9 +194,12 @@ namespace EasySign.Tests
         [Fact]
         public void LicenceAgreement_ShowsTheAgreementImage()
         {
-            System.Drawing.Image shown = null;
-            Ui.Run(() => Ui.Main("-l"), form => { shown = Ui.Field<PictureBox>(form, "pcbLicenta").Image; form.Close(); });
-            Assert.NotNull(shown);
+            System.Drawing.Bitmap shown = null;
+            Ui.Run(() => Ui.Main("-l"), form => { shown = new System.Drawing.Bitmap(Ui.Field<PictureBox>(form, "pcbLicenta").Image); form.Close(); });
+            // a picture of the agreement the program ships: its page's shape, with its text in the upper part
+            var page = new iTextSharp.text.pdf.PdfReader(Path.Combine(Application.StartupPath, "Application Files", "Acord_EN.pdf")).GetPageSize(1);
+            Assert.Equal(page.Height / page.Width, (float)shown.Height / shown.Width, 2);
+            Assert.Contains(Enumerable.Range(0, shown.Width * shown.Height / 4), i => shown.GetPixel(i % shown.Width, i / shown.Width).GetBrightness() < 0.5);
         }
 
         [Theory]
@@ -195,8 +212,12 @@ namespace EasySign.Tests
         public void CommandLine_WrongUseGivesItsMessage(string key, string[] arguments)
         {
             string message = null;
-            File.WriteAllText("plain.txt", "plain");
-            Ui.Run(() => Ui.Main(arguments), form => message = Ui.Answer(form));
+            string folder = Path.Combine(Path.GetTempPath(), "arguments-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "plain.txt"), "plain");
+            arguments = arguments.Select(a => a == "plain.txt" || a == "out.txt" ? Path.Combine(folder, a) : a).ToArray();
+            try { Ui.Run(() => Ui.Main(arguments), form => message = Ui.Answer(form)); }
+            finally { Directory.Delete(folder, true); }
             Assert.Equal(key == null ? "q ; - )" : Ui.Text(key), message);
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Pkcs;
@@ -34,11 +35,35 @@ namespace EasySign.Tests
             }
         }
 
+        /// <summary>The test CA taken out of the user's ROOT store again.</summary>
+        public static void Distrust(StandInServer server)
+        {
+            using (var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadWrite);
+                store.Remove(new X509Certificate2(server.Ca.Certificate.GetEncoded()));
+            }
+        }
+
+        static readonly string KeyPairs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
+
         /// <summary>
         /// A signer issued by the test CA, with its private key, in the user's "My" store; returned
-        /// as the store shows it. Remove it with Remove when done.
+        /// as the store shows it, with its key. Remove it with Remove when done.
         /// </summary>
         public static X509Certificate2 AddSigner(StandInServer server, string commonName, DateTime? notAfter = null)
+        {
+            // certmgr now and then imports a key that the store does not give back: a new key pair is drawn then
+            for (int attempt = 1; ; attempt++)
+            {
+                X509Certificate2 signer = AddSignerOnce(server, commonName, notAfter);
+                if (signer.HasPrivateKey) return signer;
+                Remove(signer);
+                if (attempt == 5) throw new Exception("the store gives no signer back with its key");
+            }
+        }
+
+        static X509Certificate2 AddSignerOnce(StandInServer server, string commonName, DateTime? notAfter)
         {
             var keys = TestCa.NewKeyPair();
             var certificate = server.Ca.Issue("CN=" + commonName + ", O=Test Organisation, OU=Tests, C=RO", keys.Public, DateTime.UtcNow.AddDays(-1), notAfter ?? DateTime.UtcNow.AddYears(1));
@@ -67,6 +92,7 @@ namespace EasySign.Tests
             }
         }
 
+        /// <summary>Takes the certificate out of "My", and its key file out of Mono's key pairs.</summary>
         public static void Remove(X509Certificate2 certificate)
         {
             using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
@@ -74,6 +100,10 @@ namespace EasySign.Tests
                 store.Open(OpenFlags.ReadWrite);
                 store.Remove(certificate);
             }
+            string modulus = Convert.ToBase64String(((System.Security.Cryptography.RSA)certificate.PublicKey.Key).ExportParameters(false).Modulus);
+            if (Directory.Exists(KeyPairs))
+                foreach (string file in Directory.GetFiles(KeyPairs).Where(f => File.ReadAllText(f).Contains(modulus)))
+                    File.Delete(file);
         }
     }
 }

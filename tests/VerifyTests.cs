@@ -113,7 +113,9 @@ namespace EasySign.Tests
             var server = new StandInServer(18110, null);
             server.Start();
             TestStore.TrustCa(server);
-            string input = Path.Combine(folder, "signed.p7m"), output = Path.Combine(folder, "saved");
+            // the output's name is also part of its folder's name
+            string input = Path.Combine(folder, "signed.p7m"), output = Path.Combine(folder, "reports", "report");
+            Directory.CreateDirectory(Path.GetDirectoryName(output));
             File.WriteAllBytes(input, Sign(server, out _, timestamp: true));
             string row = null, result = null, saved = null, tsa = null;
             string[] view = null;
@@ -144,7 +146,7 @@ namespace EasySign.Tests
                     else if (form is FMessage) saved = Ui.Answer(form);
                 });
             }
-            finally { server.Stop(); }
+            finally { server.Stop(); TestStore.Distrust(server); }
             // name, time-stamped, signing time, valid now, trusted, not revoked (CRL)
             Assert.StartsWith("Verify Signer", row);
             Assert.Matches(@"^Verify Signer +" + Yes + @" \d{4}/\d\d/\d\d \d\d:\d\d:\d\d " + Yes + " " + Yes + " " + No + "$", row);
@@ -207,6 +209,7 @@ namespace EasySign.Tests
             finally
             {
                 server.Stop();
+                TestStore.Distrust(server);
                 if (requestor != null) TestStore.Remove(requestor);
             }
             Assert.Matches(" " + Yes + " " + Yes + " " + Yes + "$", row);
@@ -258,7 +261,7 @@ namespace EasySign.Tests
                     }
                 });
             }
-            finally { server.Stop(); }
+            finally { server.Stop(); TestStore.Distrust(server); }
             Assert.Equal(Ui.Text(expected), result);
             if (kind == "tampered") Assert.Equal(Ui.Text("Signature_Corrupt"), row);
             if (detached) Assert.Equal(Ui.Text("Sign_Detached_Signature"), messages.First());

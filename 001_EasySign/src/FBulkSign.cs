@@ -1096,6 +1096,8 @@ namespace EasySign
                 return false;
             }
 
+            SigningCertificate = SystemStore.get_Certificates(Convert.ToInt32(cmbCertificate.SelectedValue.ToString()));
+
             if(!Directory.Exists(this.Imput_Directory))
             {
                 var fMessage =

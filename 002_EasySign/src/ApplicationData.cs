@@ -422,10 +422,11 @@ public struct ApplicationData
 		}
 		else
 		{
-            // Only the folder is checked and walked, since the output file need not exist yet.
-            if (Directory.Exists(Path.Replace(System.IO.Path.GetFileName(Path), "")))
+            // Only the folder is checked and walked, since the output file need not exist yet. The
+            // folder is the path without its file name, its last separator kept.
+            if (Directory.Exists(Path.Substring(0, Path.Length - System.IO.Path.GetFileName(Path).Length)))
 			{
-				System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(Path.Replace(System.IO.Path.GetFileName(Path), ""));
+				System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(Path.Substring(0, Path.Length - System.IO.Path.GetFileName(Path).Length));
 				System.IO.DirectoryInfo temp_di = new System.IO.DirectoryInfo(System.IO.Path.GetPathRoot(di.FullName));
 				string[] cArr = di.FullName.Split('\\', System.IO.Path.DirectorySeparatorChar);
 				for (int J = 1; J <= cArr.Length - 1 - 1; J++)

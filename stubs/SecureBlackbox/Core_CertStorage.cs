@@ -88,7 +88,8 @@ namespace SBCustomCertStorage
 
         public int Count { get { return Items.Count; } }
 
-        public TElX509Certificate get_Certificates(int Index) { return Items[Index]; }
+        /// <summary>The certificate at Index; null past the end.</summary>
+        public TElX509Certificate get_Certificates(int Index) { return Index >= 0 && Index < Items.Count ? Items[Index] : null; }
 
         /// <summary>Certificates[i], the same as get_Certificates(i).</summary>
         public SBUtils.TElIndexedProperty<TElX509Certificate> Certificates

@@ -70,7 +70,7 @@ namespace Servers
                     }
                     if (record == null)
                         Console.WriteLine("Renewal request refused: " + error);
-                    return SoapReply(call.Name.LocalName, record != null, "User_Notification_OK");
+                    return SoapReply(call.Name.LocalName, record != null, record != null ? "User_Notification_OK" : "User_Notification_Request_Refused");
                 default:
                     return new Reply { Status = 400 };
             }

@@ -37,7 +37,13 @@ namespace EasySign.Online_Renewal_Certificate_Service {
         }
         
         public bool DownloadCertificateUsingUcode(string UCode, ref string Certificate_BASE64, ref string Key_ID, ref EasySign.Online_Renewal_Certificate_Service.User_Notifications notifications) {
-            return base.Channel.DownloadCertificateUsingUcode(UCode, ref Certificate_BASE64, ref Key_ID, ref notifications);
+            string certificate = Certificate_BASE64, keyId = Key_ID;
+            var answer = notifications;
+            bool result = EasySign.ServiceCall.WithoutSynchronizationContext(() => Channel.DownloadCertificateUsingUcode(UCode, ref certificate, ref keyId, ref answer));
+            Certificate_BASE64 = certificate;
+            Key_ID = keyId;
+            notifications = answer;
+            return result;
         }
     }
 }

@@ -15,6 +15,9 @@ namespace EasySign.Online_Renewal_Request_Service {
         
         [global::System.Runtime.Serialization.EnumMemberAttribute()]
         User_Notification_OK = 0,
+        
+        [global::System.Runtime.Serialization.EnumMemberAttribute()]
+        User_Notification_Request_Refused = 1,
     }
     
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
@@ -38,11 +41,40 @@ namespace EasySign.Online_Renewal_Request_Service {
         }
         
         public bool CheckIfRenewalRequestForCertificateIsNew(ref EasySign.Online_Renewal_Request_Service.User_Notifications notifications) {
-            return base.Channel.CheckIfRenewalRequestForCertificateIsNew(ref notifications);
+            var answer = notifications;
+            bool result = EasySign.ServiceCall.WithoutSynchronizationContext(() => Channel.CheckIfRenewalRequestForCertificateIsNew(ref answer));
+            notifications = answer;
+            return result;
         }
         
         public bool RegisterRenewalRequest(string Certificate_Request_BASE64, string Key_ID, byte[] Signed_User_Agreement, string Validity, ref EasySign.Online_Renewal_Request_Service.User_Notifications notifications) {
-            return base.Channel.RegisterRenewalRequest(Certificate_Request_BASE64, Key_ID, Signed_User_Agreement, Validity, ref notifications);
+            var answer = notifications;
+            bool result = EasySign.ServiceCall.WithoutSynchronizationContext(() => Channel.RegisterRenewalRequest(Certificate_Request_BASE64, Key_ID, Signed_User_Agreement, Validity, ref answer));
+            notifications = answer;
+            return result;
+        }
+    }
+}
+
+namespace EasySign {
+    
+    /// <summary>
+    /// Runs a call of the renewal services without the calling thread's synchronization context. Mono's
+    /// HTTP client resumes its own work on that context; FCertificate_Renewal calls from its window
+    /// thread, which waits in the call and so never runs what is posted to it: the call would hang
+    /// until its timeout.
+    /// </summary>
+    internal static class ServiceCall {
+        
+        internal static T WithoutSynchronizationContext<T>(global::System.Func<T> call) {
+            var context = global::System.Threading.SynchronizationContext.Current;
+            global::System.Threading.SynchronizationContext.SetSynchronizationContext(null);
+            try {
+                return call();
+            }
+            finally {
+                global::System.Threading.SynchronizationContext.SetSynchronizationContext(context);
+            }
         }
     }
 }
