@@ -180,32 +180,10 @@ namespace SBHTTPOCSPClient
             return 0;
         }
 
+        /// <summary>Posts the request through HTTPClient (its proxy settings), or directly when none is set.</summary>
         private byte[] Post(byte[] body)
         {
-            HttpWebRequest web = (HttpWebRequest)WebRequest.Create(URL);
-            web.Method = "POST";
-            web.ContentType = "application/ocsp-request";
-            web.Accept = "application/ocsp-response";
-            SBHTTPSClient.TElHTTPSClient http = HTTPClient;
-            if (http != null && http.UseHTTPProxy && !string.IsNullOrEmpty(http.HTTPProxyHost))
-            {
-                WebProxy proxy = new WebProxy(http.HTTPProxyHost, http.HTTPProxyPort);
-                if (!string.IsNullOrEmpty(http.HTTPProxyUsername))
-                    proxy.Credentials = new NetworkCredential(http.HTTPProxyUsername, http.HTTPProxyPassword);
-                web.Proxy = proxy;
-            }
-            else
-                web.Proxy = null;
-            web.ContentLength = body.Length;
-            using (Stream s = web.GetRequestStream())
-                s.Write(body, 0, body.Length);
-            using (HttpWebResponse answer = (HttpWebResponse)web.GetResponse())
-            using (Stream s = answer.GetResponseStream())
-            using (MemoryStream ms = new MemoryStream())
-            {
-                s.CopyTo(ms);
-                return ms.ToArray();
-            }
+            return (HTTPClient ?? new SBHTTPSClient.TElHTTPSClient()).HttpPost(URL, "application/ocsp-request", body, "application/ocsp-response");
         }
     }
 }

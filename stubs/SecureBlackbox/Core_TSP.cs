@@ -18,12 +18,14 @@ namespace SBHTTPSClient
         /// <summary>POSTs Body to Url and returns the reply's body; throws when the server cannot be
         /// reached or answers with an error status. An HTTPS server's certificate is handed to
         /// OnCertificateValidate (cvOk when the system accepts it, else cvInvalid) and accepted when the
-        /// handler leaves it cvOk.</summary>
-        internal byte[] HttpPost(string Url, string ContentType, byte[] Body)
+        /// handler leaves it cvOk. Accept, when given, names the reply's type.</summary>
+        internal byte[] HttpPost(string Url, string ContentType, byte[] Body, string Accept = null)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Url);
             request.Method = "POST";
             request.ContentType = ContentType;
+            if (Accept != null)
+                request.Accept = Accept;
             request.ContentLength = Body.Length;
             request.Timeout = 60000;
             if (UseHTTPProxy || UseWebTunneling)
