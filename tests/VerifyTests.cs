@@ -148,7 +148,7 @@ namespace EasySign.Tests
             }
             finally { server.Stop(); TestStore.Distrust(server); }
             // name, time-stamped, signing time, valid now, trusted, not revoked (CRL)
-            Assert.StartsWith("Verify Signer", row);
+            Assert.StartsWith("Verify Signer", row ?? "(no row; message: " + saved + ")");
             Assert.Matches(@"^Verify Signer +" + Yes + @" \d{4}/\d\d/\d\d \d\d:\d\d:\d\d " + Yes + " " + Yes + " " + No + "$", row);
             Assert.Equal(Ui.Text("Signature_Valid"), result);
             // the time-stamp row holds its date, the TSA row the TSA certificate's name
