@@ -155,9 +155,9 @@ namespace EasySign
 
 		protected override void Dispose(bool Disposing)
 		{
-            if (Disposing && Components != null)
+            if (Disposing && components != null)
 			{
-                Components.Dispose();
+                components.Dispose();
 			}
             base.Dispose(Disposing);
 		}
@@ -643,7 +643,8 @@ namespace EasySign
 					txtOutputFile.Text = this.Output_Directory = EasySign.Properties.Settings.Default.Directory_Seal_Output_Folder;
 					Imput_Folder.SelectedPath = this.Imput_Directory;
 					Output_Folder.SelectedPath = this.Output_Directory;
-					Interval_Track_Bar.Value = EasySign.Properties.Settings.Default.Directory_Seal_Time_Period;
+					// A value above the designer range is set again once the full licence widens it.
+					Interval_Track_Bar.Value = Math.Min(EasySign.Properties.Settings.Default.Directory_Seal_Time_Period, Interval_Track_Bar.Maximum);
 					chkCosemnare.Checked = EasySign.Properties.Settings.Default.Directory_Seal_Cosign;
 					chkLogTXT.Checked = EasySign.Properties.Settings.Default.Directory_Seal_Log_Txt;
 					chkLogWindowsEvents.Checked = EasySign.Properties.Settings.Default.Directory_Seal_Log_Windows_Events;
@@ -733,6 +734,8 @@ namespace EasySign
                             // also halves the step to 0.5 s, the longest interval stays one hour.
                             // If Load ran twice, the range would keep growing.
                             Interval_Track_Bar.Maximum *= 60;
+                            if (!ApelatPtIE)
+                                Interval_Track_Bar.Value = EasySign.Properties.Settings.Default.Directory_Seal_Time_Period;
                             this.lblInterval_Valoare.Text = TimeIntervalToString();
                         }
                     }
@@ -1059,10 +1062,9 @@ namespace EasySign
 			}
 			catch (Exception ex)
 			{
-				// This is called from the worker thread, so it touches the form's controls off the
-				// UI thread.
-				this.Application_Stop_Click(null, null);
+				// This runs on the worker thread, so the stop is posted to the form's thread.
                 this.log.Error("", ex);
+				this.BeginInvoke(new EventHandler(this.Application_Stop_Click), null, EventArgs.Empty);
 			}
 		}
 
@@ -1184,6 +1186,7 @@ namespace EasySign
 
 				ConstruiesteIesirea(Fisiere);
 
+				this.Directory_Seal_Started = false;
 				this.Close();
 			}
 			else
@@ -1263,9 +1266,9 @@ namespace EasySign
 			int i;
 			DateTime d1, d2;
 
-			// This is a single bubble pass, not a full sort. It only moves the file with the
-			// latest access time to the end, so the first NUMAR_OPERATII entries are not
-			// guaranteed to be the oldest.
+			// A bubble sort by last access time, so the first NUMAR_OPERATII entries are the
+			// oldest.
+			for (int Trecere = 1; Trecere < fisiere.Count; Trecere++)
 			for (i = 0; i < fisiere.Count - 1; i++)
 			{
 				d1 = File.GetLastAccessTime((string)fisiere[i]);
@@ -1294,7 +1297,7 @@ namespace EasySign
                 try
                 {
                     // Daca fisierul e pdf si este sa semnam
-                    if ((calea_fisierului_semnat.Substring(calea_fisierului_semnat.Length - 3, 3) == "pdf") && (SemnarePDF == true))
+                    if ((calea_fisierului_semnat.Substring(calea_fisierului_semnat.Length - 3, 3).ToLower() == "pdf") && (SemnarePDF == true))
                     {
                         if (EasySign.PKCS7.PKCS7_Helper.SignPDFFile((string)(lista[i]), calea_fisierului_semnat, SigningCertificate, Optiune_Rimestamp_PDF, Proxy_IP, Proxy_Port, Proxy_Username, Proxy_Password, EasySign.Properties.Settings.Default.Timestamp_Server, EasySign.Properties.Settings.Default.Signature_Hash_Algorithm, (EasySign.Properties.Settings.Default.PDFSig_Logo_Is_Used && File.Exists(EasySign.Properties.Settings.Default.PDFSig_Logo_Path)) ? EasySign.Properties.Settings.Default.PDFSig_Logo_Path : null, EasySign.Properties.Settings.Default.PDFSig_Position_First_Page, EasySign.Properties.Settings.Default.PDFSig_Position_Last_Page, EasySign.Properties.Settings.Default.PDFSig_Position_Left, EasySign.Properties.Settings.Default.PDFSig_Position_Up, EasySign.Properties.Settings.Default.PDFSig_Widget_Height, EasySign.Properties.Settings.Default.PDFSig_Widget_Width))
                         {
@@ -1302,7 +1305,7 @@ namespace EasySign
                         }
                     }
                     // Daca se cere cosemnare
-                    else if ((calea_fisierului_semnat.Substring(calea_fisierului_semnat.Length - 3, 3) == "p7m") && (this.Optiune_Cosemnare == true))
+                    else if ((calea_fisierului_semnat.Substring(calea_fisierului_semnat.Length - 3, 3).ToLower() == "p7m") && (this.Optiune_Cosemnare == true))
                     {
                         if (EasySign.PKCS7.PKCS7_Helper.SalveazaFisierIesireSemnare(EasySign.PKCS7.PKCS7_Helper.CoSignFile((string)(lista[i]), "", SigningCertificate, Optiune_Timestamp_PKCS7, Proxy_IP, Proxy_Port, Proxy_Username, Proxy_Password, EasySign.Properties.Settings.Default.Timestamp_Server, _ApplicationData.MaximumFilesSize, EasySign.Properties.Settings.Default.Mod_Compatibil, EasySign.Properties.Settings.Default.Signature_Hash_Algorithm), calea_fisierului_semnat, (string)(lista[i]), true, EasySign.Properties.Settings.Default.Foloseste_Extensia_p7s_Pentru_fisiere_semnate))
                         {
@@ -1421,28 +1424,10 @@ namespace EasySign
 		private Boolean VerificaCaIesireaNuEInIntrare(string intrare, string iesire)
 		{
 			// Toate caile vor fi de modul c:\\abc\\def\\ghk
-			// de asemnea in directoare prin care se va trece
-			// se vor tine numai ultimul nume nu toata calea
-			// catre acesta
             String Separator = "\\";
 
-			// Both paths are cut back to their parent folder before comparing. So C:\x\in and
-			// C:\x\out share the parent C:\x and pass as identical. The containment test below is
-			// a plain substring check on those parents.
-			intrare = intrare.Substring(0, intrare.LastIndexOf(Separator));
-			iesire = iesire.Substring(0, iesire.LastIndexOf(Separator));
-
-			// Daca sunt identice
-			if (intrare.Equals(iesire))
-			{
-				return true;
-			}
-			// Daca Intrare_Temporar nu se gaseste in Iesire_Temporar
-			if (iesire.IndexOf(intrare) == -1)
-			{
-				return true;
-			}
-			return false;
+			// The output is refused only when it is the input folder or lies inside it.
+			return !(iesire + Separator).StartsWith(intrare + Separator, StringComparison.Ordinal);
 		}
 
 		private string ConstruiesteCaleFisierIesire(string intrare, string cale_intrare, string cale_iesire)
@@ -1526,9 +1511,11 @@ namespace EasySign
 			{
 				// Writing needs the event source "EasySign Directory Seal" to exist or be
 				// creatable. A failure is only logged to log4net.
-				EventLog El = new EventLog("Application");
-				El.Source = "EasySign Directory Seal";
-				El.WriteEntry(mesaj, tip);
+				using (EventLog El = new EventLog("Application"))
+				{
+					El.Source = "EasySign Directory Seal";
+					El.WriteEntry(mesaj, tip);
+				}
 			}
 			catch (Exception ex)
 			{
@@ -1722,7 +1709,7 @@ namespace EasySign
                     }
                     if (this.Optiune_LogInWindowsEvents)
                     {
-                        WriteToSystemLog(rm.GetString("Error_Start_Application"), EventLogEntryType.Information);
+                        WriteToSystemLog(rm.GetString("Error_Start_Application"), EventLogEntryType.Error);
                     }
                 }
                 this.log.Error("", ex);

@@ -38,9 +38,9 @@ namespace EasySign
 
 		protected override void Dispose( bool Disposing )
 		{
-			if( Disposing && Components != null )
+			if( Disposing && components != null )
 			{
-				Components.Dispose();
+				components.Dispose();
 			}
 			base.Dispose( Disposing );
 		}

@@ -132,9 +132,9 @@ namespace EasySign
         {
             if (Disposing)
             {
-                if (Components != null)
+                if (components != null)
                 {
-                    Components.Dispose();
+                    components.Dispose();
                 }
             }
             base.Dispose(Disposing);
@@ -621,8 +621,12 @@ namespace EasySign
 
             try
             {
-                txtImputFile.Text = Imput_Directory = Settings.Default.Directory_Seal_Input_Folder;
-                txtOutputFile.Text = Output_Directory = Settings.Default.Directory_Seal_Output_Folder;
+                // Folders handed to the constructor are kept; otherwise the saved ones are used.
+                if (Imput_Directory.Equals(""))
+                {
+                    txtImputFile.Text = Imput_Directory = Settings.Default.Directory_Seal_Input_Folder;
+                    txtOutputFile.Text = Output_Directory = Settings.Default.Directory_Seal_Output_Folder;
+                }
 
                 Imput_Folder.SelectedPath = Imput_Directory;
                 Output_Folder.SelectedPath = Output_Directory;
@@ -958,20 +962,8 @@ namespace EasySign
             intrare = intrare.Replace('/', '\\');
             iesire = iesire.Replace('/', '\\');
 
-            intrare = intrare.Substring(0, intrare.LastIndexOf(separator));
-            iesire = iesire.Substring(0, iesire.LastIndexOf(separator));
-
-            if (intrare.Equals(iesire))
-            {
-                return true;
-            }
-
-            if (iesire.IndexOf(intrare) == -1)
-            {
-                return true;
-            }
-
-            return false;
+            // refused only when the output folder is the input folder or lies inside it
+            return !(iesire + separator).StartsWith(intrare + separator, StringComparison.Ordinal);
         }
 
         private string ConstruiesteCaleFisierIesire(string intrare, string cale_intrare, string cale_iesire)
@@ -1350,6 +1342,7 @@ namespace EasySign
                 }
 
                 bool ok = false;
+                bool wrapped = false;
                 do
                 {
                     ok = true;
@@ -1378,6 +1371,10 @@ namespace EasySign
                                     ok = false;
                                     break;
                                 }
+                                // a second wrap on the bottom row ends the search at x = 0
+                                if (wrapped)
+                                    break;
+                                wrapped = true;
                             }
                         }
                     }
@@ -1407,7 +1404,7 @@ namespace EasySign
                             f.Dispose();
                             f = null;
                             signature.WidgetProps.BackgroundStyle = TSBPDFWidgetBackgroundStyle.pbsCustom;
-                            signature.WidgetProps.Background.ImageType = TSBPDFImageType.pitJPEG2000;
+                            signature.WidgetProps.Background.ImageType = TSBPDFImageType.itJPEG;
                             signature.WidgetProps.Background.Data = content;
                             int height = 450;
                             int width = 900;
@@ -1417,6 +1414,13 @@ namespace EasySign
                                 {
                                     height = img.Height;
                                     width = img.Width;
+                                    // a logo in another format is stored as JPEG
+                                    if (!img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
+                                    {
+                                        MemoryStream jpeg = new MemoryStream();
+                                        img.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                        signature.WidgetProps.Background.Data = jpeg.ToArray();
+                                    }
                                 }
                             }
                             catch (Exception ex)
@@ -1603,18 +1607,23 @@ namespace EasySign
                 String input_OTP, input_PIN;
                 CSC_API_Client csc_api_client = new CSC_API_Client();
 
-                FMessage_Password_OTP fPOTP =
-                        new FMessage_Password_OTP(txtAlias.Text);
-                fPOTP.ShowDialog();
+                FMessage_Password_OTP fPOTP = null;
+                // this runs in the background worker: the dialog and the form are the window thread's
+                Invoke((MethodInvoker)delegate
+                {
+                    fPOTP =
+                            new FMessage_Password_OTP(txtAlias.Text);
+                    fPOTP.ShowDialog();
 
-                UseWaitCursor = true;
-                this.Update();
+                    UseWaitCursor = true;
+                    this.Update();
+                });
 
                 if (fPOTP.Result)
                 {
                     input_OTP = fPOTP.First_InputText;
                     input_PIN = fPOTP.Second_InputText;
-                    fPOTP.Dispose();
+                    Invoke((MethodInvoker)fPOTP.Dispose);
                 }
                 else
                 {
@@ -1723,6 +1732,7 @@ namespace EasySign
 
         private bool DoWork(BackgroundWorker worker, DoWorkEventArgs e)
         {
+            SuccessfulySigned = 0;
             SetSigningCertificate();
             log.Info("Sucessfully set signing certificate");
 
@@ -1755,11 +1765,14 @@ namespace EasySign
             GenereazaFisiereTemporare(this.ListaFisiere, Imput_Directory, Output_Directory, out ListaFisiereTemporare);
             log.Info("Created temporary files. Start prepairing pre-singed files.");
 
+            // the file of each gathered state: a file that fails pre-signing adds no state
+            List<int> presigned = new List<int>();
             for (int i = 0; i < ListaFisiere.Count; i++)
             {
                 try
                 {
                     PresignDocument(ListaFisiereTemporare[i], SigningCertificate, gatheringStates);
+                    presigned.Add(i);
                     log.Info("Pre-processed file " + (i + 1).ToString() + " of " + ListaFisiere.Count.ToString());
                 }
                 catch (Exception ex)
@@ -1819,9 +1832,9 @@ namespace EasySign
 
 
             TElPDFAdvancedPublicKeySecurityHandler handler = GetSigningPDFHandler();
-            SuccessfulySigned = 0;
             for (int i = 0; i < gatheringStates.Count; i++)
             {
+                int f = presigned[i];
                 try
                 {
                     if (worker.CancellationPending == true)
@@ -1830,7 +1843,7 @@ namespace EasySign
                         return false;
                     }
                     TElDCAsyncState state = StartSigningServerOneHash(signingServer, gatheringStates.get_States(i));
-                    System.IO.File.Copy(ListaFisiereTemporare[i], ListaFisiereSemnate[i], true);
+                    System.IO.File.Copy(ListaFisiereTemporare[f], ListaFisiereSemnate[f], true);
                     backgroundWorker.ReportProgress(1);
 
                     if (worker.CancellationPending == true)
@@ -1838,38 +1851,38 @@ namespace EasySign
                         e.Cancel = true;
                         return false;
                     }
-                    CompleteDocumentSigning(state, ListaFisiereSemnate[i], handler);
+                    CompleteDocumentSigning(state, ListaFisiereSemnate[f], handler);
                     backgroundWorker.ReportProgress(1);
                     
                     SuccessfulySigned++;
                     log.Info("Sucessfully signed file " + (i + 1).ToString() + " of " + gatheringStates.Count.ToString());
                     try
                     {
-                        File.Delete(ListaFisiere[i]);
+                        File.Delete(ListaFisiere[f]);
                     }
                     catch (Exception ex)
                     {
                         WriteError(Path.Combine(Output_Directory, "Errors.txt"),
-                        "Could not delete file: " + ListaFisiere[i] + Environment.NewLine + "\t\t" + ex.Message + Environment.NewLine + Environment.NewLine);
+                        "Could not delete file: " + ListaFisiere[f] + Environment.NewLine + "\t\t" + ex.Message + Environment.NewLine + Environment.NewLine);
                         log.Error("", ex);
                     }
                 }
                 catch (Exception ex)
                 {
                     WriteError(Path.Combine(Output_Directory, "Errors.txt"),
-                        "Error on applying signature for file: " + ListaFisiere[i] + Environment.NewLine + "\t\t" + ex.Message + Environment.NewLine + Environment.NewLine);
+                        "Error on applying signature for file: " + ListaFisiere[f] + Environment.NewLine + "\t\t" + ex.Message + Environment.NewLine + Environment.NewLine);
                     log.Error("", ex);
                 }
                 finally
                 {
                     try
                     {
-                        File.Delete(ListaFisiereTemporare[i]);
+                        File.Delete(ListaFisiereTemporare[f]);
                     }
                     catch (Exception ex)
                     {
                         WriteError(Path.Combine(Output_Directory, "Errors.txt"),
-                        "Could not delete file: " + ListaFisiere[i] + Environment.NewLine + "\t\t" + ex.Message + Environment.NewLine + Environment.NewLine);
+                        "Could not delete file: " + ListaFisiere[f] + Environment.NewLine + "\t\t" + ex.Message + Environment.NewLine + Environment.NewLine);
                         log.Error("", ex);
                     }
                 }
@@ -1880,6 +1893,14 @@ namespace EasySign
 
         private void backgroundWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                log.Error("", e.Error);
+                using (var fMessage = new FMessage(rm.GetString("General_Error"), "Accepta"))
+                {
+                    fMessage.ShowDialog();
+                }
+            }
             ShowSuccessfulSignatureMessage(ListaFisiere.Count, SuccessfulySigned);
             StopGUIBulkSignature();
             CleanAllSigninigData();

@@ -96,14 +96,13 @@ namespace EasySign
         # region [ Metode predefinite din Visual Studio .NET ]
 
         /// <summary>
-        /// Disposes the designer field Components, not the lowercase components container that
-        /// holds the tooltip.
+        /// Disposes the designer's components container, which holds the tooltip.
         /// </summary>
         protected override void Dispose(bool Disposing)
         {
-            if (Disposing && Components != null)
+            if (Disposing && components != null)
             {
-                Components.Dispose();
+                components.Dispose();
             }
             base.Dispose(Disposing);
         }
@@ -647,11 +646,16 @@ namespace EasySign
                             lookup.IssuerRDN.Assign(SignatureTS.Signer.Issuer);
                             lookup.Options = 3;
 
-                            // FindFirst gives a negative index when no certificate matches;
-                            // get_Certificates is then called with that index as it stands.
+                            // FindFirst gives a negative index when no certificate matches; the
+                            // row then says the certificate is not there.
                             int index = Timestamp.Certificates.FindFirst(lookup);
-                            CertificatTSA = Timestamp.Certificates.get_Certificates(index);
-                            TSS1.SubItems[2].Text = CertificatTSA.SubjectName.CommonName;
+                            if (index >= 0)
+                            {
+                                CertificatTSA = Timestamp.Certificates.get_Certificates(index);
+                                TSS1.SubItems[2].Text = CertificatTSA.SubjectName.CommonName;
+                            }
+                            else
+                                TSS1.SubItems[2].Text = rm.GetString("Certificate_NotExist");
                         }
                         else
                         {
@@ -1062,8 +1066,8 @@ namespace EasySign
                 {
                     // The TSA certificate opens in a nested dialog owned by this form, through the
                     // plain-certificate constructor.
-                    FCertificate fc = new FCertificate(_ApplicationData, CertificatTSA, this);
-                    fc.ShowDialog();
+                    using (FCertificate fc = new FCertificate(_ApplicationData, CertificatTSA, this))
+                        fc.ShowDialog();
                 }
                 catch (Exception excep)
                 {

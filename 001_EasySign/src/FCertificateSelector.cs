@@ -90,8 +90,8 @@ namespace EasySign
                     this.SelectedCertificate = this.SystemStore.get_Certificates(Convert.ToInt32(cmbCertificate.SelectedValue.ToString()));
                     if (this.SelectedCertificate == null)
                     {
-                        FMessage fMessage = new FMessage(rm.GetString("Error_Selecting_Certificate"), "Accepta");
-                        fMessage.ShowDialog();
+                        using (FMessage fMessage = new FMessage(rm.GetString("Error_Selecting_Certificate"), "Accepta"))
+                            fMessage.ShowDialog();
                     }
                     else
                     {
@@ -101,14 +101,14 @@ namespace EasySign
                 }
                 else
                 {
-                    FMessage fMessage = new FMessage(rm.GetString("Info_Select_Certificate"), "Accepta");
-                    fMessage.ShowDialog();
+                    using (FMessage fMessage = new FMessage(rm.GetString("Info_Select_Certificate"), "Accepta"))
+                        fMessage.ShowDialog();
                 }
             }
             catch (Exception ex)
             {
-                FMessage fMessage = new FMessage(rm.GetString("General_Error"), "Accepta");
-                fMessage.ShowDialog();
+                using (FMessage fMessage = new FMessage(rm.GetString("General_Error"), "Accepta"))
+                    fMessage.ShowDialog();
                 log.Error("", ex);
             }
         }

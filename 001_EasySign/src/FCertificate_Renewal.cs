@@ -397,8 +397,8 @@ namespace EasySign
         {
             if (Disposing)
             {
-                if (Components != null)
-                    Components.Dispose();
+                if (components != null)
+                    components.Dispose();
 
             }
 
@@ -1244,20 +1244,6 @@ namespace EasySign
 
                 log.Error(Ex);
             }
-            finally
-            {
-                try
-                {
-                    if (Cert != null)
-                    {
-                        Cert.Dispose();
-                        Cert = null;
-                    }
-                }
-                catch
-                {
-                }
-            }
         }
 
         private bool SignPDFFile(string Fisier_Intrare, TElX509Certificate ACertificate, string PDF_Widget_Background_Image, ref byte[] Content)
@@ -1273,8 +1259,11 @@ namespace EasySign
 
             FileStream fileMain = null;
             // The extension is appended to the name of the temporary file that GetTempFileName has
-            // just created. The file signed and later deleted is this new ".pdf" path.
-            String Temp_File_For_Open_Signing = System.IO.Path.GetTempFileName() + ".pdf";
+            // just created, and that empty file is deleted. The file signed and later deleted is
+            // this new ".pdf" path.
+            String Temp_File_For_Open_Signing = System.IO.Path.GetTempFileName();
+            File.Delete(Temp_File_For_Open_Signing);
+            Temp_File_For_Open_Signing += ".pdf";
 
             #region Sign
 

@@ -204,10 +204,11 @@ namespace EasySign
             }
             finally
             {
-                // The block is freed only here, after the native call has returned. pcpi stays
-                // zero if anything failed before allocation.
+                // The block and the strings marshaled into it are freed only here, after the
+                // native call has returned. pcpi stays zero if anything failed before allocation.
                 if (pcpi != IntPtr.Zero)
                 {
+                    Marshal.DestroyStructure(pcpi, typeof(Win32.CRYPT_KEY_PROV_INFO));
                     Marshal.FreeHGlobal(pcpi);
                 }
             }
@@ -240,6 +241,10 @@ namespace EasySign
 
                 //se creaza cererea
                 CSC_API_Client Clinet = new CSC_API_Client();
+
+                // A new search forgets the previous match and its row.
+                Cloud_Certificates = null;
+                Load_Certificates_List(null, -1);
 
                 //se apeleaza functia pentru a obtine lista de certificate cloud asociate telefonului mobil
                 Cloud_Certificates_IDs = Clinet.Credentials_List(txtTelefonMobil.Text);
@@ -463,8 +468,8 @@ namespace EasySign
 
                     if (Certificat != null)
                     {
-                        FCertificate frm = new FCertificate(_ApplicationData, Certificat, this);
-                        frm.ShowDialog();
+                        using (FCertificate frm = new FCertificate(_ApplicationData, Certificat, this))
+                            frm.ShowDialog();
                     }
                     else
                     {
@@ -508,8 +513,8 @@ namespace EasySign
         {
             try
             {
-                // Import is enabled for any real row and disabled on the placeholder.
-                if (cmbCertificate.SelectedIndex != 0)
+                // Import is enabled for any real row and disabled on the placeholder or no row.
+                if (cmbCertificate.SelectedIndex > 0)
                 {
                     this.btnImportCertificatCloud.Enabled = true;
                 }

@@ -73,8 +73,8 @@ namespace EasySign
 
     protected override void Dispose(bool Disposing)
     {
-      if (Disposing && this.Components != null)
-        this.Components.Dispose();
+      if (Disposing && this.components != null)
+        this.components.Dispose();
       base.Dispose(Disposing);
     }
 
@@ -553,7 +553,7 @@ namespace EasySign
         {
           byte[] certificateBytes = (byte[]) null;
           if (this.IsIntesiCertificate)
-            certificateBytes = Convert.FromBase64String(this.Intesi_Cloud_Certificates[this.cmbCertificate.SelectedIndex - 1].Item1.cert.certificates[0]);
+            certificateBytes = Convert.FromBase64String(this.Intesi_Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(this.cmbCertificate.SelectedValue)).Item1.cert.certificates[0]);
           if (this.IsGratzCertificate)
             certificateBytes = Convert.FromBase64String(this.Gratz_Cloud_Certificates.Item1.cert.certificates[0]);
           tElX509Certificate = new SBX509.TElX509Certificate();
@@ -773,6 +773,8 @@ namespace EasySign
     /// </summary>
     private void LoadGratzCertificate(string mobile_phone, string alias)
     {
+      // A match of an earlier lookup is forgotten.
+      this.Gratz_Cloud_Certificates = (Tuple<Credentials_Info_Response, int>) null;
       CSC_API_Client cscApiClient = new CSC_API_Client();
       this.Cloud_Certificates_IDs = cscApiClient.Credentials_List(mobile_phone);
       if (this.Cloud_Certificates_IDs == null)
@@ -809,11 +811,10 @@ namespace EasySign
       {
         if (this.cmbCertificate.SelectedIndex > 0)
         {
-          // The combo box has a blank first row, so the selected index minus one addresses
-          // Intesi_Cloud_Certificates. This only holds while every certificate in that list
-          // produced a row; a certificate that failed to parse in Load_Intesi_Certificates_List is
-          // skipped and shifts later entries.
-          X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(this.Intesi_Cloud_Certificates[this.cmbCertificate.SelectedIndex - 1].Item1.cert.certificates[0]));
+          // The selected row's value is the Item2 of its entry in Intesi_Cloud_Certificates, so a
+          // certificate that failed to parse in Load_Intesi_Certificates_List, and has no row,
+          // shifts nothing.
+          X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(this.Intesi_Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(this.cmbCertificate.SelectedValue)).Item1.cert.certificates[0]));
           // The container name is the credential id from the full list, looked up through the
           // index saved with the tuple, followed by a space and a fixed suffix. Item2 counts every
           // id returned by Credentials_List, including ones filtered out as not valid, so it must
@@ -821,7 +822,7 @@ namespace EasySign
           Win32.CRYPT_KEY_PROV_INFO structure = new Win32.CRYPT_KEY_PROV_INFO()
           {
             pwszProvName = "Trans Sped Cloud Key Storage Provider",
-            pwszContainerName = this.Cloud_Certificates_IDs[this.Intesi_Cloud_Certificates[this.cmbCertificate.SelectedIndex - 1].Item2] + " ghUG33VJjhsYJ47",
+            pwszContainerName = this.Cloud_Certificates_IDs[this.Intesi_Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(this.cmbCertificate.SelectedValue)).Item2] + " ghUG33VJjhsYJ47",
             dwProvType = 0U,
             dwFlags = 2U,
             cProvParam = 0U,
@@ -865,7 +866,10 @@ namespace EasySign
       finally
       {
         if (provInfoPointer != IntPtr.Zero)
+        {
+          Marshal.DestroyStructure(provInfoPointer, typeof (Win32.CRYPT_KEY_PROV_INFO));
           Marshal.FreeHGlobal(provInfoPointer);
+        }
         this.Cursor = Cursors.Default;
       }
     }
@@ -879,8 +883,7 @@ namespace EasySign
       try
       {
         // Uses the last credential whose description matched the alias in LoadGratzCertificate,
-        // independent of the combo selection; if none matched, Gratz_Cloud_Certificates is null or
-        // left from an earlier lookup.
+        // independent of the combo selection; if none matched, Gratz_Cloud_Certificates is null.
         X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(this.Gratz_Cloud_Certificates.Item1.cert.certificates[0]));
         Win32.CRYPT_KEY_PROV_INFO structure = new Win32.CRYPT_KEY_PROV_INFO();
         structure.pwszProvName = "Trans Sped Cloud Key Storage Provider";
@@ -918,7 +921,10 @@ namespace EasySign
       finally
       {
         if (provInfoPointer != IntPtr.Zero)
+        {
+          Marshal.DestroyStructure(provInfoPointer, typeof (Win32.CRYPT_KEY_PROV_INFO));
           Marshal.FreeHGlobal(provInfoPointer);
+        }
       }
     }
   }

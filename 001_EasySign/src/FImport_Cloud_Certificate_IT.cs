@@ -75,11 +75,11 @@ namespace EasySign
 
         protected override void Dispose(bool Disposing)
         {
-            // Only the Components container is disposed here; the designer-created controls are
+            // Only the components container is disposed here; the designer-created controls are
             // released by base.Dispose.
-            if (Disposing && this.Components != null)
+            if (Disposing && this.components != null)
             {
-                this.Components.Dispose();
+                this.components.Dispose();
             }
             base.Dispose(Disposing);
         }
@@ -450,10 +450,10 @@ namespace EasySign
             {
                 if (this.cmbCertificate.SelectedIndex > 0)
                 {
-                    // Index 0 of the combo is the blank row that Load_Certificates_List always
-                    // inserts first, so SelectedIndex - 1 maps back into Cloud_Certificates; only
-                    // the first entry of the certificates array is imported.
-                    System.Security.Cryptography.X509Certificates.X509Certificate2 certificateX509 = new System.Security.Cryptography.X509Certificates.X509Certificate2(Convert.FromBase64String(this.Cloud_Certificates[this.cmbCertificate.SelectedIndex - 1].Item1.cert.certificates[0]));
+                    // The selected row's value is the Item2 of its entry in Cloud_Certificates, so a
+                    // certificate left out of the list shifts nothing; only the first entry of the
+                    // certificates array is imported.
+                    System.Security.Cryptography.X509Certificates.X509Certificate2 certificateX509 = new System.Security.Cryptography.X509Certificates.X509Certificate2(Convert.FromBase64String(this.Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(this.cmbCertificate.SelectedValue)).Item1.cert.certificates[0]));
                     // populate CSP information
                     Win32.CRYPT_KEY_PROV_INFO provInfo = new Win32.CRYPT_KEY_PROV_INFO();
                     provInfo.pwszProvName = "Trans Sped Cloud Key Storage Provider";
@@ -461,7 +461,7 @@ namespace EasySign
                     // list returned by the server, not its position in the filtered
                     // Cloud_Certificates list; the container name is that credential ID plus a
                     // fixed suffix.
-                    provInfo.pwszContainerName = this.Cloud_Certificates_IDs[this.Cloud_Certificates[this.cmbCertificate.SelectedIndex - 1].Item2] + " <KSP_CONTAINER_SUFFIX>";
+                    provInfo.pwszContainerName = this.Cloud_Certificates_IDs[this.Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(this.cmbCertificate.SelectedValue)).Item2] + " <KSP_CONTAINER_SUFFIX>";
                     provInfo.dwProvType = 0;
                     provInfo.dwFlags = 2;
                     provInfo.cProvParam = 0;
@@ -520,7 +520,11 @@ namespace EasySign
             finally
             {
                 // cleanup
-                if (pCryptKeyProvInfo != System.IntPtr.Zero) Marshal.FreeHGlobal(pCryptKeyProvInfo);
+                if (pCryptKeyProvInfo != System.IntPtr.Zero)
+                {
+                    Marshal.DestroyStructure(pCryptKeyProvInfo, typeof(Win32.CRYPT_KEY_PROV_INFO));
+                    Marshal.FreeHGlobal(pCryptKeyProvInfo);
+                }
 
                 this.Cursor = System.Windows.Forms.Cursors.Default;
             }
@@ -743,7 +747,7 @@ namespace EasySign
                 // Index 0 is the blank row, so nothing is selected until the index is above 0.
                 if (cmbCertificate.SelectedIndex > 0)
                 {
-                    byte[] buff = Convert.FromBase64String(this.Cloud_Certificates[cmbCertificate.SelectedIndex - 1].Item1.cert.certificates[0]);
+                    byte[] buff = Convert.FromBase64String(this.Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(cmbCertificate.SelectedValue)).Item1.cert.certificates[0]);
                     tElX509Certificate = new SBX509.TElX509Certificate();
                     tElX509Certificate.LoadFromBufferAuto(buff, 0, buff.Length, "");
                     if (tElX509Certificate != null)
@@ -751,8 +755,8 @@ namespace EasySign
                         // The certificate object is disposed in finally as soon as the details
                         // dialog closes, so FCertificate must not keep using it after ShowDialog
                         // returns.
-                        FCertificate fCertificate = new FCertificate(this._ApplicationData, tElX509Certificate, this);
-                        fCertificate.ShowDialog();
+                        using (FCertificate fCertificate = new FCertificate(this._ApplicationData, tElX509Certificate, this))
+                            fCertificate.ShowDialog();
                     }
                     else
                     {

@@ -49,9 +49,9 @@ namespace EasySign
         {
             if (Disposing)
             {
-                if (Components != null)
+                if (components != null)
                 {
-                    Components.Dispose();
+                    components.Dispose();
                 }
             }
 
@@ -156,6 +156,7 @@ namespace EasySign
             this.pcbLicenta.Size = new System.Drawing.Size(435, 1335);
             this.pcbLicenta.TabIndex = 1;
             this.pcbLicenta.TabStop = false;
+            this.pcbLicenta.Click += new System.EventHandler(this.pcbLicenta_Click);
             // 
             // btnInchide
             // 

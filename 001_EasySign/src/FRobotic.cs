@@ -77,8 +77,8 @@ namespace EasySign {
 		//
 		protected override void Dispose( bool Disposing ) {
 			if (Disposing){
-				if (Components != null)
-					Components.Dispose();
+				if (components != null)
+					components.Dispose();
 			}
 			base.Dispose(Disposing);
 		}
@@ -837,8 +837,8 @@ namespace EasySign {
 
 		private void Application_Start_Click(object sender, System.EventArgs e) {
 			// Index 0 is the empty placeholder row added by GetCertificatesList, so it counts as
-			// no selection.
-			if (cmbCertificate.SelectedIndex == 0 || cmbCertificate.SelectedIndex == -1) {
+			// no selection, as does the error row (Value -1) of a list that failed to load.
+			if (cmbCertificate.SelectedIndex == 0 || cmbCertificate.SelectedIndex == -1 || Convert.ToInt32(cmbCertificate.SelectedValue) == -1) {
 				FMessage Message = new FMessage(rm.GetString("Must_Select_Certificate"), "Accepta");
 				Message.ShowDialog();
 				return;
@@ -1046,10 +1046,10 @@ namespace EasySign {
 		}
 
 		/// <summary>
-		/// Makes one pass of adjacent swaps ordered by last-access time. The result is that the
-		/// item with the latest access time ends up last.
+		/// Sorts by last-access time with adjacent swaps, oldest first.
 		/// </summary>
 		private void SorteazaLista(ArrayList fisiere) {
+			for (int Pass = 1; Pass < fisiere.Count; Pass++)
 			for (int i = 0; i < fisiere.Count - 1; i++) {
 				DateTime Current = File.GetLastAccessTime((string)fisiere[i]);
 				DateTime Next = File.GetLastAccessTime((string)fisiere[i + 1]);
@@ -1084,10 +1084,9 @@ namespace EasySign {
 				string OutputFile = ConstruiesteCaleFisierIesire(InputFile, Imput_Directory, Output_Directory);
 
 				try {
-					// The extension test uses the last three characters of the output path. The
-					// "pdf" test ignores case, but the "p7m" test does not, so "X.P7M" falls
-					// through to a plain signature. A name shorter than three characters throws
-					// here and is treated as a failed file.
+					// The extension test uses the last three characters of the output path, in
+					// any case. A name shorter than three characters throws here and is treated
+					// as a failed file.
 					if (OutputFile.Substring(OutputFile.Length - 3, 3).ToLower() == "pdf" && SemnarePDF) {
 						PKCS7_Helper.SignPDFFile(InputFile, OutputFile, SigningCertificate, Optiune_Rimestamp_PDF,
 							Proxy_IP, Proxy_Port, Proxy_Username, Proxy_Password,
@@ -1099,7 +1098,7 @@ namespace EasySign {
 							EasySign.Properties.Settings.Default.PDFSig_Position_Left,
 							EasySign.Properties.Settings.Default.PDFSig_Position_Up,
 							Widget_Height, Widget_Width);
-					} else if (OutputFile.Substring(OutputFile.Length - 3, 3) == "p7m" && Optiune_Cosemnare) {
+					} else if (OutputFile.Substring(OutputFile.Length - 3, 3).ToLower() == "p7m" && Optiune_Cosemnare) {
 						// Co-signing reads the existing p7m as its input. The true flag passed to
 						// SalveazaFisierIesireSemnare marks this as the co-sign path, while plain
 						// signing passes false.
@@ -1187,23 +1186,14 @@ namespace EasySign {
 		}
 
 		/// <summary>
-		/// Compares the parent folders of the two paths, meaning everything before the last
-		/// backslash. The result is true when the parents are equal or when the output's parent
-		/// does not contain the input's parent as a substring. A path with no backslash makes
-		/// Substring throw.
+		/// The result is false only when the output folder is the input folder or lies inside it.
 		/// </summary>
 		private bool VerificaCaIesireaNuEInIntrare(string intrare, string iesire) {
 			string Separator = "\\";
 			intrare = intrare.Replace('/', '\\');
 			iesire = iesire.Replace('/', '\\');
-			intrare = intrare.Substring(0, intrare.LastIndexOf(Separator));
-			iesire = iesire.Substring(0, iesire.LastIndexOf(Separator));
 
-			if (intrare.Equals(iesire))
-				return true;
-			if (iesire.IndexOf(intrare) == -1)
-				return true;
-			return false;
+			return !(iesire + Separator).StartsWith(intrare + Separator, StringComparison.Ordinal);
 		}
 
 		/// <summary>
@@ -1270,9 +1260,10 @@ namespace EasySign {
 		/// </summary>
 		public void WriteToSystemLog(string mesaj, EventLogEntryType tip) {
 			try {
-				EventLog SystemLog = new EventLog("Application");
-				SystemLog.Source = "EasySign Robotic";
-				SystemLog.WriteEntry(mesaj, tip);
+				using (EventLog SystemLog = new EventLog("Application")) {
+					SystemLog.Source = "EasySign Robotic";
+					SystemLog.WriteEntry(mesaj, tip);
+				}
 			} catch (Exception Ex) {
 				log.Error("", Ex);
 			}
@@ -1416,7 +1407,7 @@ namespace EasySign {
 					if (Optiune_FisierLogTxt)
 						JurnalizeazaOperatie(" ERROR " + rm.GetString("Error_Start_Application"));
 					if (Optiune_LogInWindowsEvents)
-						WriteToSystemLog(rm.GetString("Error_Start_Application"), EventLogEntryType.Information);
+						WriteToSystemLog(rm.GetString("Error_Start_Application"), EventLogEntryType.Error);
 				}
 				log.Error("", Ex);
 			}

@@ -127,9 +127,9 @@ namespace  EasySign
 		{
 			if ( disposing )
 			{
-				if (Components != null)
+				if (components != null)
 				{
-					Components.Dispose();
+					components.Dispose();
 				}
 			}
 			base.Dispose( disposing );
@@ -695,6 +695,7 @@ namespace  EasySign
 						finally
 						{
 							CheckSigning.Close();
+							InputFile.Close();
 						}
 
 					}
@@ -872,6 +873,7 @@ namespace  EasySign
 					finally
 					{
 						CheckSigning.Close();
+						InputFile.Close();
 					}
 
 				}
@@ -888,8 +890,7 @@ namespace  EasySign
 			if (_ApplicationData.ImputFilePath != "")
 			{
 				sfdSave.FileName = NumeFisier(txtOutputFile.Text);
-				sfdSave.ShowDialog();
-				if (sfdSave.FileName != "")
+				if (sfdSave.ShowDialog() == DialogResult.OK && sfdSave.FileName != "")
 				{
 					FileInfo InputFile = new FileInfo(_ApplicationData.ImputFilePath);
 					FileInfo OutputFile = new FileInfo(sfdSave.FileName);
@@ -1072,7 +1073,8 @@ namespace  EasySign
 															this.Refresh();
 															this.Cursor = Cursors.WaitCursor;
 
-															ofdChooseSignedFile.ShowDialog();
+															if (ofdChooseSignedFile.ShowDialog() != DialogResult.OK)
+																ofdChooseSignedFile.FileName = "";
 															this.Refresh();
 															this.Cursor = Cursors.WaitCursor;
 
@@ -1172,7 +1174,8 @@ namespace  EasySign
 															this.Refresh();
 															this.Cursor = Cursors.WaitCursor;
 
-															ofdChooseSignedFile.ShowDialog();
+															if (ofdChooseSignedFile.ShowDialog() != DialogResult.OK)
+																ofdChooseSignedFile.FileName = "";
 															this.Refresh();
 															this.Cursor = Cursors.WaitCursor;
 
@@ -1438,6 +1441,8 @@ namespace  EasySign
 									}
 									catch ( Exception ex )
 									{
+										// Nothing was saved, so the output is left as it is.
+										TemporaryOutput = "";
 										FMessage fMessage = new FMessage(rm.GetString("Sign_Signed_CouldNotSave"), "Accepta");
 										fMessage.ShowDialog();
 										log.Error("Documentul a fost semnat dar nu a putut fi salvat!" , ex);
@@ -1564,7 +1569,8 @@ namespace  EasySign
 		private void HTTPClient_OnCertificateValidate(System.Object Sender, SBX509.TElX509Certificate Certificate, ref SBX509.TSBCertificateValidity Validity, ref int Reason)
 		{
 			// Certificates the library already accepts are left unchanged. Others are accepted if
-			// Windows can build a chain for them; revocation is not checked.
+			// Windows can build a chain for them, none of it revoked, and the certificate names the
+			// time-stamp server's host.
 			if (Validity == SBX509.TSBCertificateValidity.cvOk)
 				return;
 
@@ -1573,8 +1579,8 @@ namespace  EasySign
 				using (X509Certificate2 ServerCertificate = new X509Certificate2(Certificate.CertificateBinary))
 				using (X509Chain Chain = new X509Chain())
 				{
-					Chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-					if (Chain.Build(ServerCertificate))
+					Chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
+					if (Chain.Build(ServerCertificate) && ServerCertificate.GetNameInfo(X509NameType.DnsName, false).Equals(new Uri(TSSURL).Host, StringComparison.OrdinalIgnoreCase))
 					{
 						Validity = SBX509.TSBCertificateValidity.cvOk;
 						Reason = 0;

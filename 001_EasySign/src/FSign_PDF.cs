@@ -132,8 +132,8 @@ namespace EasySign
         protected override void Dispose(bool Disposing)
         {
             if (Disposing)
-                if (Components != null)
-                    Components.Dispose();
+                if (components != null)
+                    components.Dispose();
             base.Dispose(Disposing);
         }
 
@@ -529,7 +529,8 @@ namespace EasySign
                             DR1["Text"] = rm.GetString("Unidentified");
 
                             //Obtin denumirea CN-ului
-                            DR1["Text"] = Cert.SubjectName.CommonName;
+                            if (!String.IsNullOrEmpty(Cert.SubjectName.CommonName))
+                                DR1["Text"] = Cert.SubjectName.CommonName;
 
                             //Fac denumirile egale ca si lungime pentru a putea face o lista perfecta
                             if (DR1["Text"].ToString().Length > 20)
@@ -991,7 +992,9 @@ namespace EasySign
                                 FM.ShowDialog();
                                 Cursor = Cursors.Default;
                                 // The return runs through the finally blocks, so the document is
-                                // closed unsaved and the stream is released.
+                                // closed unsaved and the stream is released; the copy goes first.
+                                stream.Close();
+                                File.Delete(path);
                                 return;
                             }
                             //Setez permisiunile documentului ca si permisiunea de semnare
@@ -1146,7 +1149,9 @@ namespace EasySign
                             // on the same page. Each pass checks every earlier signature. The new
                             // one is last, hence SignatureCount - 1. On the first clash the widget
                             // shifts and the scan starts over. The loop ends when a pass finds no
-                            // clash, or when a clash can be moved neither right nor down.
+                            // clash, or when a clash can be moved neither right nor down a second
+                            // time on the bottom row.
+                            bool Wrapped = false;
                             while (true)
                                 {
                                     bool Succes = true;
@@ -1183,14 +1188,18 @@ namespace EasySign
                                                 Current_X = 0;
                                                 // After wrapping to X = 0, the widget drops one row
                                                 // only if two heights still fit above zero. If not,
-                                                // no move is recorded, the pass continues with X =
-                                                // 0, and the widget may keep that spot.
+                                                // no move is recorded and the pass continues with X =
+                                                // 0; a second such wrap ends the search, and the
+                                                // widget keeps that spot.
                                                 if (Current_Y - Widget_Height * 2 >= 0)
                                                 {
                                                     Current_Y -= Widget_Height;
                                                     Succes = false;
                                                     break;
                                                 }
+                                                if (Wrapped)
+                                                    break;
+                                                Wrapped = true;
                                             }
                                         }
                                     }
@@ -1223,7 +1232,7 @@ namespace EasySign
 
                                         Signature.WidgetProps.BackgroundStyle =
                                             TSBPDFWidgetBackgroundStyle.pbsCustom;
-                                        Signature.WidgetProps.Background.ImageType = TSBPDFImageType.pitJPEG2000;
+                                        Signature.WidgetProps.Background.ImageType = TSBPDFImageType.itJPEG;
                                         Signature.WidgetProps.Background.Data = value;
 
                                         // These are fallback dimensions used when the logo cannot
@@ -1238,6 +1247,13 @@ namespace EasySign
                                             {
                                                 ImageHeight = imgPhoto.Height;
                                                 ImageWidth = imgPhoto.Width;
+                                                // A logo in another format is stored as JPEG.
+                                                if (!imgPhoto.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
+                                                {
+                                                    MemoryStream Jpeg = new MemoryStream();
+                                                    imgPhoto.Save(Jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                                    Signature.WidgetProps.Background.Data = Jpeg.ToArray();
+                                                }
                                             }
                                         }
                                         catch (Exception e)
@@ -1406,10 +1422,13 @@ namespace EasySign
         {
             try
             {
+                // Accepted when Windows builds a chain for it, none of it revoked, and it names the
+                // time-stamp server's host.
+                using (X509Certificate2 ServerCertificate = new X509Certificate2(Certificate.CertificateBinary))
                 using (X509Chain Chain = new X509Chain())
                 {
-                    Chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                    if (Chain.Build(new X509Certificate2(Certificate.CertificateBinary)))
+                    Chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
+                    if (Chain.Build(ServerCertificate) && ServerCertificate.GetNameInfo(X509NameType.DnsName, false).Equals(new Uri(TSSURL).Host, StringComparison.OrdinalIgnoreCase))
                         Validity = TSBCertificateValidity.cvOk;
                     else
                         Validity = TSBCertificateValidity.cvInvalid;

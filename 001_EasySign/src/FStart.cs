@@ -106,11 +106,11 @@ namespace EasySign
 		{
 			if( Disposing )
 			{
-				// Only Components is disposed here. The tooltip is registered with components,
-				// which is created in InitializeComponent.
-				if (Components != null) 
+				// The tooltip is registered with components, which is created in
+				// InitializeComponent.
+				if (components != null) 
 				{
-					Components.Dispose();
+					components.Dispose();
 				}
 			}
 			base.Dispose( Disposing );
@@ -695,8 +695,8 @@ namespace EasySign
             else
             {
                 // Shown modally, so the menu cannot be used until the licence message is accepted.
-                FMessage fMessage = new FMessage(rm.GetString("Robotic_License"), "Accepta");
-                fMessage.ShowDialog();
+                using (FMessage fMessage = new FMessage(rm.GetString("Robotic_License"), "Accepta"))
+                    fMessage.ShowDialog();
             }            
         }
 
@@ -843,8 +843,8 @@ namespace EasySign
             }
             else
             {
-                FMessage fMessage = new FMessage(rm.GetString("Robotic_License"), "Accepta");
-                fMessage.ShowDialog();
+                using (FMessage fMessage = new FMessage(rm.GetString("Robotic_License"), "Accepta"))
+                    fMessage.ShowDialog();
             }
         }
 
@@ -856,8 +856,8 @@ namespace EasySign
             }
             else
             {
-                FMessage fMessage = new FMessage(rm.GetString("Robotic_License"), "Accepta");
-                fMessage.ShowDialog();
+                using (FMessage fMessage = new FMessage(rm.GetString("Robotic_License"), "Accepta"))
+                    fMessage.ShowDialog();
             }
         }
         /// <summary>

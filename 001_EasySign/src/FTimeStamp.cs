@@ -120,9 +120,9 @@ namespace EasySign
 		{
 			if( Disposing )
 			{
-				if (Components != null)
+				if (components != null)
 				{
-					Components.Dispose();
+					components.Dispose();
 				}
 			}
 			base.Dispose( Disposing );
@@ -667,6 +667,8 @@ namespace EasySign
                     }
                     catch (Exception ex)
                     {
+                        // Nothing was saved, so the target is left as it is.
+                        nume_fisier = "";
                         FMessage Mesaj = new FMessage(rm.GetString("Timestamp_Timestamped_CouldNotSave"), "Accepta");
                         Mesaj.ShowDialog();
 
@@ -889,6 +891,9 @@ namespace EasySign
                 }
                 else
                 {
+                    // An unsigned input has no signature to fail, so an earlier file's error goes.
+                    _Error_Message = "";
+
                     // For an unsigned input, the output extension follows the setting, for example
                     // "a.pdf" becomes "a.pdf.p7s".
                     if (Properties.Settings.Default.Foloseste_Extensia_p7s_Pentru_fisiere_semnate)
@@ -936,9 +941,8 @@ namespace EasySign
             if (_ApplicationData.ImputFilePath != "")
 			{
 				sfdSave.FileName = NumeFisier(txtOutputFile.Text);
-				sfdSave.ShowDialog();
 
-				if ( sfdSave.FileName != "" )
+				if ( sfdSave.ShowDialog() == DialogResult.OK && sfdSave.FileName != "" )
 				{
 					FileInfo Fisier = new FileInfo(_ApplicationData.ImputFilePath);
 					FileInfo Fisier2 = new FileInfo(sfdSave.FileName);
@@ -1327,7 +1331,8 @@ namespace EasySign
                                 this.Refresh();
                                 this.Cursor = Cursors.WaitCursor;
 
-                                ofdChooseSignedFile.ShowDialog();
+                                if (ofdChooseSignedFile.ShowDialog() != DialogResult.OK)
+                                    ofdChooseSignedFile.FileName = "";
 
                                 this.Refresh();
                                 this.Cursor = Cursors.WaitCursor;
@@ -1596,7 +1601,7 @@ namespace EasySign
                                     log.Error("", ex);
                                 }
 
-                                if (tstamp != null)
+                                if (tstamp != "")
                                 {
                                     Linie_Noua["Text"] = Linie_Noua["Text"] + tstamp;
                                 }

@@ -128,8 +128,13 @@ namespace EasySign
 		{
 			if( Disposing )
 			{
-				if(Components != null)
-					Components.Dispose();
+				if(components != null)
+					components.Dispose();
+				// the verified file and its original stay open for saving until the form goes
+				if (sInput != null)
+					sInput.Close();
+				if (sClearData != null)
+					sClearData.Close();
 			}
 			base.Dispose( Disposing );
 		}
@@ -1121,9 +1126,10 @@ namespace EasySign
                                 this.Refresh();
                                 this.Cursor = Cursors.WaitCursor;
 
-                                // Cancelling leaves FileName empty, which records "not verified"
+                                // Cancelling empties FileName, which records "not verified"
                                 // and skips the signer loop.
-                                ofdChooseSignedFile.ShowDialog();
+                                if (ofdChooseSignedFile.ShowDialog() != DialogResult.OK)
+                                    ofdChooseSignedFile.FileName = "";
 
                                 this.Refresh();
                                 this.Cursor = Cursors.WaitCursor;
@@ -1244,11 +1250,10 @@ namespace EasySign
                                 int iIndex = -1;
                                 TElCertificateLookup vCertificateLookup = new TElCertificateLookup();
                                 // The signer certificate is identified by serial number and
-                                // issuer. Expired certificates are skipped by the lookup.
+                                // issuer. An expired one is found too: the CV column says so.
                                 vCertificateLookup.Criteria = (int)(TSBCertificateLookupCriteria.clcSerialNumber | TSBCertificateLookupCriteria.clcIssuer);
                                 vCertificateLookup.SerialNumber = verSignature.Signer.SerialNumber;
                                 vCertificateLookup.IssuerRDN.Assign(verSignature.Signer.Issuer);
-                                vCertificateLookup.Options = (short)TSBCertificateLookupOption.cloFilterExpired;	// certificate must not be expired
                                 iIndex = Verificator.Certificates.FindFirst(vCertificateLookup);
 
                                 TElX509Certificate cert = Verificator.Certificates.get_Certificates(iIndex);
@@ -1407,7 +1412,7 @@ namespace EasySign
                                     log.Error("", pEx);
                                 }
 
-                                if (strSigningTime != null)
+                                if (strSigningTime != "")
                                 {
                                     r["Text"] = r["Text"] + strSigningTime;
                                 }

@@ -149,31 +149,35 @@ namespace Installer
         {
             // Runs the tool hidden and blocks the UI thread until it exits. That is why the form
             // calls Refresh after each step.
-            Process p = new Process();
-            ProcessStartInfo pCmd = new ProcessStartInfo();
-            pCmd.WindowStyle = ProcessWindowStyle.Hidden;
-            pCmd.FileName = "cmd.exe";
-            // The argument starts with /c so cmd exits after the command and its exit code is
-            // returned. The package path must carry its own quotes.
-            pCmd.Arguments = cmd;
-            p.StartInfo = pCmd;
-            p.Start();
-            p.WaitForExit();
-            return p.ExitCode;
+            using (Process p = new Process())
+            {
+                ProcessStartInfo pCmd = new ProcessStartInfo();
+                pCmd.WindowStyle = ProcessWindowStyle.Hidden;
+                pCmd.FileName = "cmd.exe";
+                // The argument starts with /c so cmd exits after the command and its exit code is
+                // returned. The package path must carry its own quotes.
+                pCmd.Arguments = cmd;
+                p.StartInfo = pCmd;
+                p.Start();
+                p.WaitForExit();
+                return p.ExitCode;
+            }
         }
 
         //run a reg command
         public int runReg(string cmd)
         {
-            Process p = new Process();
-            ProcessStartInfo pCmd = new ProcessStartInfo();
-            pCmd.WindowStyle = ProcessWindowStyle.Hidden;
-            pCmd.FileName = "reg.exe";
-            pCmd.Arguments = cmd;
-            p.StartInfo = pCmd;
-            p.Start();
-            p.WaitForExit();
-            return p.ExitCode;
+            using (Process p = new Process())
+            {
+                ProcessStartInfo pCmd = new ProcessStartInfo();
+                pCmd.WindowStyle = ProcessWindowStyle.Hidden;
+                pCmd.FileName = "reg.exe";
+                pCmd.Arguments = cmd;
+                p.StartInfo = pCmd;
+                p.Start();
+                p.WaitForExit();
+                return p.ExitCode;
+            }
         }
 
         //install CA certificates in the ROOT store and CSP certificates in the CA store

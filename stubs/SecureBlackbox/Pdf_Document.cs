@@ -368,7 +368,9 @@ namespace SBPDF
             float width = Width, height = Height;
             if (BackgroundStyle == TSBPDFWidgetBackgroundStyle.pbsCustom && Background.Data != null)
             {
-                iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(Background.Data);
+                // the data is taken as the type it is declared: other bytes make no image
+                iTextSharp.text.Image image = Background.ImageType == TSBPDFImageType.pitJPEG2000
+                    ? (iTextSharp.text.Image)new iTextSharp.text.Jpeg2000(Background.Data) : new iTextSharp.text.Jpeg(Background.Data);
                 float w = width, h = height;
                 if (!AutoStretchBackground)
                 {

@@ -990,7 +990,7 @@ namespace EasySign.PKCS7
 
 
                 //Choose the first CRL
-                string CRL_URL = _TCertificate.Extensions.CRLDistributionPoints.get_DistributionPoints(0).Name.get_Names(1).UniformResourceIdentifier;
+                string CRL_URL = _TCertificate.Extensions.CRLDistributionPoints.get_DistributionPoints(0).Name.get_Names(0).UniformResourceIdentifier;
 
                 //Folder + Nume_fisier_CRL
                 string Locatie_CRL = Application.LocalUserAppDataPath + "\\" + CApplication.SHA1Hash(CRL_URL) + ".crl";
@@ -1340,7 +1340,7 @@ namespace EasySign.PKCS7
                 int ee = 0;
                 byte[] Value_Time = SBASN1Tree.__Global.UnformatAttributeValue(Signer.AuthenticatedAttributes.get_Values(AtributTimp)[0], out ee);
 
-                DateTime t = Convert.ToDateTime(PKCS7_Helper.ExtrageDateTime(Value_Time));
+                DateTime t = DateTime.ParseExact(PKCS7_Helper.ExtrageDateTime(Value_Time), "dd/MM/yy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 
 
                 t = t.ToLocalTime();
@@ -1453,7 +1453,7 @@ namespace EasySign.PKCS7
 
 
                 ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-                string mesaj = asciiEncoding.GetString(Value);
+                string mesaj = asciiEncoding.GetString(Value, 0, j);
 
                 return mesaj.Replace("Easy_Sign_Document_Description?FileName=", "");
 
@@ -1467,7 +1467,7 @@ namespace EasySign.PKCS7
         /// </summary>
         /// <param name="mesaj">Array-ul de bytes pentru semnat</param>
         /// <param name="ACertificate">Certificatul pentru semnare</param>
-        /// <returns>string-ul de byte-uri semnate, altfel "" daca se generaza eroare</returns>
+        /// <returns>string-ul de byte-uri semnate (Base64), altfel "" daca se generaza eroare</returns>
         public static string SignBytes(string mesaj, string descriere_doc, TElX509Certificate ACertificate,short HashAlgorithm)
         {
 
@@ -1511,7 +1511,7 @@ namespace EasySign.PKCS7
 
                 if (_Result == 0)
                 {
-                    return Encoding.ASCII.GetString(_OutputData);
+                    return Convert.ToBase64String(_OutputData, 0, _OutputDataCount);
                 }
                 else
                 {
@@ -1716,6 +1716,8 @@ namespace EasySign.PKCS7
 
 
 
+                            // a second wrap on the bottom row ends the search at x = 0
+                            bool reluat = false;
                             while (true)
                             {
                                 bool gasit = true;
@@ -1766,6 +1768,9 @@ namespace EasySign.PKCS7
                                                     gasit = false;
                                                     break;
                                                 }
+                                                if (reluat)
+                                                    break;
+                                                reluat = true;
                                             }
                                         }
                                     }
@@ -1816,6 +1821,13 @@ namespace EasySign.PKCS7
                                             height = image.Height;
                                             width = image.Width;
 
+                                            // o sigla in alt format se pune ca JPEG
+                                            if (!image.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
+                                            {
+                                                MemoryStream jpeg = new MemoryStream();
+                                                image.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+                                                _PDFSignature.WidgetProps.Background.Data = jpeg.ToArray();
+                                            }
                                         }
                                     }
                                     catch (Exception e)
@@ -2695,8 +2707,7 @@ namespace EasySign.PKCS7
             string[] temp = NumeFisier(cale).Split('.');
 
             aux[1] = temp[temp.Length - 1];
-            for (int i = 0; i <= temp.Length - 2; i++)
-                aux[0] += temp[i];
+            aux[0] = String.Join(".", temp, 0, temp.Length - 1);
 
             return aux;
         }
