@@ -64,16 +64,30 @@ namespace EasySign.Tests
             }
         }
 
+        /// <summary>Also after a search that found the alias: its row and certificate are not kept for import.</summary>
         [Theory]
-        [InlineData("0799999999", StandInServer.CloudAlias, "Unknown mobile phone number!")]
-        [InlineData(StandInServer.CloudPhone, "nobody", "Error_Import_Both")]
-        [InlineData(StandInServer.CloudPhone, StandInServer.CloudExpiredAlias, "Error_Import_Both")]
-        public void Reload_WithoutAValidMatch_SaysWhy_AndListsNothing(string phone, string alias, string message)
+        [InlineData("0799999999", StandInServer.CloudAlias, "Unknown mobile phone number!", false)]
+        [InlineData(StandInServer.CloudPhone, "nobody", "Error_Import_Both", false)]
+        [InlineData(StandInServer.CloudPhone, StandInServer.CloudExpiredAlias, "Error_Import_Both", false)]
+        [InlineData(StandInServer.CloudPhone, "nobody", "Error_Import_Both", true)]
+        public void Reload_WithoutAValidMatch_SaysWhy_AndListsNothing(string phone, string alias, string message, bool afterAMatch)
         {
             int items = -1;
-            var messages = Import(phone, alias, form => items = Ui.Field<ComboBox>(form, "cmbCertificate").Items.Count);
+            bool importable = true;
+            var messages = Import(afterAMatch ? StandInServer.CloudPhone : phone, afterAMatch ? StandInServer.CloudAlias : alias, form =>
+            {
+                if (afterAMatch)
+                {
+                    Ui.Field<TextBox>(form, "txtTelefonMobil").Text = phone;
+                    Ui.Field<TextBox>(form, "txtAlias").Text = alias;
+                    Ui.Handler(form, "btnReincarcaCertificateCloud_Click");
+                }
+                items = Ui.Field<ComboBox>(form, "cmbCertificate").Items.Count;
+                importable = Ui.Field<Button>(form, "btnImportCertificatCloud").Enabled;
+            });
             Assert.Equal(new[] { Ui.Text(message) ?? message }, messages);
             Assert.True(items < 2);
+            Assert.False(importable);
         }
     }
 }

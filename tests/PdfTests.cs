@@ -91,27 +91,52 @@ namespace EasySign.Tests
             return messages;
         }
 
+        static string JpegLogo(string path)
+        {
+            using (var image = new Bitmap(90, 30))
+            {
+                using (var g = Graphics.FromImage(image)) g.Clear(Color.SteelBlue);
+                image.Save(path, ImageFormat.Jpeg);
+            }
+            return path;
+        }
+
         [Fact]
-        public void SignPdf_TwiceBehindTheGate_GivesTwoVerifyingWidgetsOnTheLastPage_TheFirstTimeStamped()
+        public void SignPdf_TwiceBehindTheGate_GivesTwoVerifyingWidgetsOnTheLastPage_TheFirstTimeStampedWithTheLogo_AndAFifthFindsItsPlace()
         {
             var server = new StandInServer(18130, null);
             server.Start();
             X509Certificate2 signer = TestStore.AddSigner(server, "Pdf Signer");
-            string saved = Properties.Settings.Default.Timestamp_Server;
-            Properties.Settings.Default.Timestamp_Server = server.BaseUrl + "tsa";
+            var settings = Properties.Settings.Default;
+            string saved = settings.Timestamp_Server;
+            settings.Timestamp_Server = server.BaseUrl + "tsa";
             string folder = Folder();
+            settings.PDFSig_Logo_Is_Used = true;
+            settings.PDFSig_Logo_Path = JpegLogo(Path.Combine(folder, "logo.jpg"));
             try
             {
                 string input = TwoPagePdf(Path.Combine(folder, "in.pdf"));
                 Assert.Equal(new[] { Ui.Text("Sign_Signed") }, SignWithForm(input, Path.Combine(folder, "once.pdf"), signer, true));
+                Assert.Contains("/Subtype/Image", Encoding.ASCII.GetString(File.ReadAllBytes(Path.Combine(folder, "once.pdf"))));
+                settings.PDFSig_Logo_Is_Used = false;
                 Assert.Equal(new[] { Ui.Text("Sign_Signed") }, SignWithForm(Path.Combine(folder, "once.pdf"), Path.Combine(folder, "twice.pdf"), signer, false));
 
                 // the default place is the last page's bottom-right corner (A4 595 wide, widget 200); the second moves off it
                 Assert.Equal(new[] { "Pdf Signer page 2 at 395,0 verifies stamped", "Pdf Signer page 2 at 0,0 verifies" }, Signatures(Path.Combine(folder, "twice.pdf")));
+
+                // two more at the same corner fill the bottom row (200,0 then 0,0 again); a fifth ends its search
+                var store = new TElWinCertStorage();
+                store.SystemStores.Add("MY");
+                var certificate = Enumerable.Range(0, store.Count).Select(i => store.Certificates[i]).First(c => c.CertificateBinary.SequenceEqual(signer.RawData));
+                Assert.True(PKCS7_Helper.SignPDFFile(Path.Combine(folder, "twice.pdf"), Path.Combine(folder, "thrice.pdf"), certificate, false, "", "", "", "", "", 28932, null, false, true, false, false, 60, 200));
+                Assert.True(PKCS7_Helper.SignPDFFile(Path.Combine(folder, "thrice.pdf"), Path.Combine(folder, "four.pdf"), certificate, false, "", "", "", "", "", 28932, null, false, true, false, false, 60, 200));
+                Assert.Equal(new[] { Ui.Text("Sign_Signed") }, SignWithForm(Path.Combine(folder, "four.pdf"), Path.Combine(folder, "five.pdf"), signer, false));
+                Assert.Equal(new[] { "395,0", "0,0", "200,0", "0,0", "0,0" }, Signatures(Path.Combine(folder, "five.pdf")).Select(r => r.Split(' ')[5]));
             }
             finally
             {
-                Properties.Settings.Default.Timestamp_Server = saved;
+                settings.PDFSig_Logo_Is_Used = false;
+                settings.Timestamp_Server = saved;
                 TestStore.Remove(signer);
                 server.Stop();
                 Directory.Delete(folder, true);

@@ -71,7 +71,8 @@ namespace EasySign.Tests
             var server = new StandInServer(18170, null);
             server.Start();
             var signer = TestStore.AddSigner(server, "Robotic Signer");
-            string input = Folder("in"), output = Path.Combine(Path.GetDirectoryName(input), "out");
+            // the output two levels under the input's parent, outside the input
+            string input = Folder("in"), output = Path.Combine(Path.GetDirectoryName(input), "signed", "out");
             Directory.CreateDirectory(output);
             Directory.CreateDirectory(Path.Combine(input, "sub"));
             File.WriteAllText(Path.Combine(input, "sub", "note.txt"), "robotic note");

@@ -55,8 +55,11 @@ namespace EasySign.Tests
             }
         }
 
-        [Fact]
-        public void TimeStamp_SignedFile_AddsATokenOverTheSignatureThatOpensslAccepts()
+        /// <summary>Stamped into another file; or in place, where a temporary file that cannot be written keeps the signed file as it was.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TimeStamp_SignedFile_AddsATokenOverTheSignatureThatOpensslAccepts(bool inPlaceSaveFails)
         {
             var server = new StandInServer(18120, null);
             server.Start();
@@ -69,8 +72,25 @@ namespace EasySign.Tests
                 var generator = new CmsSignedDataGenerator();
                 generator.AddSigner(keys.Private, signer, CmsSignedGenerator.DigestSha256);
                 generator.AddCertificates(Org.BouncyCastle.Utilities.Collections.CollectionUtilities.CreateStore(new List<X509Certificate> { signer, server.Ca.Certificate }));
-                string input = Path.Combine(folder, "contract.txt.p7m"), output = Path.Combine(folder, "stamped.p7m");
-                File.WriteAllBytes(input, generator.Generate(new CmsProcessableByteArray(Encoding.UTF8.GetBytes("contract")), true).GetEncoded());
+                string input = Path.Combine(folder, "contract.txt.p7m"), output = inPlaceSaveFails ? input : Path.Combine(folder, "stamped.p7m");
+                byte[] signed = generator.Generate(new CmsProcessableByteArray(Encoding.UTF8.GetBytes("contract")), true).GetEncoded();
+                File.WriteAllBytes(input, signed);
+                if (inPlaceSaveFails)
+                {
+                    // the temporary file FTimeStamp writes first, named from the output path, is taken by a folder
+                    var data = new ApplicationData(true);
+                    data.OutputFilePath = output;
+                    string temporary = System.Windows.Forms.Application.LocalUserAppDataPath + "/" + CApplication.SHA1Hash(data.OutputFilePath);
+                    Directory.CreateDirectory(temporary);
+                    try
+                    {
+                        var refused = TimeStamp(server.TsaUrl, input, output);
+                        Assert.Equal(new[] { Ui.Text("Document_Already_Exist_I"), Ui.Text("Timestamp_Timestamped_CouldNotSave") }, refused.Select(m => m.StartsWith(Ui.Text("Document_Already_Exist_I")) ? Ui.Text("Document_Already_Exist_I") : m));
+                        Assert.Equal(signed, File.ReadAllBytes(input));
+                        return;
+                    }
+                    finally { Directory.Delete(temporary); }
+                }
 
                 var messages = TimeStamp(server.TsaUrl, input, output);
 
@@ -81,6 +101,41 @@ namespace EasySign.Tests
                 Assert.Equal("Verification: OK", OpensslVerify(server, token, stamped.GetSignature()));
             }
             finally { server.Stop(); Directory.Delete(folder, true); }
+        }
+
+        /// <summary>A signed file whose signature fails is chosen, then a plain file: the plain file is stamped.</summary>
+        [Fact]
+        public void TimeStamp_PlainFileChosenAfterABrokenSignedOne_IsStamped()
+        {
+            var server = new StandInServer(18122, null);
+            server.Start();
+            string folder = Path.Combine(Path.GetTempPath(), "ts-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            string saved = Properties.Settings.Default.Timestamp_Server;
+            Properties.Settings.Default.Timestamp_Server = server.TsaUrl;
+            try
+            {
+                string broken = Path.Combine(folder, "broken.p7m"), plain = Path.Combine(folder, "plain.txt");
+                File.WriteAllText(broken, "not a signed file");
+                File.WriteAllText(plain, "plain text");
+                var messages = new List<string>();
+                Ui.Run(() => Ui.Main("-s_ts"), form =>
+                {
+                    if (form is FMessage) { messages.Add(Ui.Answer(form)); return; }
+                    if (!(form is FTimeStamp)) return;
+                    var open = Ui.Field<System.Windows.Forms.FileDialog>(form, "ofdOpen");
+                    Ui.Choose(open, broken);
+                    Ui.Handler(form, "btnInputFile_Click");
+                    Ui.Choose(open, plain);
+                    Ui.Handler(form, "btnInputFile_Click");
+                    Ui.Handler(form, "btnSemneaza_Click");
+                    if (!form.IsDisposed) form.Close();
+                });
+                Assert.Equal(Ui.Text("Timestamp_Success"), messages.Last());
+                string stamped = plain + (Properties.Settings.Default.Foloseste_Extensia_p7s_Pentru_fisiere_semnate ? ".p7s" : ".p7m");
+                Assert.Equal("Verification: OK", OpensslVerify(server, File.ReadAllBytes(stamped), File.ReadAllBytes(plain)));
+            }
+            finally { Properties.Settings.Default.Timestamp_Server = saved; server.Stop(); Directory.Delete(folder, true); }
         }
 
         [Theory]

@@ -87,6 +87,21 @@ namespace EasySign.Tests
             return text;
         }
 
+        /// <summary>Answers the next showing of a file dialog (Mono keeps one window a dialog): opens file,
+        /// or cancels when file is null. Called on the UI thread before the dialog opens.</summary>
+        public static void Choose(FileDialog dialog, string file)
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 150 };
+            timer.Tick += (s, e) =>
+            {
+                if (!Field<Form>(dialog, "form").Visible) return;
+                timer.Stop();
+                if (file != null) Field<ComboBox>(dialog, "fileNameComboBox").Text = file;
+                Field<Button>(dialog, file == null ? "cancelButton" : "openSaveButton").PerformClick();
+            };
+            timer.Start();
+        }
+
         public static string Text(string key)
         {
             return CApplication.InitializaLanguageManager(Properties.Settings.Default.Language, typeof(CMain).Assembly).GetString(key);

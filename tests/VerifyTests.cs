@@ -53,10 +53,10 @@ namespace EasySign.Tests
         }
 
         /// <summary>A CMS signature of Content by a signer the server's CA issued, recording RecordedName as FSign does, optionally time-stamped.</summary>
-        static byte[] Sign(StandInServer server, out X509Certificate signer, bool detached = false, bool timestamp = false)
+        static byte[] Sign(StandInServer server, out X509Certificate signer, bool detached = false, bool timestamp = false, bool expired = false)
         {
             AsymmetricCipherKeyPair keys = TestCa.NewKeyPair();
-            signer = server.Ca.Issue("CN=Verify Signer, O=Test Organisation, C=RO", keys.Public, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow.AddYears(1));
+            signer = server.Ca.Issue("CN=Verify Signer, O=Test Organisation, C=RO", keys.Public, DateTime.UtcNow.AddHours(-12), DateTime.UtcNow.AddHours(expired ? -1 : 24 * 365));
             var nameAttribute = new CmsAttribute(new DerObjectIdentifier("1.3.6.1.4.1.311.88.2.2"),
                 new DerSet(new DerOctetString(Encoding.Unicode.GetBytes("Easy_Sign_Document_Description?FileName=" + RecordedName))));
             var generator = new CmsSignedDataGenerator();
@@ -216,9 +216,11 @@ namespace EasySign.Tests
             if (method.EndsWith("ocsp")) Assert.Equal(method == "signed ocsp", server.OcspRequestsSigned.Single());
         }
 
-        /// <summary>A changed byte gives the invalid result; a detached signature verifies with its original, and without it is not verified.</summary>
+        /// <summary>A changed byte gives the invalid result; a detached signature verifies with its original, and without it is not verified;
+        /// an expired signer is listed, not valid now.</summary>
         [Theory]
         [InlineData("tampered", "Signature_Invalid")]
+        [InlineData("expired signer", "Signature_Valid")]
         [InlineData("detached", "Signature_Valid")]
         [InlineData("detached, no original", "Signature_NotVerified")]
         public void Verify_TamperedOrDetached(string kind, string expected)
@@ -228,7 +230,7 @@ namespace EasySign.Tests
             TestStore.TrustCa(server);
             bool detached = kind.StartsWith("detached");
             string input = Path.Combine(folder, detached ? "signed.p7s" : "signed.p7m"), original = Path.Combine(folder, "original.txt");
-            byte[] signed = Sign(server, out _, detached);
+            byte[] signed = Sign(server, out _, detached, expired: kind == "expired signer");
             if (kind == "tampered")
             {
                 int at = Enumerable.Range(0, signed.Length).First(i => signed.Skip(i).Take(Content.Length).SequenceEqual(Encoding.ASCII.GetBytes(Content)));
@@ -266,7 +268,47 @@ namespace EasySign.Tests
             if (kind == "tampered") Assert.Equal(Ui.Text("Signature_Corrupt"), row);
             if (detached) Assert.Equal(Ui.Text("Sign_Detached_Signature"), messages.First());
             if (kind == "detached") Assert.StartsWith("Verify Signer", row);
+            if (kind == "expired signer") Assert.Matches("^Verify Signer +" + No + @" \S+ \S+ " + No + " ", row ?? string.Join("; ", messages));
             if (kind == "detached, no original") Assert.Equal(new[] { Ui.Text("Sign_Detached_Signature"), Ui.Text("Verify_OriginalFile_Error") }, messages);
+        }
+
+        /// <summary>The same detached signature chosen again, its original's dialog cancelled this time: not verified, whatever the first time chose.</summary>
+        [Fact]
+        public void Verify_DetachedChosenAgain_OriginalCancelled_IsNotVerified()
+        {
+            var server = new StandInServer(18113, null);
+            server.Start();
+            TestStore.TrustCa(server);
+            string input = Path.Combine(folder, "signed.p7s"), original = Path.Combine(folder, "original.txt");
+            File.WriteAllBytes(input, Sign(server, out _, detached: true));
+            File.WriteAllText(original, Content);
+            var messages = new List<string>();
+            string first = null, again = null;
+            try
+            {
+                Ui.Run(() => Ui.Main("-v", input), form =>
+                {
+                    if (form is FMessage) messages.Add(Ui.Answer(form));
+                    else if (form is FVerify) WhenVerified(form, verify =>
+                    {
+                        first = Ui.Field<Label>(verify, "lblRVSemnatura").Text;
+                        Ui.Choose(Ui.Field<FileDialog>(verify, "ofdOpen"), input);
+                        Ui.Choose(Ui.Field<FileDialog>(verify, "ofdChooseSignedFile"), null);
+                        Ui.Handler(verify, "btnInputFile_Click");
+                        again = Ui.Field<Label>(verify, "lblRVSemnatura").Text;
+                    });
+                    else if (first == null)
+                    {
+                        var dialog = Ui.Field<FileDialog>(Application.OpenForms.OfType<FVerify>().Single(), "ofdChooseSignedFile");
+                        Ui.Field<ComboBox>(dialog, "fileNameComboBox").Text = original;
+                        Ui.Field<Button>(dialog, "openSaveButton").PerformClick();
+                    }
+                });
+            }
+            finally { server.Stop(); TestStore.Distrust(server); }
+            Assert.Equal(Ui.Text("Signature_Valid"), first);
+            Assert.Equal(Ui.Text("Signature_NotVerified"), again);
+            Assert.Equal(Ui.Text("Verify_OriginalFile_Error"), messages.Last());
         }
     }
 }

@@ -1772,7 +1772,8 @@ namespace EasySign
                 try
                 {
                     PresignDocument(ListaFisiereTemporare[i], SigningCertificate, gatheringStates);
-                    presigned.Add(i);
+                    if (gatheringStates.Count > presigned.Count)
+                        presigned.Add(i);
                     log.Info("Pre-processed file " + (i + 1).ToString() + " of " + ListaFisiere.Count.ToString());
                 }
                 catch (Exception ex)
