@@ -1414,13 +1414,7 @@ namespace EasySign
                                 {
                                     height = img.Height;
                                     width = img.Width;
-                                    // a logo in another format is stored as JPEG
-                                    if (!img.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
-                                    {
-                                        MemoryStream jpeg = new MemoryStream();
-                                        img.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
-                                        signature.WidgetProps.Background.Data = jpeg.ToArray();
-                                    }
+                                    signature.WidgetProps.Background.Data = EasySign.PKCS7.PKCS7_Helper.LogoJpegData(img, content);
                                 }
                             }
                             catch (Exception ex)

@@ -816,13 +816,13 @@ namespace EasySign
           // shifts nothing.
           X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(this.Intesi_Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(this.cmbCertificate.SelectedValue)).Item1.cert.certificates[0]));
           // The container name is the credential id from the full list, looked up through the
-          // index saved with the tuple, followed by a space and a fixed suffix. Item2 counts every
+          // index saved with the tuple (the row's value), followed by a space and a fixed suffix. Item2 counts every
           // id returned by Credentials_List, including ones filtered out as not valid, so it must
           // index Cloud_Certificates_IDs, not the filtered list.
           Win32.CRYPT_KEY_PROV_INFO structure = new Win32.CRYPT_KEY_PROV_INFO()
           {
             pwszProvName = "Trans Sped Cloud Key Storage Provider",
-            pwszContainerName = this.Cloud_Certificates_IDs[this.Intesi_Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(this.cmbCertificate.SelectedValue)).Item2] + " ghUG33VJjhsYJ47",
+            pwszContainerName = this.Cloud_Certificates_IDs[Convert.ToInt32(this.cmbCertificate.SelectedValue)] + " ghUG33VJjhsYJ47",
             dwProvType = 0U,
             dwFlags = 2U,
             cProvParam = 0U,

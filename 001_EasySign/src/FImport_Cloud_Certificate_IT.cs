@@ -457,11 +457,11 @@ namespace EasySign
                     // populate CSP information
                     Win32.CRYPT_KEY_PROV_INFO provInfo = new Win32.CRYPT_KEY_PROV_INFO();
                     provInfo.pwszProvName = "Trans Sped Cloud Key Storage Provider";
-                    // Item2 is the position of this credential in Cloud_Certificates_IDs, the full
-                    // list returned by the server, not its position in the filtered
-                    // Cloud_Certificates list; the container name is that credential ID plus a
-                    // fixed suffix.
-                    provInfo.pwszContainerName = this.Cloud_Certificates_IDs[this.Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(this.cmbCertificate.SelectedValue)).Item2] + " <KSP_CONTAINER_SUFFIX>";
+                    // The row's value (its entry's Item2) is the position of this credential in
+                    // Cloud_Certificates_IDs, the full list returned by the server, not its position
+                    // in the filtered Cloud_Certificates list; the container name is that credential
+                    // ID plus a fixed suffix.
+                    provInfo.pwszContainerName = this.Cloud_Certificates_IDs[Convert.ToInt32(this.cmbCertificate.SelectedValue)] + " <KSP_CONTAINER_SUFFIX>";
                     provInfo.dwProvType = 0;
                     provInfo.dwFlags = 2;
                     provInfo.cProvParam = 0;

@@ -1576,15 +1576,10 @@ namespace  EasySign
 
 			try
 			{
-				using (X509Certificate2 ServerCertificate = new X509Certificate2(Certificate.CertificateBinary))
-				using (X509Chain Chain = new X509Chain())
+				if (PKCS7_Helper.IsTimestampServerCertificateTrusted(Certificate.CertificateBinary, TSSURL))
 				{
-					Chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
-					if (Chain.Build(ServerCertificate) && ServerCertificate.GetNameInfo(X509NameType.DnsName, false).Equals(new Uri(TSSURL).Host, StringComparison.OrdinalIgnoreCase))
-					{
-						Validity = SBX509.TSBCertificateValidity.cvOk;
-						Reason = 0;
-					}
+					Validity = SBX509.TSBCertificateValidity.cvOk;
+					Reason = 0;
 				}
 			}
 			catch (Exception ex)

@@ -1247,13 +1247,7 @@ namespace EasySign
                                             {
                                                 ImageHeight = imgPhoto.Height;
                                                 ImageWidth = imgPhoto.Width;
-                                                // A logo in another format is stored as JPEG.
-                                                if (!imgPhoto.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
-                                                {
-                                                    MemoryStream Jpeg = new MemoryStream();
-                                                    imgPhoto.Save(Jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
-                                                    Signature.WidgetProps.Background.Data = Jpeg.ToArray();
-                                                }
+                                                Signature.WidgetProps.Background.Data = PKCS7.PKCS7_Helper.LogoJpegData(imgPhoto, value);
                                             }
                                         }
                                         catch (Exception e)
@@ -1422,17 +1416,10 @@ namespace EasySign
         {
             try
             {
-                // Accepted when Windows builds a chain for it, none of it revoked, and it names the
-                // time-stamp server's host.
-                using (X509Certificate2 ServerCertificate = new X509Certificate2(Certificate.CertificateBinary))
-                using (X509Chain Chain = new X509Chain())
-                {
-                    Chain.ChainPolicy.RevocationMode = X509RevocationMode.Online;
-                    if (Chain.Build(ServerCertificate) && ServerCertificate.GetNameInfo(X509NameType.DnsName, false).Equals(new Uri(TSSURL).Host, StringComparison.OrdinalIgnoreCase))
-                        Validity = TSBCertificateValidity.cvOk;
-                    else
-                        Validity = TSBCertificateValidity.cvInvalid;
-                }
+                if (PKCS7.PKCS7_Helper.IsTimestampServerCertificateTrusted(Certificate.CertificateBinary, TSSURL))
+                    Validity = TSBCertificateValidity.cvOk;
+                else
+                    Validity = TSBCertificateValidity.cvInvalid;
             }
             catch (Exception)
             {

@@ -1821,13 +1821,7 @@ namespace EasySign.PKCS7
                                             height = image.Height;
                                             width = image.Width;
 
-                                            // o sigla in alt format se pune ca JPEG
-                                            if (!image.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
-                                            {
-                                                MemoryStream jpeg = new MemoryStream();
-                                                image.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
-                                                _PDFSignature.WidgetProps.Background.Data = jpeg.ToArray();
-                                            }
+                                            _PDFSignature.WidgetProps.Background.Data = LogoJpegData(image, Imagine);
                                         }
                                     }
                                     catch (Exception e)
@@ -2018,6 +2012,34 @@ namespace EasySign.PKCS7
 
 
             return true;
+        }
+
+        /// <summary>
+        /// Certificatul serverului de marca temporala e acceptat cand Windows ii construieste lantul,
+        /// niciunul revocat, si numele lui e host-ul din adresa serverului.
+        /// </summary>
+        public static bool IsTimestampServerCertificateTrusted(byte[] CertificateBinary, string TSSURL)
+        {
+            using (System.Security.Cryptography.X509Certificates.X509Certificate2 ServerCertificate = new System.Security.Cryptography.X509Certificates.X509Certificate2(CertificateBinary))
+            using (System.Security.Cryptography.X509Certificates.X509Chain Chain = new System.Security.Cryptography.X509Certificates.X509Chain())
+            {
+                Chain.ChainPolicy.RevocationMode = System.Security.Cryptography.X509Certificates.X509RevocationMode.Online;
+                return Chain.Build(ServerCertificate) && ServerCertificate.GetNameInfo(System.Security.Cryptography.X509Certificates.X509NameType.DnsName, false).Equals(new Uri(TSSURL).Host, StringComparison.OrdinalIgnoreCase);
+            }
+        }
+
+        /// <summary>
+        /// Datele siglei pentru fundalul widget-ului, declarat JPEG: o imagine in alt format se pune ca JPEG.
+        /// </summary>
+        public static byte[] LogoJpegData(Image Logo, byte[] Data)
+        {
+            if (Logo.RawFormat.Equals(System.Drawing.Imaging.ImageFormat.Jpeg))
+                return Data;
+            using (MemoryStream Jpeg = new MemoryStream())
+            {
+                Logo.Save(Jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+                return Jpeg.ToArray();
+            }
         }
 
         private static void HTTPClient_OnCertificateValidate(object Sender, TElX509Certificate Certificate, ref TSBCertificateValidity Validity, ref int Reason)
