@@ -386,9 +386,9 @@ namespace Installer
                             log.Error("Error when installing PKIClient! Exit code: " + exitCode + ".");
                         }
                     }
-                    catch (Exception acrEx)
+                    catch (Exception etokenEx)
                     {
-                        log.Error("PKIClient installation failed.", acrEx);
+                        log.Error("PKIClient installation failed.", etokenEx);
                         exitCode = -1;
                     }
                     // eToken and SafeNet install only their own package, with no shared middleware
@@ -664,9 +664,9 @@ namespace Installer
                     writeToIniFile(GetInitInformation());
                 }
             }
-            catch (Exception jreEx)
+            catch (Exception easySignEx)
             {
-                log.Error("EasySign installation failed.", jreEx);
+                log.Error("EasySign installation failed.", easySignEx);
                 exitCode = -1;
             }
         }
