@@ -51,7 +51,7 @@ namespace EasySign
                   if (taskPost.Result.IsSuccessStatusCode)
                      {
                      DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(OAuth2_Token_Response_IT));
-                     string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                     string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                      // The response text is re-encoded as UTF-16 little-endian before parsing.
                      // DataContractJsonSerializer detects that encoding on its own, so the bytes
                      // written here and the bytes it reads agree.
@@ -64,18 +64,18 @@ namespace EasySign
                   else
                      {
                      // Errore: mostra il messaggio di errore
-                     string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                     string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                      DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Error_Response_IT));
                      MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
                      // If the error body does not map onto Error_Response_IT, the "as" cast yields
                      // null and reading error_description throws instead of showing the popup.
-                     Error_Response_IT previewResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
+                     Error_Response_IT errorResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
                      stream.Dispose();
                      stream = null;
 
                      // The popup is modal, so this method returns only after the user closes it.
                      // On every failure path the caller receives null.
-                     FMessage popup_finestra = new FMessage( previewResponse.error_description, "Accepta" );
+                     FMessage popup_finestra = new FMessage( errorResponse.error_description, "Accepta" );
                      popup_finestra.ShowDialog();
                      popup_finestra.Dispose();
                      access_token = null;
@@ -107,7 +107,7 @@ namespace EasySign
                if (taskPost.Result.IsSuccessStatusCode)
                   {
                   DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Credentials_List_Response_IT));
-                  string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                  string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                   MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
                   Credentials_List_Response_IT cert_list = jsonSerializer.ReadObject(stream) as Credentials_List_Response_IT;
                   stream.Dispose();
@@ -119,13 +119,13 @@ namespace EasySign
                else
                   {
 
-                  string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                  string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                   DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Error_Response_IT));
                   MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
-                  Error_Response_IT previewResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
+                  Error_Response_IT errorResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
                   stream.Dispose();
                   stream = null;
-                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(errorResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                   return null;
@@ -156,7 +156,7 @@ namespace EasySign
                if (taskPost.Result.IsSuccessStatusCode)
                   {
                   DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Credentials_Info_Response_IT));
-                  string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                  string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                   MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
                   Credentials_Info_Response_IT cert_info = jsonSerializer.ReadObject(stream) as Credentials_Info_Response_IT;
                   stream.Dispose();
@@ -167,14 +167,14 @@ namespace EasySign
                else
                   {
 
-                  string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                  string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                   DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Error_Response_IT));
                   MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
-                  Error_Response_IT previewResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
+                  Error_Response_IT errorResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
                   stream.Dispose();
                   stream = null;
 
-                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(errorResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                   return null;
@@ -210,14 +210,14 @@ namespace EasySign
                else
                   {
                   // Errore di invio OTP
-                  string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                  string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                   DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Error_Response_IT));
                   MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
-                  Error_Response_IT previewResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
+                  Error_Response_IT errorResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
                   stream.Dispose();
                   stream = null;
 
-                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(errorResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                      
@@ -256,26 +256,26 @@ namespace EasySign
                   {
                   DataContractJsonSerializer jsonSerializer = 
                   new DataContractJsonSerializer(typeof(Credentials_Authorize_Response_IT));
-                  string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                  string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                   MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
-                  Credentials_Authorize_Response_IT cred_list = jsonSerializer.ReadObject(stream) 
+                  Credentials_Authorize_Response_IT cred_authorize = jsonSerializer.ReadObject(stream) 
                   as Credentials_Authorize_Response_IT;
                   stream.Dispose();
                   stream = null;
                   // The SAD returned here is the value Sign_Hash expects as its sad argument.
                   // Authorize has to succeed before a hash can be signed.
-                  return cred_list.SAD;
+                  return cred_authorize.SAD;
                   }
                                
                else
                   {
-                  string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                  string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                   DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Error_Response_IT));
                   MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
-                  Error_Response_IT previewResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
+                  Error_Response_IT errorResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
                   stream.Dispose();
                   stream = null;
-                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(errorResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                   return null;
@@ -349,7 +349,7 @@ namespace EasySign
                   DataContractJsonSerializer jsonSerializer = 
                   new DataContractJsonSerializer(typeof(Signatures_SignHash_Response_IT));
 
-                  string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                  string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                   MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
                   Signatures_SignHash_Response_IT signatures_SignHash_Response = jsonSerializer.ReadObject(stream) as Signatures_SignHash_Response_IT;
                   stream.Dispose();
@@ -363,14 +363,14 @@ namespace EasySign
                else
                   {
                   // Errore: mostra il messaggio di errore
-                  string utf8Response = ReadResponseContentAsByteArray(taskPost.Result).Result;
+                  string utf8Response = ReadResponseContentAsString(taskPost.Result).Result;
                   DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(Error_Response_IT));
                   MemoryStream stream = new MemoryStream(Encoding.Unicode.GetBytes(utf8Response));
-                  Error_Response_IT previewResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
+                  Error_Response_IT errorResponse = jsonSerializer.ReadObject(stream) as Error_Response_IT;
                   stream.Dispose();
                   stream = null;
 
-                  FMessage popup_finestra = new FMessage(previewResponse.error_description, "Accepta");
+                  FMessage popup_finestra = new FMessage(errorResponse.error_description, "Accepta");
                   popup_finestra.ShowDialog();
                   popup_finestra.Dispose();
                   return null;
@@ -381,10 +381,10 @@ namespace EasySign
 
 
          /// <summary>
-         /// Despite its name, this reads the body as a string. The content's declared charset
+         /// Reads the body as a string. The content's declared charset
          /// decides how the bytes are decoded.
          /// </summary>
-         private System.Threading.Tasks.Task<string> ReadResponseContentAsByteArray(HttpResponseMessage response)
+         private System.Threading.Tasks.Task<string> ReadResponseContentAsString(HttpResponseMessage response)
             {
                return response.Content.ReadAsStringAsync();
             }
