@@ -145,10 +145,8 @@ public struct ApplicationData
 	{
 		get
 		{
-			long functionReturnValue = 0;
 			// 2147483648 bytes is 2 GiB (2^31), one past int.MaxValue, so it needs a long.
-			functionReturnValue = 2147483648;
-			return functionReturnValue;
+			return 2147483648;
 		}
 	}
 	
@@ -389,8 +387,7 @@ public struct ApplicationData
 					// method returns "".
 					if (di.GetDirectories(cArr[J]).Length == 1)
 					{
-						System.IO.DirectoryInfo temp_di = di.GetDirectories(cArr[J])[0];
-						di = temp_di;
+						di = di.GetDirectories(cArr[J])[0];
 					}
 					else
 					{
@@ -433,8 +430,7 @@ public struct ApplicationData
 				{
 					if (temp_di.GetDirectories(cArr[J]).Length == 1)
 					{
-						System.IO.DirectoryInfo temp2_di = temp_di.GetDirectories(cArr[J])[0];
-						temp_di = temp2_di;
+						temp_di = temp_di.GetDirectories(cArr[J])[0];
 					}
 					else
 					{

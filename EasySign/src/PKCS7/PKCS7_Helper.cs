@@ -856,19 +856,19 @@ namespace EasySign.PKCS7
                     if (Directory.Exists(CRL_Directory))
                     {
 
-                        string[] Foldere = Directory.GetFiles(CRL_Directory, "*.crl", SearchOption.AllDirectories);
+                        string[] Fisiere = Directory.GetFiles(CRL_Directory, "*.crl", SearchOption.AllDirectories);
 
-                        if (Foldere.Length > 0)
+                        if (Fisiere.Length > 0)
                         {
 
 
-                            for (int ii = 0; ii < Foldere.Length; ii++)
+                            for (int ii = 0; ii < Fisiere.Length; ii++)
                             {
 
                                 FileStream f_crl = null;
                                 try
                                 {
-                                    f_crl = new FileStream(Foldere[ii], FileMode.Open, FileAccess.Read);
+                                    f_crl = new FileStream(Fisiere[ii], FileMode.Open, FileAccess.Read);
                                     CRL_Dim = f_crl.Length;
 
                                     CRL_Data = new byte[CRL_Dim];
@@ -890,7 +890,7 @@ namespace EasySign.PKCS7
                                         if (CertificateIssuersComparison(CRL_Fisier.Issuer, _TCertificate.IssuerRDN))
                                         {
 
-                                            System.IO.File.Copy(Foldere[ii], Locatie_CRL,true);
+                                            System.IO.File.Copy(Fisiere[ii], Locatie_CRL,true);
                                            
 
                                             if (CRL_Fisier.IsPresent(_TCertificate))
@@ -1054,20 +1054,20 @@ namespace EasySign.PKCS7
                     if (Directory.Exists(CRL_Directory))
                     {
 
-                        string[] Foldere = Directory.GetFiles(CRL_Directory, "*.crl", SearchOption.AllDirectories);
+                        string[] Fisiere = Directory.GetFiles(CRL_Directory, "*.crl", SearchOption.AllDirectories);
 
-                        if (Foldere.Length > 0)
+                        if (Fisiere.Length > 0)
                         {
 
 
-                            for (int ii = 0; ii < Foldere.Length; ii++)
+                            for (int ii = 0; ii < Fisiere.Length; ii++)
                             {
 
                                  FileStream f_crl = null;
                                  try
                                 {
 
-                                    f_crl = new FileStream(Foldere[ii], FileMode.Open, FileAccess.Read);
+                                    f_crl = new FileStream(Fisiere[ii], FileMode.Open, FileAccess.Read);
                                     CRL_Dim = f_crl.Length;
 
                                     CRL_Data = new byte[CRL_Dim];
@@ -1864,7 +1864,7 @@ namespace EasySign.PKCS7
 
 
                                 //hash-ul necesar semnarii
-                                _TSPClient.HashAlgorithm = 28932;//sha512
+                                _TSPClient.HashAlgorithm = SBConstants.Unit.SB_ALGORITHM_DGST_SHA256;
 
                                 //locatia timestamp-ului
                                 _TSPClient.URL = TSSURL;
@@ -2087,7 +2087,7 @@ namespace EasySign.PKCS7
             {
                 TElSignedCMSMessage _PKCS7Msg = new TElSignedCMSMessage();
 
-                _PKCS7Msg.ContentType = (byte[])SBPKCS7.__Global.SB_OID_PKCS7_DATA;
+                _PKCS7Msg.ContentType = SBPKCS7.__Global.SB_OID_PKCS7_DATA;
                 _PKCS7Msg.ContentVersion = 1;
                 _PKCS7Msg.UseUndefSize = false;
 
@@ -2136,7 +2136,7 @@ namespace EasySign.PKCS7
 
 
 
-                _CMSSignature.ContentType = (byte[])SBPKCS7.__Global.SB_OID_PKCS7_DATA;
+                _CMSSignature.ContentType = SBPKCS7.__Global.SB_OID_PKCS7_DATA;
 
 
 
@@ -2167,7 +2167,7 @@ namespace EasySign.PKCS7
 
 
                         //hash-ul necesar semnarii
-                        _TSPClient.HashAlgorithm = 28932;//sha512
+                        _TSPClient.HashAlgorithm = SBConstants.Unit.SB_ALGORITHM_DGST_SHA256;
 
                         _TSPClient.IncludeCertificates = true;
 
@@ -2254,7 +2254,7 @@ namespace EasySign.PKCS7
             {
                 TElSignedCMSMessage _PKCS7Msg = new TElSignedCMSMessage();
 
-                _PKCS7Msg.ContentType = (byte[])SBPKCS7.__Global.SB_OID_PKCS7_DATA;
+                _PKCS7Msg.ContentType = SBPKCS7.__Global.SB_OID_PKCS7_DATA;
                 _PKCS7Msg.ContentVersion = 1;
                 _PKCS7Msg.UseUndefSize = false;
 
@@ -2314,7 +2314,7 @@ namespace EasySign.PKCS7
                 _CMSSignature.DigestAlgorithm = HashAlgorithm;
 
 
-                _CMSSignature.ContentType = (byte[])SBPKCS7.__Global.SB_OID_PKCS7_DATA;
+                _CMSSignature.ContentType = SBPKCS7.__Global.SB_OID_PKCS7_DATA;
 
 
                 try
@@ -2389,7 +2389,7 @@ namespace EasySign.PKCS7
 
 
                         //hash-ul necesar semnarii
-                        _TSPClient.HashAlgorithm = 28932;//sha512
+                        _TSPClient.HashAlgorithm = SBConstants.Unit.SB_ALGORITHM_DGST_SHA256;
                         _TSPClient.IncludeCertificates = true;
 
 
@@ -2838,9 +2838,7 @@ namespace EasySign.PKCS7
                 buffer = new byte[i];
                 tag.SaveToBuffer(ref buffer, ref i);
 
-                byte[] _attrib = SBUtils.__Global.CloneArray(buffer, 0, i);
-
-                return _attrib;
+                return SBUtils.__Global.CloneArray(buffer, 0, i);
             }
             catch (Exception e)
             {
