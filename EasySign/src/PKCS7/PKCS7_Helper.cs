@@ -1250,7 +1250,7 @@ namespace EasySign.PKCS7
                         {
                             
                             TElCertificateLookup closestMatch = new TElCertificateLookup();
-                            closestMatch.Criteria = 1025;
+                            closestMatch.Criteria = (int)(TSBCertificateLookupCriteria.clcSerialNumber | TSBCertificateLookupCriteria.clcIssuer);
                             closestMatch.Options = 3;
                             closestMatch.SerialNumber = _TCertificate.SerialNumber;
                             closestMatch.IssuerRDN.Assign(_TCertificate.IssuerRDN);
@@ -1276,7 +1276,7 @@ namespace EasySign.PKCS7
                         {
                             
                             TElCertificateLookup closestMatch = new TElCertificateLookup();
-                            closestMatch.Criteria = 1025;
+                            closestMatch.Criteria = (int)(TSBCertificateLookupCriteria.clcSerialNumber | TSBCertificateLookupCriteria.clcIssuer);
                             closestMatch.Options = 3;
                             closestMatch.SerialNumber = _TCertificate.SerialNumber;
                             closestMatch.IssuerRDN.Assign(_TCertificate.IssuerRDN);
