@@ -1161,7 +1161,7 @@ namespace EasySign
             
             httpSClient.Versions = 6;
             TSPClient.HTTPClient = httpSClient;
-            TSPClient.HashAlgorithm = 28932;
+            TSPClient.HashAlgorithm = SBConstants.Unit.SB_ALGORITHM_DGST_SHA256;
             TSPClient.URL = TSSURL;
             TSPClient.IncludeCertificates = true;
 
@@ -1190,13 +1190,12 @@ namespace EasySign
 
         private TElPDFAdvancedPublicKeySecurityHandler GetPreSigningPDFHandler()
         {
-            var handler = new TElPDFAdvancedPublicKeySecurityHandler 
+            return new TElPDFAdvancedPublicKeySecurityHandler 
             { 
                 PAdESSignatureType = TSBPAdESSignatureType.pastEnhanced, 
                 HashAlgorithm = (int)Settings.Default.Signature_Hash_Algorithm,
                 CustomName = "EasySign"
             };
-            return handler;
         }
 
         private TElPDFAdvancedPublicKeySecurityHandler GetSigningPDFHandler()
@@ -1250,9 +1249,9 @@ namespace EasySign
                 signature.WidgetProps.AlgorithmCaption = "";
                 signature.WidgetProps.AutoFontSize = false;
                 signature.WidgetProps.TimestampFontSize = 10;
-                signature.WidgetProps.SectionTextFontSize = (double)7;
-                signature.WidgetProps.SectionTitleFontSize = (double)10;
-                signature.WidgetProps.TitleFontSize = (double)10;
+                signature.WidgetProps.SectionTextFontSize = 7;
+                signature.WidgetProps.SectionTitleFontSize = 10;
+                signature.WidgetProps.TitleFontSize = 10;
                 signature.WidgetProps.SignerCaption = "";
 
                 if (chkTimestamp.Checked)
@@ -1311,34 +1310,34 @@ namespace EasySign
 
                 int widget_x = 0, widget_y = 0;
 
-                TElPDFPageInfo FirstPageInfo = null;
+                TElPDFPageInfo PageInfo = null;
 
                 if (prima_pagina)
                 {
-                    FirstPageInfo = Document.get_PageInfos(0);
+                    PageInfo = Document.get_PageInfos(0);
                     if (sus)
-                        widget_y = FirstPageInfo.Height - widget_height;
+                        widget_y = PageInfo.Height - widget_height;
                     else
                         widget_y = 0;
 
                     if (stanga)
                         widget_x = 0;
                     else
-                        widget_x = FirstPageInfo.Width - widget_width;
+                        widget_x = PageInfo.Width - widget_width;
                 }
                 else
                 {
                     signature.Page = Document.PageInfoCount - 1;
-                    FirstPageInfo = Document.get_PageInfos(Document.PageInfoCount - 1);
+                    PageInfo = Document.get_PageInfos(Document.PageInfoCount - 1);
                     if (sus)
-                        widget_y = FirstPageInfo.Height - widget_height;
+                        widget_y = PageInfo.Height - widget_height;
                     else
                         widget_y = 0;
 
                     if (stanga)
                         widget_x = 0;
                     else
-                        widget_x = FirstPageInfo.Width - widget_width;
+                        widget_x = PageInfo.Width - widget_width;
                 }
 
                 bool ok = false;
@@ -1356,7 +1355,7 @@ namespace EasySign
                         if (!semnatura.WidgetProps.AutoPos &&
                             semnatura.WidgetProps.OffsetX == widget_x && semnatura.WidgetProps.OffsetY == widget_y)
                         {
-                            if (widget_x + 2 * widget_width < FirstPageInfo.Width)
+                            if (widget_x + 2 * widget_width < PageInfo.Width)
                             {
                                 widget_x += widget_width;
                                 ok = false;

@@ -1289,8 +1289,8 @@ namespace EasySign
 
                         pdfDocument.AssemblyOptions = 2;
 
-                        int num = pdfDocument.AddSignature();
-                        TElPDFSignature pdfSignature = pdfDocument.get_Signatures(num);
+                        int signatureIndex = pdfDocument.AddSignature();
+                        TElPDFSignature pdfSignature = pdfDocument.get_Signatures(signatureIndex);
 
                         pdfSignature.Handler = handler;
                         pdfSignature.AuthorName = "";
@@ -1820,8 +1820,8 @@ namespace EasySign
 
             byte[] Signed_Content = null;
 
-            String Certificate_Request_BASE64 = "";
-            string SN = null;
+            String Key_ID = "";
+            string Certificate_Request_BASE64 = null;
 
             System.Security.Cryptography.X509Certificates.X509Store Store = null;
 
@@ -2065,7 +2065,7 @@ namespace EasySign
 
                         // The key pair is only made after the server has confirmed the request is
                         // new. A refused request therefore leaves nothing new on the token.
-                        if (GenerateKeyPair(tokenStorage, sessInf, ref Certificate_Request_BASE64, ref SN))
+                        if (GenerateKeyPair(tokenStorage, sessInf, ref Key_ID, ref Certificate_Request_BASE64))
                         {
                             #region Request renewal certificate
 
@@ -2077,7 +2077,7 @@ namespace EasySign
                             // Load_Valabilities_List. The agreement checkbox, and with it this
                             // button, can only be enabled while a non-blank validity is chosen, so
                             // the blank value is not sent from the normal UI flow.
-                            if (Client.RegisterRenewalRequest(SN, Certificate_Request_BASE64, Signed_Content, cmbValabilitateCertificatReinnoit.SelectedValue.ToString(), ref notifications) && notifications == EasySign.Online_Renewal_Request_Service.User_Notifications.User_Notification_OK)
+                            if (Client.RegisterRenewalRequest(Certificate_Request_BASE64, Key_ID, Signed_Content, cmbValabilitateCertificatReinnoit.SelectedValue.ToString(), ref notifications) && notifications == EasySign.Online_Renewal_Request_Service.User_Notifications.User_Notification_OK)
                             {
                                 // Renewal request was made. Server will validate the request and the identity of the requestor in due time
                                 using (FMessage fMessage = new FMessage(rm.GetString("Renewal_Finished"), "Accepta"))
@@ -2268,23 +2268,23 @@ namespace EasySign
                         // Look for pubkey
                         if (TokenStorage.get_Objects(i).ObjectType == SBPKCS11Base.TSBPKCS11ObjectType.otPublicKey)
                         {
-                            SBPKCS11Base.TElPKCS11PublicKeyObject obj = (TElPKCS11PublicKeyObject)TokenStorage.get_Objects(i);
+                            SBPKCS11Base.TElPKCS11PublicKeyObject publicKey = (TElPKCS11PublicKeyObject)TokenStorage.get_Objects(i);
                             // Only the public key whose ID equals newKeyID is relabelled. Other
                             // keys already on the token keep their labels.
-                            if (System.Text.Encoding.Default.GetString(obj.KeyID).Equals(newKeyID))
+                            if (System.Text.Encoding.Default.GetString(publicKey.KeyID).Equals(newKeyID))
                                 // Label is found only for this particular pubkey, otherwise it might be multiple
                                 //keys found for this ID, and Sign operation would fail.
-                                obj.ObjectLabel = "A public obj " + RandomIndex;
+                                publicKey.ObjectLabel = "A public obj " + RandomIndex;
                         }
 
                         // Look for privkey
                         if (TokenStorage.get_Objects(i).ObjectType == SBPKCS11Base.TSBPKCS11ObjectType.otPrivateKey)
                         {
-                            SBPKCS11Base.TElPKCS11PrivateKeyObject obj = (TElPKCS11PrivateKeyObject)TokenStorage.get_Objects(i);
-                            if (System.Text.Encoding.Default.GetString(obj.KeyID).Equals(newKeyID))
+                            SBPKCS11Base.TElPKCS11PrivateKeyObject privateKey = (TElPKCS11PrivateKeyObject)TokenStorage.get_Objects(i);
+                            if (System.Text.Encoding.Default.GetString(privateKey.KeyID).Equals(newKeyID))
                                 // Label is found only for this particular privkey, otherwise it might be multiple
                                 //keys found for this ID, and Sign operation would fail.
-                                obj.ObjectLabel = "A private obj " + RandomIndex;
+                                privateKey.ObjectLabel = "A private obj " + RandomIndex;
                         }
                     }
                 }
@@ -2538,8 +2538,8 @@ namespace EasySign
                 }
                 #endregion
 
-                String Certificate = null;
-                String Certificate_Request_BASE64 = null;
+                String Key_ID = null;
+                String Certificate_BASE64 = null;
 
                 EasySign.Online_Renewal_Certificate_Service.User_Notifications notifications = EasySign.Online_Renewal_Certificate_Service.User_Notifications.User_Notification_OK;
 
@@ -2550,17 +2550,16 @@ namespace EasySign
                 
                 // As with the renewal request, both the return value and the notification must be
                 // OK before anything is written to the token.
-                if (Client.DownloadCertificateUsingUcode(UCode, ref Certificate_Request_BASE64, ref Certificate, ref notifications) && notifications == EasySign.Online_Renewal_Certificate_Service.User_Notifications.User_Notification_OK)
+                if (Client.DownloadCertificateUsingUcode(UCode, ref Certificate_BASE64, ref Key_ID, ref notifications) && notifications == EasySign.Online_Renewal_Certificate_Service.User_Notifications.User_Notification_OK)
                 {
                     notifications.ToString();
 
                     #region Load certificate
 
-                    // The decoded buffer is loaded as the certificate to store. LoadFromBufferAuto
-                    // works out its encoding.
-                    byte[] Certificate_Request_Buffer = Convert.FromBase64String(Certificate_Request_BASE64);
+                    // LoadFromBufferAuto works out the certificate's encoding.
+                    byte[] Certificate_Buffer = Convert.FromBase64String(Certificate_BASE64);
                     Cert = new TElX509Certificate();
-                    Cert.LoadFromBufferAuto(Certificate_Request_Buffer, 0, Certificate_Request_Buffer.Length, null);
+                    Cert.LoadFromBufferAuto(Certificate_Buffer, 0, Certificate_Buffer.Length, null);
 
                     #endregion
 
@@ -2608,7 +2607,7 @@ namespace EasySign
                     // Only bit 2 of the PKCS#11 options is cleared before the certificate is
                     // written; all other option bits are kept.
                     tokenStorage.PKCS11Options = tokenStorage.PKCS11Options & ~2;
-                    tokenStorage.Add(0, Cert, false, false, System.Text.Encoding.UTF8.GetBytes(Certificate), System.Text.Encoding.UTF8.GetBytes(""));
+                    tokenStorage.Add(0, Cert, false, false, System.Text.Encoding.UTF8.GetBytes(Key_ID), System.Text.Encoding.UTF8.GetBytes(""));
                     
                     #endregion
 
