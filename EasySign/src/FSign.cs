@@ -1103,7 +1103,7 @@ namespace  EasySign
 
 													if (Error.Equals(""))
 													{
-														bool Betza = true;
+														bool SignaturesValid = true;
 														// Every existing signature must be csvValid. Any
 														// other outcome, including values not listed, stops
 														// the co-signature; the loop breaks at the first
@@ -1113,22 +1113,22 @@ namespace  EasySign
 															switch (CheckSigning.get_Signatures(_SignId).Validate())
 															{
 																case TSBCMSSignatureValidity.csvInvalid:
-																	Betza = false;
+																	SignaturesValid = false;
 																	break;
 																case TSBCMSSignatureValidity.csvSignerNotFound:
-																	Betza = false;
+																	SignaturesValid = false;
 																	break;
 																case TSBCMSSignatureValidity.csvGeneralFailure:
-																	Betza = false;
+																	SignaturesValid = false;
 																	break;
 																case TSBCMSSignatureValidity.csvValid:
 																	break;
 																default:
-																	Betza = false;
+																	SignaturesValid = false;
 																	break;
 															}
 
-															if (!Betza)
+															if (!SignaturesValid)
 															{
 																Error = "Semnatura/Semnaturile precedente sunt invalide.";
 																FMessage fMessage = new FMessage(rm.GetString("Sign_PreviousSignatureInvalid"), "Accepta");
@@ -1264,10 +1264,10 @@ namespace  EasySign
 												// is copied so all signatures carry the same file
 												// name. When that signer has no such attribute,
 												// Attribute_Value stays null.
-												int q = CoSigner.get_Signatures(_SignerID-1).CustomSignedAttributes.FindAttribute ( Attribute_OID );
+												int Attribute_Index = CoSigner.get_Signatures(_SignerID-1).CustomSignedAttributes.FindAttribute ( Attribute_OID );
 
-												if ( q >= 0 )
-													Attribute_Value = CoSigner.get_Signatures(_SignerID-1).CustomSignedAttributes.get_Values  ( q )[0];
+												if ( Attribute_Index >= 0 )
+													Attribute_Value = CoSigner.get_Signatures(_SignerID-1).CustomSignedAttributes.get_Values  ( Attribute_Index )[0];
 											}
 											else
 											{
@@ -1323,7 +1323,7 @@ namespace  EasySign
 										{
 											TSPClient = new TElHTTPTSPClient();
 											// SHA-256
-											TSPClient.HashAlgorithm = 28932;
+											TSPClient.HashAlgorithm = SBConstants.Unit.SB_ALGORITHM_DGST_SHA256;
 											TSPClient.IncludeCertificates = true;
 											TSPClient.URL = TSSURL;
 
@@ -1509,14 +1509,14 @@ namespace  EasySign
 			}
 			catch ( Exception ex )
 			{
-				string q = "";
+				string CancelMessage = "";
 				// User cancellation, for example at a token PIN prompt, is recognised only by this
 				// English message text.
 				if ( ex.Message.IndexOf ( "The operation was canceled by the user" ) > -1 )
 				{
-					q = rm.GetString("User_Canceled_Operation");
+					CancelMessage = rm.GetString("User_Canceled_Operation");
 				}
-				FMessage fMessage2 = new FMessage(rm.GetString("Sign_NotSigned") + "\r\n" + q, "Accepta");
+				FMessage fMessage2 = new FMessage(rm.GetString("Sign_NotSigned") + "\r\n" + CancelMessage, "Accepta");
 				fMessage2.ShowDialog();
 				log.Error ( "" , ex );
 			}

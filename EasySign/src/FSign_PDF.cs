@@ -1278,7 +1278,7 @@ namespace EasySign
                                 HTTPClient.Versions = 6;
 
                                 TSPClient.HTTPClient = HTTPClient;
-                                TSPClient.HashAlgorithm = 28932;
+                                TSPClient.HashAlgorithm = SBConstants.Unit.SB_ALGORITHM_DGST_SHA256;
                                 TSPClient.URL = TSSURL;
                                 TSPClient.IncludeCertificates = true;
 

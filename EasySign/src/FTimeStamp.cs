@@ -474,7 +474,7 @@ namespace EasySign
             // 
             // FTimeStamp
             // 
-            this.AcceptButton = (System.Windows.Forms.IButtonControl)(this.btnSemneaza);
+            this.AcceptButton = this.btnSemneaza;
             this.AutoScaleBaseSize = new System.Drawing.Size(6, 15);
             this.CancelButton = this.btnInchide;
             this.ClientSize = new System.Drawing.Size(582, 415);
@@ -577,7 +577,7 @@ namespace EasySign
                     // The hash is taken over the selected signer's EncryptedDigest, the signature
                     // value itself, not over the document. The timestamp therefore binds to that
                     // one signature, and the list selection decides which signer is stamped.
-                    TElHashFunction Functie = new TElHashFunction(28932, Provider);
+                    TElHashFunction Functie = new TElHashFunction(SBConstants.Unit.SB_ALGORITHM_DGST_SHA256, Provider);
                     // The index from lsbSemnatari is used directly as the signer index in the
                     // file. This relies on the list rows being in the same order as the signers
                     // that Verify read from the same file.
@@ -859,8 +859,8 @@ namespace EasySign
 				// FileName instead of the previous choice.
 				ofdOpen.FileName = "";
 
-                ((TElCustomCertStorage)Certificate_Semnatari).Clear();
-                ((TElCustomCertStorage)Certificate_TSA).Clear();
+                Certificate_Semnatari.Clear();
+                Certificate_TSA.Clear();
 
                 if (_ApplicationData.ImputFilePath.EndsWith(".p7m") || _ApplicationData.ImputFilePath.EndsWith(".p7s"))
                 {
@@ -1075,11 +1075,11 @@ namespace EasySign
                     ForceCRLDownload = false;
                 }
 
-                String temp = Properties.Settings.Default.CRL_Local_Directory;
+                String CRL_Local_Directory = Properties.Settings.Default.CRL_Local_Directory;
 
-                if (!temp.Equals(""))
+                if (!CRL_Local_Directory.Equals(""))
                 {
-                    CRL_Directory = temp;
+                    CRL_Directory = CRL_Local_Directory;
                 }
                 else
                 {
@@ -1213,7 +1213,7 @@ namespace EasySign
         {
             if (lsbSemnatari.SelectedIndex != -1)
             {
-                TElX509Certificate Certificat = ((TElCustomCertStorage)Certificate_Semnatari).get_Certificates(lsbSemnatari.SelectedIndex);
+                TElX509Certificate Certificat = Certificate_Semnatari.get_Certificates(lsbSemnatari.SelectedIndex);
 
                 if (Certificat != null)
                 {
@@ -1242,7 +1242,7 @@ namespace EasySign
                     // The signature and certificate are both picked by the list index. Verificator
                     // is set only after Verify has opened a file.
                     TElCMSSignature Signature = Verificator.get_Signatures(lsbSemnatari.SelectedIndex);
-                    TElX509Certificate Certificat = ((TElCustomCertStorage)Certificate_Semnatari).get_Certificates(lsbSemnatari.SelectedIndex);
+                    TElX509Certificate Certificat = Certificate_Semnatari.get_Certificates(lsbSemnatari.SelectedIndex);
 
                     if (Signature != null && Certificat != null)
                     {
@@ -1440,7 +1440,7 @@ namespace EasySign
                                 int SignerIndex = -1;
 
                                 TElCertificateLookup CertLookupInfo = new TElCertificateLookup();
-                                CertLookupInfo.Criteria = 1025;
+                                CertLookupInfo.Criteria = (int)(TSBCertificateLookupCriteria.clcSerialNumber | TSBCertificateLookupCriteria.clcIssuer);
                                 CertLookupInfo.SerialNumber = Semnatura.Signer.SerialNumber;
                                 CertLookupInfo.IssuerRDN.Assign(Semnatura.Signer.Issuer);
                                 CertLookupInfo.Options = 3;
