@@ -1722,22 +1722,21 @@ namespace EasySign
 			{
 				// With the full licence each step is half a second, so a value of 7 shows as
 				// "3.5". It must stay in step with the * 500 used in Start.
-				string TimeInterval = (((double)(Interval_Track_Bar.Value) * 0.5)).ToString();
-				return TimeInterval;
+				return (((double)(Interval_Track_Bar.Value) * 0.5)).ToString();
 			}
 			else
 			{
                 // This shows minutes and seconds, not a decimal. For example, a value of 3 gives
                 // 90 s, which shows as "1.30", and a value of 4 shows as "2.00". It must stay in
                 // step with the multiplier used in Start.
-                string TimeInterval = ((Int32)(Interval_Track_Bar.Value) * 30 / 60).ToString() + ".";
-				if (((Int32)(Interval_Track_Bar.Value) * 30 % 60).ToString().Equals("0"))
+                string TimeInterval = (Interval_Track_Bar.Value * 30 / 60).ToString() + ".";
+				if ((Interval_Track_Bar.Value * 30 % 60).ToString().Equals("0"))
 				{
 					TimeInterval += "00";
 				}
 				else
 				{
-                    TimeInterval += ((Int32)(Interval_Track_Bar.Value) * 30 % 60).ToString();
+                    TimeInterval += (Interval_Track_Bar.Value * 30 % 60).ToString();
 				}
 				return TimeInterval;
 			}

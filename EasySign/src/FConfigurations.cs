@@ -1079,7 +1079,7 @@ namespace EasySign
 			// only after Load has run.
 			CApplication.log4netConfiguration(Application.LocalUserAppDataPath);
 			log = log4net.LogManager.GetLogger(typeof(FConfigurations));
-			log.Info((object)"Configuration started.\r\n");
+			log.Info("Configuration started.\r\n");
 			// Keeps the CheckedChanged handlers from acting while controls are filled from
 			// settings; cleared at the end even if reading fails.
 			_Loading = true;
@@ -1089,12 +1089,12 @@ namespace EasySign
 			DataRow sha1Row = hashAlgorithms.NewRow();
 			// The IDs stored in Signature_Hash_Algorithm are shorts. The combo's values are
 			// compared and parsed back as short on save.
-			sha1Row["ID"] = (short)28929;
-			sha1Row["Label"] = (object)"SHA-1";
+			sha1Row["ID"] = (short)SBConstants.Unit.SB_ALGORITHM_DGST_SHA1;
+			sha1Row["Label"] = "SHA-1";
 			hashAlgorithms.Rows.Add(sha1Row);
 			DataRow sha256Row = hashAlgorithms.NewRow();
-			sha256Row["ID"] = (short)28932;
-			sha256Row["Label"] = (object)"SHA-256";
+			sha256Row["ID"] = (short)SBConstants.Unit.SB_ALGORITHM_DGST_SHA256;
+			sha256Row["Label"] = "SHA-256";
 			hashAlgorithms.Rows.Add(sha256Row);
 			this.cmbHashAlgorithm.BeginUpdate();
 			this.cmbHashAlgorithm.DataSource = hashAlgorithms;
@@ -1141,13 +1141,13 @@ namespace EasySign
 				}
 				// A stored value matching neither ID leaves the combo on its first row, and that
 				// row is what gets saved.
-				if (Properties.Settings.Default.Signature_Hash_Algorithm.Equals((short)28929))
+				if (Properties.Settings.Default.Signature_Hash_Algorithm.Equals((short)SBConstants.Unit.SB_ALGORITHM_DGST_SHA1))
 				{
-					this.cmbHashAlgorithm.SelectedValue = (object)(short)28929;
+					this.cmbHashAlgorithm.SelectedValue = (short)SBConstants.Unit.SB_ALGORITHM_DGST_SHA1;
 				}
-				else if (Properties.Settings.Default.Signature_Hash_Algorithm.Equals((short)28932))
+				else if (Properties.Settings.Default.Signature_Hash_Algorithm.Equals((short)SBConstants.Unit.SB_ALGORITHM_DGST_SHA256))
 				{
-					this.cmbHashAlgorithm.SelectedValue = (object)(short)28932;
+					this.cmbHashAlgorithm.SelectedValue = (short)SBConstants.Unit.SB_ALGORITHM_DGST_SHA256;
 				}
 				if (Properties.Settings.Default.Force_CRL_Download.Equals("true"))
 				{
@@ -1215,7 +1215,7 @@ namespace EasySign
 				// read.
 				FMessage message = new FMessage(rm.GetString("Corrupt_ConfigFile"), "Accepta");
 				message.ShowDialog();
-				log.Error((object)"Fisierul de configuratie este corupt!", ex);
+				log.Error("Fisierul de configuratie este corupt!", ex);
 			}
 			_Loading = false;
 		}
@@ -1258,9 +1258,9 @@ namespace EasySign
 						starKey.CreateSubKey("Shell");
 						starKey.OpenSubKey("Shell", true).CreateSubKey("EasySign");
 						RegistryKey easySignKey = Registry.ClassesRoot.OpenSubKey("*\\Shell\\EasySign", true);
-						easySignKey.SetValue("", (object)rm.GetString("Registry_Value"));
+						easySignKey.SetValue("", rm.GetString("Registry_Value"));
 						easySignKey.CreateSubKey("Command");
-						Registry.ClassesRoot.OpenSubKey("*\\Shell\\EasySign\\Command", true).SetValue("", (object)(Application.StartupPath + "\\EasySign.exe -s \"%1\""));
+						Registry.ClassesRoot.OpenSubKey("*\\Shell\\EasySign\\Command", true).SetValue("", Application.StartupPath + "\\EasySign.exe -s \"%1\"");
 						FMessage message = new FMessage(rm.GetString("Option_Add_ContextMenu"), "Accepta");
 						message.ShowDialog();
 						return;
@@ -1283,7 +1283,7 @@ namespace EasySign
 						// and not treated as a user untick.
 						RollBackChecked = true;
 						ckbMC.Checked = false;
-						log.Error((object)"Eroare la accesarea registrilor!", ex);
+						log.Error("Eroare la accesarea registrilor!", ex);
 						return;
 					}
 				}
@@ -1301,7 +1301,7 @@ namespace EasySign
 					message.ShowDialog();
 					RollBackChecked = true;
 					ckbMC.Checked = true;
-					log.Error((object)"Eroare la accesarea registrilor!", ex);
+					log.Error("Eroare la accesarea registrilor!", ex);
 				}
 			}
 		}
@@ -1388,7 +1388,7 @@ namespace EasySign
 						Properties.Settings.Default.Reload();
 						RollBackCheckedES = true;
 						ckbES_IE.Checked = false;
-						log.Error((object)"Eroare la activarea optiunii!", ex);
+						log.Error("Eroare la activarea optiunii!", ex);
 						return;
 					}
 				}
@@ -1409,7 +1409,7 @@ namespace EasySign
 					message.ShowDialog();
 					RollBackCheckedES = true;
 					ckbES_IE.Checked = true;
-					log.Error((object)"Eroare la dezactivarea optiunii!", ex);
+					log.Error("Eroare la dezactivarea optiunii!", ex);
 				}
 			}
 		}
@@ -1528,7 +1528,7 @@ namespace EasySign
 						{
 							FMessage invalidMessage = new FMessage(rm.GetString("Option_TimestampServer_Invalid"), "Accepta");
 							invalidMessage.ShowDialog();
-							log.Error((object)"Serverul de marca temporala nu este valid!", ex);
+							log.Error("Serverul de marca temporala nu este valid!", ex);
 						}
 						finally
 						{
@@ -1555,7 +1555,7 @@ namespace EasySign
 			{
 				FMessage errorMessage = new FMessage(rm.GetString("Option_SaveError"), "Accepta");
 				errorMessage.ShowDialog();
-				log.Error((object)"Fisierul de configuratie este corupt. Optiunile nu au putut fi salvate!", ex);
+				log.Error("Fisierul de configuratie este corupt. Optiunile nu au putut fi salvate!", ex);
 			}
 		}
 

@@ -1420,8 +1420,7 @@ namespace EasySign {
 		/// </summary>
 		private string TimeIntervalToString() {
 			if (licentaFull) {
-				double Minutes = Interval_Track_Bar.Value * 0.5;
-				return Minutes.ToString();
+				return (Interval_Track_Bar.Value * 0.5).ToString();
 			}
 
 			string Result = (Interval_Track_Bar.Value * 30 / 60).ToString() + ".";
