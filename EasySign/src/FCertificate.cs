@@ -330,11 +330,11 @@ namespace EasySign
                     ForceCRLDownload = false;
                 }
                 
-                String TempValue = Properties.Settings.Default.CRL_Local_Directory;
+                String CRL_Local_Directory = Properties.Settings.Default.CRL_Local_Directory;
                 
-                if (!TempValue.Equals("")) // Verific daca CRL_Local_Directory a fost definit
+                if (!CRL_Local_Directory.Equals("")) // Verific daca CRL_Local_Directory a fost definit
                 {
-                    CRL_Directory = TempValue;
+                    CRL_Directory = CRL_Local_Directory;
                 }
                 else
                 {
@@ -637,11 +637,11 @@ namespace EasySign
                             TElCMSSignature SignatureTS = Timestamp.get_Signatures(0);
 
                             TElCertificateLookup lookup = new TElCertificateLookup();
-                            // Criteria and Options are raw SecureBlackbox flag values; the search
+                            // Options is a raw SecureBlackbox flag value; the search
                             // matches the TSA signer by serial number and issuer so the
                             // certificate actually used to sign the timestamp is picked from the
                             // token's embedded certificates.
-                            lookup.Criteria = 1025;
+                            lookup.Criteria = (int)(TSBCertificateLookupCriteria.clcSerialNumber | TSBCertificateLookupCriteria.clcIssuer);
                             lookup.SerialNumber = SignatureTS.Signer.SerialNumber;
                             lookup.IssuerRDN.Assign(SignatureTS.Signer.Issuer);
                             lookup.Options = 3;

@@ -62,7 +62,7 @@ namespace EasySign
         /// <summary>
         /// Any failure here is only logged. The dialog still opens, with an empty or partial list.
         /// </summary>
-        private void FMessage_Load(object Sender, System.EventArgs E)
+        private void FCertificateSelector_Load(object Sender, System.EventArgs E)
         {
             log.Info("Certificate Selector started.\r\n");
             try
@@ -428,7 +428,7 @@ namespace EasySign
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "EasySign (Selectare certificat)";
-            this.Load += new System.EventHandler(this.FMessage_Load);
+            this.Load += new System.EventHandler(this.FCertificateSelector_Load);
             this.grpUserInfo.ResumeLayout(false);
             this.grpUserInfo.PerformLayout();
             this.grpBottom.ResumeLayout(false);

@@ -314,8 +314,8 @@ namespace EasySign
             resources.ApplyResources(this.pcb_TS, "pcb_TS");
             this.pcb_TS.Name = "pcb_TS";
             this.pcb_TS.TabStop = false;
-            this.pcb_TS.Click += new System.EventHandler(this.pictureBox2_Click);
-            this.pcb_TS.MouseEnter += new System.EventHandler(this.pictureBox2_MouseEnter);
+            this.pcb_TS.Click += new System.EventHandler(this.pcb_TS_Click);
+            this.pcb_TS.MouseEnter += new System.EventHandler(this.pcb_TS_MouseEnter);
             this.pcb_TS.MouseLeave += new System.EventHandler(this.pcbS_MouseLeave);
             // 
             // Operatii_Automatizate_Tab_Page
@@ -640,7 +640,7 @@ namespace EasySign
             stbMain.Panels[0].Text = "        " + rm.GetString("stbMain_Robotic");
         }
 
-        private void pictureBox2_MouseEnter(object sender, System.EventArgs e)
+        private void pcb_TS_MouseEnter(object sender, System.EventArgs e)
         {
             stbMain.Panels[0].Text = "        " + rm.GetString("stbMain_Timestamp");
         }
@@ -700,7 +700,7 @@ namespace EasySign
             }            
         }
 
-        private void pictureBox2_Click(object sender, System.EventArgs e)
+        private void pcb_TS_Click(object sender, System.EventArgs e)
         {
             System.Diagnostics.Process.Start(Application.StartupPath + "/EasySign.exe", "-s_ts");
         }
@@ -929,7 +929,7 @@ namespace EasySign
 
             try
             {
-                AutoUpdater.Start(updateXml, (log4net.ILog)null, (System.Reflection.Assembly)null);
+                AutoUpdater.Start(updateXml, null, null);
             }
             catch (Exception)
             {

@@ -1295,12 +1295,12 @@ namespace EasySign
 
                                 // The helper answers "DA", "NU" or something else. Anything else
                                 // is shown as "??" in the CI column.
-                                string dbs = PKCS7_Helper.IsCertificateTrusted(cert);
-                                if (dbs.Equals("DA"))
+                                string Incredere = PKCS7_Helper.IsCertificateTrusted(cert);
+                                if (Incredere.Equals("DA"))
                                 {
                                     Data = Data + " " + rm.GetString("YES");
                                 }
-                                else if (dbs.Equals("NU"))
+                                else if (Incredere.Equals("NU"))
                                 {
                                     Data = Data + " " + rm.GetString("NO");
                                 }
@@ -1448,7 +1448,7 @@ namespace EasySign
                 lsbSemnatari.BeginUpdate();
                 lsbSemnatari.DataSource = null;
                 lsbSemnatari.Items.Clear();
-                lsbSemnatari.DataSource = (DataTable)OTable;
+                lsbSemnatari.DataSource = OTable;
                 lsbSemnatari.DisplayMember = "Text";
                 lsbSemnatari.ValueMember = "Value";
 
