@@ -54,7 +54,7 @@ namespace EasySign
                     //Trebuie deserializate un raspuns de exceptie si un raspuns valid
                     DataContractJsonSerializer jsonSerializerCredList = new DataContractJsonSerializer(typeof(Credentials_List_Response));
                     //Raspunsul in format json
-                    task = this.ReadResponseContentAsByteArray(httpResponseMessage.Result);
+                    task = this.ReadResponseContentAsString(httpResponseMessage.Result);
                     // Blocking on .Result from the UI thread freezes the form until the server
                     // answers; a network failure surfaces here as an AggregateException, outside
                     // the try below, so it propagates to the caller.
@@ -134,7 +134,7 @@ namespace EasySign
                     //Trebuie deserializate un raspuns de exceptie si un raspuns valid
                     DataContractJsonSerializer jsonSerializerCredInfo = new DataContractJsonSerializer(typeof(Credentials_Info_Response));
                     //Raspunsul in format json
-                    var task = this.ReadResponseContentAsByteArray(httpResponseMessage.Result);
+                    var task = this.ReadResponseContentAsString(httpResponseMessage.Result);
                     var responseBody = task.Result;
 
                     //Conversia in cont. Raspunsul poate sa fie si null daca apare o eroare
@@ -199,7 +199,7 @@ namespace EasySign
                     else
                     {
                         //Raspunsul in format json
-                        var responseBody = this.ReadResponseContentAsByteArray(httpResponseMessage.Result).Result;
+                        var responseBody = this.ReadResponseContentAsString(httpResponseMessage.Result).Result;
 
                         //Se deserializeaza raspunsul de eroare
                         DataContractJsonSerializer jsonSerializerErrorResponse = new DataContractJsonSerializer(typeof(Error_Response));
@@ -247,7 +247,7 @@ namespace EasySign
                     //Trebuie deserializate un raspuns de exceptie si un raspuns valid
                     DataContractJsonSerializer jsonSerializerCredAutho = new DataContractJsonSerializer(typeof(Credentials_Authorize_Response));
                     //Raspunsul in format json
-                    var task = this.ReadResponseContentAsByteArray(httpResponseMessage.Result);
+                    var task = this.ReadResponseContentAsString(httpResponseMessage.Result);
                     var responseBody = task.Result;
 
                     //Conversia in authorizeResponse. Raspunsul poate sa fie si null daca apare o eroare
@@ -345,16 +345,16 @@ namespace EasySign
                 using (httpResponseMessage = httpClient.PostAsync(url, httpBodyContent))
                 {
                     //Trebuie deserializat raspunsul valid
-                    DataContractJsonSerializer jsonSerializerCredAutho = new DataContractJsonSerializer(typeof(Signatures_SignHash_Response));
+                    DataContractJsonSerializer jsonSerializerSignHash = new DataContractJsonSerializer(typeof(Signatures_SignHash_Response));
                     //Raspunsul in format json
-                    var task = this.ReadResponseContentAsByteArray(httpResponseMessage.Result);
+                    var task = this.ReadResponseContentAsString(httpResponseMessage.Result);
                     var responseBody = task.Result;
 
                     //Conversia in signatures_signHash_response. Raspunsul poate sa fie si null daca apare o eroare
                     try
                     {
                         jsonMemoryStream = new MemoryStream(Encoding.Unicode.GetBytes(responseBody));
-                        Signatures_SignHash_Response signatures_signHash_response = jsonSerializerCredAutho.ReadObject(jsonMemoryStream) as Signatures_SignHash_Response;
+                        Signatures_SignHash_Response signatures_signHash_response = jsonSerializerSignHash.ReadObject(jsonMemoryStream) as Signatures_SignHash_Response;
 
                         //Raspunsul signatures == null -> a aparut o eroare
                         if (signatures_signHash_response.signatures == null)
@@ -417,16 +417,16 @@ namespace EasySign
                 using (httpResponseMessage = httpClient.PostAsync(url, httpBodyContent))
                 {
                     //Trebuie deserializat raspunsul valid
-                    DataContractJsonSerializer jsonSerializerCredAutho = new DataContractJsonSerializer(typeof(Credentials_ExtendTransaction_Response));
+                    DataContractJsonSerializer jsonSerializerExtendTransaction = new DataContractJsonSerializer(typeof(Credentials_ExtendTransaction_Response));
                     //Raspunsul in format json
-                    var task = this.ReadResponseContentAsByteArray(httpResponseMessage.Result);
+                    var task = this.ReadResponseContentAsString(httpResponseMessage.Result);
                     var responseBody = task.Result;
 
                     //Conversia in extendsTransaction_response. Raspunsul poate sa fie si null daca apare o eroare
                     try
                     {
                         jsonMemoryStream = new MemoryStream(Encoding.Unicode.GetBytes(responseBody));
-                        Credentials_ExtendTransaction_Response extendsTransaction_response = jsonSerializerCredAutho.ReadObject(jsonMemoryStream) as Credentials_ExtendTransaction_Response;
+                        Credentials_ExtendTransaction_Response extendsTransaction_response = jsonSerializerExtendTransaction.ReadObject(jsonMemoryStream) as Credentials_ExtendTransaction_Response;
 
                         //Raspunsul SAD == null -> a aparut o eroare
                         if ((extendsTransaction_response == null) || (extendsTransaction_response.SAD == null))
@@ -469,10 +469,9 @@ namespace EasySign
         }
 
         /// <summary>
-        /// Despite its name this reads the body as a string, decoded using the charset in the
-        /// response headers.
+        /// Reads the body as a string, decoded using the charset in the response headers.
         /// </summary>
-        private Task<string> ReadResponseContentAsByteArray(HttpResponseMessage response)
+        private Task<string> ReadResponseContentAsString(HttpResponseMessage response)
         {
             return response.Content.ReadAsStringAsync();
         }

@@ -80,7 +80,7 @@ namespace EasySign
 
     private void InitializeComponent()
     {
-      this.components = (IContainer) new Container();
+      this.components = new Container();
       ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof (FImport_Cloud_Certificate_Both));
       this.stbMain = new StatusBar();
       this.stpMain = new StatusBarPanel();
@@ -116,9 +116,9 @@ namespace EasySign
       this.stbMain.Text = "stbMain";
       this.stpMain.Name = "stpMain";
       this.stpMain.Width = 1000;
-      this.grpMain.Controls.Add((Control) this.btnImportCertificatCloud);
-      this.grpMain.Controls.Add((Control) this.btnInchide);
-      this.grpMain.Controls.Add((Control) this.pnlMain);
+      this.grpMain.Controls.Add(this.btnImportCertificatCloud);
+      this.grpMain.Controls.Add(this.btnInchide);
+      this.grpMain.Controls.Add(this.pnlMain);
       this.grpMain.Dock = DockStyle.Fill;
       this.grpMain.Location = new Point(0, 0);
       this.grpMain.Name = "grpMain";
@@ -136,7 +136,7 @@ namespace EasySign
       this.btnImportCertificatCloud.TabIndex = 2;
       this.btnImportCertificatCloud.Text = "Import";
       this.btnImportCertificatCloud.TextAlign = ContentAlignment.MiddleRight;
-      this.Main_Tool_Tip.SetToolTip((Control) this.btnImportCertificatCloud, "Apasa pentru a semna documentul");
+      this.Main_Tool_Tip.SetToolTip(this.btnImportCertificatCloud, "Apasa pentru a semna documentul");
       this.btnImportCertificatCloud.Click += new EventHandler(this.btnImportCertificatCloud_Click);
       this.btnInchide.Anchor = AnchorStyles.None;
       this.btnInchide.Cursor = Cursors.Hand;
@@ -150,19 +150,19 @@ namespace EasySign
       this.btnInchide.TabIndex = 3;
       this.btnInchide.Text = "Inchide";
       this.btnInchide.TextAlign = ContentAlignment.MiddleRight;
-      this.Main_Tool_Tip.SetToolTip((Control) this.btnInchide, "Apasa pentru a inchide fereastra");
+      this.Main_Tool_Tip.SetToolTip(this.btnInchide, "Apasa pentru a inchide fereastra");
       this.btnInchide.Click += new EventHandler(this.btnInchide_Click);
       this.pnlMain.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-      this.pnlMain.Controls.Add((Control) this.btnReincarcaCertificateCloud);
-      this.pnlMain.Controls.Add((Control) this.lblCertificat);
-      this.pnlMain.Controls.Add((Control) this.cmbCertificate);
-      this.pnlMain.Controls.Add((Control) this.btnVCertificat);
-      this.pnlMain.Controls.Add((Control) this.lblMessage);
-      this.pnlMain.Controls.Add((Control) this.txtPassword);
-      this.pnlMain.Controls.Add((Control) this.txtUsername);
-      this.pnlMain.Controls.Add((Control) this.lblPasswordAlias);
-      this.pnlMain.Controls.Add((Control) this.pcbBanner);
-      this.pnlMain.Controls.Add((Control) this.lblUsername);
+      this.pnlMain.Controls.Add(this.btnReincarcaCertificateCloud);
+      this.pnlMain.Controls.Add(this.lblCertificat);
+      this.pnlMain.Controls.Add(this.cmbCertificate);
+      this.pnlMain.Controls.Add(this.btnVCertificat);
+      this.pnlMain.Controls.Add(this.lblMessage);
+      this.pnlMain.Controls.Add(this.txtPassword);
+      this.pnlMain.Controls.Add(this.txtUsername);
+      this.pnlMain.Controls.Add(this.lblPasswordAlias);
+      this.pnlMain.Controls.Add(this.pcbBanner);
+      this.pnlMain.Controls.Add(this.lblUsername);
       this.pnlMain.Location = new Point(14, 17);
       this.pnlMain.Name = "pnlMain";
       this.pnlMain.Size = new Size(554, 314);
@@ -174,7 +174,7 @@ namespace EasySign
       this.btnReincarcaCertificateCloud.Name = "btnReincarcaCertificateCloud";
       this.btnReincarcaCertificateCloud.Size = new Size(30, 24);
       this.btnReincarcaCertificateCloud.TabIndex = 13;
-      this.Main_Tool_Tip.SetToolTip((Control) this.btnReincarcaCertificateCloud, "Apasa pentru a incarca lista de certificate cloud asociate numarului de telefon mobil introdus");
+      this.Main_Tool_Tip.SetToolTip(this.btnReincarcaCertificateCloud, "Apasa pentru a incarca lista de certificate cloud asociate numarului de telefon mobil introdus");
       this.btnReincarcaCertificateCloud.Click += new EventHandler(this.btnReincarcaCertificateCloud_Click);
       this.lblCertificat.Anchor = AnchorStyles.None;
       this.lblCertificat.BorderStyle = BorderStyle.Fixed3D;
@@ -185,7 +185,7 @@ namespace EasySign
       this.lblCertificat.TabIndex = 12;
       this.lblCertificat.Text = "Certificat";
       this.lblCertificat.TextAlign = ContentAlignment.MiddleLeft;
-      this.Main_Tool_Tip.SetToolTip((Control) this.lblCertificat, "Certificatul cloud care va fi importat");
+      this.Main_Tool_Tip.SetToolTip(this.lblCertificat, "Certificatul cloud care va fi importat");
       this.lblCertificat.Click += new EventHandler(this.lblCertificat_Click);
       this.cmbCertificate.Anchor = AnchorStyles.None;
       this.cmbCertificate.Cursor = Cursors.Hand;
@@ -195,7 +195,7 @@ namespace EasySign
       this.cmbCertificate.Name = "cmbCertificate";
       this.cmbCertificate.Size = new Size(394, 25);
       this.cmbCertificate.TabIndex = 10;
-      this.Main_Tool_Tip.SetToolTip((Control) this.cmbCertificate, "Apasa pentru a selecta certificatul cloud pe care doresti sa il importi");
+      this.Main_Tool_Tip.SetToolTip(this.cmbCertificate, "Apasa pentru a selecta certificatul cloud pe care doresti sa il importi");
       this.cmbCertificate.SelectedIndexChanged += new EventHandler(this.cmbCertificate_SelectedIndexChanged);
       this.btnVCertificat.Anchor = AnchorStyles.None;
       this.btnVCertificat.Cursor = Cursors.Hand;
@@ -204,7 +204,7 @@ namespace EasySign
       this.btnVCertificat.Name = "btnVCertificat";
       this.btnVCertificat.Size = new Size(30, 24);
       this.btnVCertificat.TabIndex = 11;
-      this.Main_Tool_Tip.SetToolTip((Control) this.btnVCertificat, "Apasa pentru a vedea certificatul selectat");
+      this.Main_Tool_Tip.SetToolTip(this.btnVCertificat, "Apasa pentru a vedea certificatul selectat");
       this.btnVCertificat.Click += new EventHandler(this.btnVCertificat_Click);
       this.lblMessage.Anchor = AnchorStyles.None;
       this.lblMessage.BorderStyle = BorderStyle.Fixed3D;
@@ -257,10 +257,10 @@ namespace EasySign
       this.lblUsername.Text = "Username";
       this.lblUsername.TextAlign = ContentAlignment.MiddleLeft;
       this.AutoScaleBaseSize = new Size(6, 15);
-      this.CancelButton = (IButtonControl) this.btnInchide;
+      this.CancelButton = this.btnInchide;
       this.ClientSize = new Size(582, 415);
-      this.Controls.Add((Control) this.grpMain);
-      this.Controls.Add((Control) this.stbMain);
+      this.Controls.Add(this.grpMain);
+      this.Controls.Add(this.stbMain);
       this.Icon = (Icon) componentResourceManager.GetObject("$this.Icon");
       this.KeyPreview = true;
       this.MaximizeBox = false;
@@ -282,7 +282,7 @@ namespace EasySign
     {
       CApplication.log4netConfiguration(Application.LocalUserAppDataPath);
       this.log = LogManager.GetLogger(typeof (FImport_Cloud_Certificate_Both));
-      this.log.Info((object) "Import cloud certificate started.\r\n");
+      this.log.Info("Import cloud certificate started.\r\n");
       // Selection and viewing stay disabled until a reload produces at least one certificate.
       this.cmbCertificate.Enabled = false;
       this.btnVCertificat.Enabled = false;
@@ -319,20 +319,20 @@ namespace EasySign
       this.pcbBanner.Image = (Image) this.rm.GetObject("pcbBanner");
       this.lblMessage.Text = this.rm.GetString("lblMessageImportBoth").Replace("\\n", Environment.NewLine);
       this.lblUsername.Text = this.rm.GetString("lblUsername");
-      this.Main_Tool_Tip.SetToolTip((Control) this.lblUsername, this.rm.GetString("ttlblUsername"));
-      this.Main_Tool_Tip.SetToolTip((Control) this.txtUsername, this.rm.GetString("tttxtUsername"));
+      this.Main_Tool_Tip.SetToolTip(this.lblUsername, this.rm.GetString("ttlblUsername"));
+      this.Main_Tool_Tip.SetToolTip(this.txtUsername, this.rm.GetString("tttxtUsername"));
       this.lblPasswordAlias.Text = this.rm.GetString("lblPasswordAlias");
-      this.Main_Tool_Tip.SetToolTip((Control) this.lblPasswordAlias, this.rm.GetString("ttlblPasswordAlias"));
-      this.Main_Tool_Tip.SetToolTip((Control) this.txtPassword, this.rm.GetString("tttxtPasswordAlias"));
+      this.Main_Tool_Tip.SetToolTip(this.lblPasswordAlias, this.rm.GetString("ttlblPasswordAlias"));
+      this.Main_Tool_Tip.SetToolTip(this.txtPassword, this.rm.GetString("tttxtPasswordAlias"));
       this.lblCertificat.Text = this.rm.GetString("lblCertificateCloud");
-      this.Main_Tool_Tip.SetToolTip((Control) this.lblCertificat, this.rm.GetString("ttlblCertificate_Cloud"));
-      this.Main_Tool_Tip.SetToolTip((Control) this.cmbCertificate, this.rm.GetString("ttcmbCertificate_Cloud"));
-      this.Main_Tool_Tip.SetToolTip((Control) this.btnVCertificat, this.rm.GetString("ttbtnVCertificate_Certificate_Renewal"));
-      this.Main_Tool_Tip.SetToolTip((Control) this.btnReincarcaCertificateCloud, this.rm.GetString("ttbtnReincarcaCertificateCloud_IT"));
+      this.Main_Tool_Tip.SetToolTip(this.lblCertificat, this.rm.GetString("ttlblCertificate_Cloud"));
+      this.Main_Tool_Tip.SetToolTip(this.cmbCertificate, this.rm.GetString("ttcmbCertificate_Cloud"));
+      this.Main_Tool_Tip.SetToolTip(this.btnVCertificat, this.rm.GetString("ttbtnVCertificate_Certificate_Renewal"));
+      this.Main_Tool_Tip.SetToolTip(this.btnReincarcaCertificateCloud, this.rm.GetString("ttbtnReincarcaCertificateCloud_IT"));
       this.btnImportCertificatCloud.Text = this.rm.GetString("btnImportCertificatCloud");
-      this.Main_Tool_Tip.SetToolTip((Control) this.btnImportCertificatCloud, this.rm.GetString("ttbtnImportCertificatCloud"));
+      this.Main_Tool_Tip.SetToolTip(this.btnImportCertificatCloud, this.rm.GetString("ttbtnImportCertificatCloud"));
       this.btnInchide.Text = this.rm.GetString("btnClose");
-      this.Main_Tool_Tip.SetToolTip((Control) this.btnInchide, this.rm.GetString("ttbtnClose"));
+      this.Main_Tool_Tip.SetToolTip(this.btnInchide, this.rm.GetString("ttbtnClose"));
     }
 
     /// <summary>
@@ -371,8 +371,8 @@ namespace EasySign
       if (this.Proxy_Username == "")
         this.webProxy.UseDefaultCredentials = true;
       else
-        this.webProxy.Credentials = (ICredentials) new NetworkCredential(this.Proxy_Username, this.Proxy_Password);
-      WebRequest.DefaultWebProxy = (IWebProxy) this.webProxy;
+        this.webProxy.Credentials = new NetworkCredential(this.Proxy_Username, this.Proxy_Password);
+      WebRequest.DefaultWebProxy = this.webProxy;
     }
 
     private void btnImportCertificatCloud_Click(object sender, EventArgs e)
@@ -388,7 +388,7 @@ namespace EasySign
       this.Cursor = Cursors.WaitCursor;
       // Clearing the DataSource first is needed, because Items.Clear throws while a data source is
       // bound.
-      this.cmbCertificate.DataSource = (object) null;
+      this.cmbCertificate.DataSource = null;
       this.cmbCertificate.Items.Clear();
       try
       {
@@ -404,12 +404,12 @@ namespace EasySign
           this.LoadProxySettings();
           if (this.IsIntesiCertificate)
           {
-            this.log.Info((object) "Try to get QC-Cloud-IT certificates.\r\n");
+            this.log.Info("Try to get QC-Cloud-IT certificates.\r\n");
             this.LoadIntesiCertificate(this.txtUsername.Text, this.txtPassword.Text);
           }
           else if (this.IsGratzCertificate)
           {
-            this.log.Info((object) "Try to get QC-Cloud-AT certificates.\r\n");
+            this.log.Info("Try to get QC-Cloud-AT certificates.\r\n");
             this.LoadGratzCertificate(this.txtUsername.Text, this.txtPassword.Text);
           }
           else
@@ -430,7 +430,7 @@ namespace EasySign
           {
             using (FMessage fmessage = new FMessage(this.rm.GetString("Error_Import_Both"), "Accepta"))
               fmessage.ShowDialog();
-            this.log.Error((object) "Could not find any certificate with inserted values");
+            this.log.Error("Could not find any certificate with inserted values");
           }
         }
       }
@@ -438,7 +438,7 @@ namespace EasySign
       {
         using (FMessage fmessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
           fmessage.ShowDialog();
-        this.log.Error((object) ex);
+        this.log.Error(ex);
       }
       finally
       {
@@ -448,7 +448,7 @@ namespace EasySign
 
     private void Load_Intesi_Certificates_List()
     {
-      this.cmbCertificate.DataSource = (object) null;
+      this.cmbCertificate.DataSource = null;
       this.cmbCertificate.Items.Clear();
       DataTable certificatesTable = new DataTable();
       certificatesTable.Columns.Add("Text", typeof (string));
@@ -459,59 +459,59 @@ namespace EasySign
         // The blank row with value -1 occupies index 0, which the view and import handlers treat
         // as "no selection".
         DataRow emptyRow = certificatesTable.NewRow();
-        emptyRow["Text"] = (object) "";
-        emptyRow["Value"] = (object) -1;
-        emptyRow["Selected"] = (object) false;
+        emptyRow["Text"] = "";
+        emptyRow["Value"] = -1;
+        emptyRow["Selected"] = false;
         certificatesTable.Rows.Add(emptyRow);
         if (this.Intesi_Cloud_Certificates != null)
         {
           for (int index = 0; index < this.Intesi_Cloud_Certificates.Count; ++index)
           {
             Credentials_Info_Response_IT credentials = this.Intesi_Cloud_Certificates[index].Item1;
-            SBX509.TElX509Certificate tElX509Certificate = (SBX509.TElX509Certificate) null;
+            SBX509.TElX509Certificate certificate = null;
             try
             {
               // A certificate that fails to decode or parse is logged and left out of the list,
               // while the loop goes on with the rest.
               byte[] certificateBytes = Convert.FromBase64String(credentials.cert.certificates[0]);
-              tElX509Certificate = new SBX509.TElX509Certificate();
-              tElX509Certificate.LoadFromBufferAuto(certificateBytes, 0, certificateBytes.Length, "");
+              certificate = new SBX509.TElX509Certificate();
+              certificate.LoadFromBufferAuto(certificateBytes, 0, certificateBytes.Length, "");
               DataRow certificateRow = certificatesTable.NewRow();
-              certificateRow["Text"] = (object) "Unknown";
-              certificateRow["Text"] = (object) tElX509Certificate.SubjectName.CommonName;
+              certificateRow["Text"] = "Unknown";
+              certificateRow["Text"] = certificate.SubjectName.CommonName;
               // The subject is padded or cut to exactly 20 characters, with 17 characters plus
               // "..." when cut, so issuer names align. The whole line is then capped at 70
               // characters.
               if (certificateRow["Text"].ToString().Length > 20)
               {
-                certificateRow["Text"] = (object) (certificateRow["Text"].ToString().Substring(0, 17) + "...");
+                certificateRow["Text"] = certificateRow["Text"].ToString().Substring(0, 17) + "...";
               }
               else
               {
                 for (int length = certificateRow["Text"].ToString().Length; length < 20; ++length)
-                  certificateRow["Text"] = (object) (certificateRow["Text"]?.ToString() + " ");
+                  certificateRow["Text"] = certificateRow["Text"]?.ToString() + " ";
               }
-              if (!tElX509Certificate.IssuerName.CommonName.Equals(""))
-                certificateRow["Text"] = (object) (certificateRow["Text"]?.ToString() + tElX509Certificate.IssuerName.CommonName);
+              if (!certificate.IssuerName.CommonName.Equals(""))
+                certificateRow["Text"] = certificateRow["Text"]?.ToString() + certificate.IssuerName.CommonName;
               else
-                certificateRow["Text"] = (object) (certificateRow["Text"]?.ToString() + tElX509Certificate.IssuerName.OrganizationUnit);
+                certificateRow["Text"] = certificateRow["Text"]?.ToString() + certificate.IssuerName.OrganizationUnit;
               if (certificateRow["Text"].ToString().Length > 70)
-                certificateRow["Text"] = (object) (certificateRow["Text"].ToString().Substring(0, 67) + "...");
-              certificateRow["Value"] = (object) this.Intesi_Cloud_Certificates[index].Item2;
+                certificateRow["Text"] = certificateRow["Text"].ToString().Substring(0, 67) + "...";
+              certificateRow["Value"] = this.Intesi_Cloud_Certificates[index].Item2;
               certificatesTable.Rows.Add(certificateRow);
             }
             catch (Exception ex)
             {
-              this.log.Error((object) ex);
+              this.log.Error(ex);
             }
             finally
             {
-              if (tElX509Certificate != null)
+              if (certificate != null)
               {
                 try
                 {
-                  ((Component) tElX509Certificate).Dispose();
-                  tElX509Certificate = (SBX509.TElX509Certificate) null;
+                  ((Component) certificate).Dispose();
+                  certificate = null;
                 }
                 catch
                 {
@@ -525,19 +525,19 @@ namespace EasySign
       {
         using (FMessage fmessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
           fmessage.ShowDialog();
-        this.log.Error((object) ex);
+        this.log.Error(ex);
         DataRow row = certificatesTable.NewRow();
-        row["Text"] = (object) "Error loading certificates list!";
-        row["Value"] = (object) -1;
-        row["Selected"] = (object) false;
+        row["Text"] = "Error loading certificates list!";
+        row["Value"] = -1;
+        row["Selected"] = false;
         certificatesTable.Rows.Add(row);
       }
       // BeginUpdate and EndUpdate suppress redraws while the table is rebound with Text as the
       // display member and Value as the value member.
       this.cmbCertificate.BeginUpdate();
-      this.cmbCertificate.DataSource = (object) null;
+      this.cmbCertificate.DataSource = null;
       this.cmbCertificate.Items.Clear();
-      this.cmbCertificate.DataSource = (object) certificatesTable;
+      this.cmbCertificate.DataSource = certificatesTable;
       this.cmbCertificate.DisplayMember = "Text";
       this.cmbCertificate.ValueMember = "Value";
       this.cmbCertificate.EndUpdate();
@@ -545,22 +545,22 @@ namespace EasySign
 
     private void btnVCertificat_Click(object sender, EventArgs e)
     {
-      SBX509.TElX509Certificate tElX509Certificate = (SBX509.TElX509Certificate) null;
+      SBX509.TElX509Certificate certificate = null;
       try
       {
         // Index 0 is the placeholder row, so a real certificate must be selected first.
         if (this.cmbCertificate.SelectedIndex > 0)
         {
-          byte[] certificateBytes = (byte[]) null;
+          byte[] certificateBytes = null;
           if (this.IsIntesiCertificate)
             certificateBytes = Convert.FromBase64String(this.Intesi_Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(this.cmbCertificate.SelectedValue)).Item1.cert.certificates[0]);
           if (this.IsGratzCertificate)
             certificateBytes = Convert.FromBase64String(this.Gratz_Cloud_Certificates.Item1.cert.certificates[0]);
-          tElX509Certificate = new SBX509.TElX509Certificate();
-          tElX509Certificate.LoadFromBufferAuto(certificateBytes, 0, certificateBytes.Length, "");
-          if (tElX509Certificate != null)
+          certificate = new SBX509.TElX509Certificate();
+          certificate.LoadFromBufferAuto(certificateBytes, 0, certificateBytes.Length, "");
+          if (certificate != null)
           {
-            new FCertificate(this._ApplicationData, tElX509Certificate, (Form) this).ShowDialog();
+            new FCertificate(this._ApplicationData, certificate, this).ShowDialog();
           }
           else
           {
@@ -578,16 +578,16 @@ namespace EasySign
       {
         using (FMessage fmessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
           fmessage.ShowDialog();
-        this.log.Error((object) ex);
+        this.log.Error(ex);
       }
       finally
       {
-        if (tElX509Certificate != null)
+        if (certificate != null)
         {
           try
           {
-            ((Component) tElX509Certificate).Dispose();
-            tElX509Certificate = (SBX509.TElX509Certificate) null;
+            ((Component) certificate).Dispose();
+            certificate = null;
           }
           catch
           {
@@ -598,7 +598,7 @@ namespace EasySign
 
     private void Load_Gratz_Certificates_List(Credentials_Info_Response rsp, int index)
     {
-      this.cmbCertificate.DataSource = (object) null;
+      this.cmbCertificate.DataSource = null;
       this.cmbCertificate.Items.Clear();
       DataTable certificatesTable = new DataTable();
       certificatesTable.Columns.Add("Text", typeof (string));
@@ -607,9 +607,9 @@ namespace EasySign
       try
       {
         DataRow emptyRow = certificatesTable.NewRow();
-        emptyRow["Text"] = (object) "";
-        emptyRow["Value"] = (object) -1;
-        emptyRow["Selected"] = (object) false;
+        emptyRow["Text"] = "";
+        emptyRow["Value"] = -1;
+        emptyRow["Selected"] = false;
         certificatesTable.Rows.Add(emptyRow);
         if (rsp != null)
         {
@@ -617,52 +617,52 @@ namespace EasySign
           // stays empty after the Clear above.
           if (rsp.cert != null && rsp.cert.certificates != null && rsp.cert.certificates.Length == 0)
             return;
-          SBX509.TElX509Certificate tElX509Certificate = (SBX509.TElX509Certificate) null;
+          SBX509.TElX509Certificate certificate = null;
           try
           {
             byte[] certificateBytes = Convert.FromBase64String(rsp.cert.certificates[0]);
-            tElX509Certificate = new SBX509.TElX509Certificate();
-            tElX509Certificate.LoadFromBufferAuto(certificateBytes, 0, certificateBytes.Length, "");
+            certificate = new SBX509.TElX509Certificate();
+            certificate.LoadFromBufferAuto(certificateBytes, 0, certificateBytes.Length, "");
             DataRow certificateRow = certificatesTable.NewRow();
-            certificateRow["Text"] = (object) "Unknown";
-            certificateRow["Text"] = (object) (tElX509Certificate.SubjectName.CommonName + " (" + rsp.description.Replace("Card alias: ", "") + ")");
+            certificateRow["Text"] = "Unknown";
+            certificateRow["Text"] = certificate.SubjectName.CommonName + " (" + rsp.description.Replace("Card alias: ", "") + ")";
             // The subject and alias are padded or cut to 30 characters so issuer names line up in
             // the monospace font. For example, a 35-character name becomes the first 27 characters
             // plus "...".
             if (certificateRow["Text"].ToString().Length > 30)
             {
-              certificateRow["Text"] = (object) (certificateRow["Text"].ToString().Substring(0, 27) + "...");
+              certificateRow["Text"] = certificateRow["Text"].ToString().Substring(0, 27) + "...";
             }
             else
             {
               for (int length = certificateRow["Text"].ToString().Length; length < 30; ++length)
-                certificateRow["Text"] = (object) (certificateRow["Text"]?.ToString() + " ");
+                certificateRow["Text"] = certificateRow["Text"]?.ToString() + " ";
             }
-            if (!tElX509Certificate.IssuerName.CommonName.Equals(""))
-              certificateRow["Text"] = (object) (certificateRow["Text"]?.ToString() + tElX509Certificate.IssuerName.CommonName);
+            if (!certificate.IssuerName.CommonName.Equals(""))
+              certificateRow["Text"] = certificateRow["Text"]?.ToString() + certificate.IssuerName.CommonName;
             else
-              certificateRow["Text"] = (object) (certificateRow["Text"]?.ToString() + tElX509Certificate.IssuerName.OrganizationUnit);
+              certificateRow["Text"] = certificateRow["Text"]?.ToString() + certificate.IssuerName.OrganizationUnit;
             if (certificateRow["Text"].ToString().Length > 70)
-              certificateRow["Text"] = (object) (certificateRow["Text"].ToString().Substring(0, 67) + "...");
-            certificateRow["Value"] = (object) index;
+              certificateRow["Text"] = certificateRow["Text"].ToString().Substring(0, 67) + "...";
+            certificateRow["Value"] = index;
             // Only certificates that are not expired and can sign are listed, while
             // Gratz_Cloud_Certificates has already been set. Import and view can therefore still
             // use a certificate that was filtered out here.
-            if (tElX509Certificate.ValidTo > DateTime.Now.ToUniversalTime() && tElX509Certificate.CanSign)
+            if (certificate.ValidTo > DateTime.Now.ToUniversalTime() && certificate.CanSign)
               certificatesTable.Rows.Add(certificateRow);
           }
           catch (Exception ex)
           {
-            this.log.Error((object) ex);
+            this.log.Error(ex);
           }
           finally
           {
-            if (tElX509Certificate != null)
+            if (certificate != null)
             {
               try
               {
-                ((Component) tElX509Certificate).Dispose();
-                tElX509Certificate = (SBX509.TElX509Certificate) null;
+                ((Component) certificate).Dispose();
+                certificate = null;
               }
               catch
               {
@@ -675,17 +675,17 @@ namespace EasySign
       {
         using (FMessage fmessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
           fmessage.ShowDialog();
-        this.log.Error((object) ex);
+        this.log.Error(ex);
         DataRow row = certificatesTable.NewRow();
-        row["Text"] = (object) "Error loading certificates list!";
-        row["Value"] = (object) -1;
-        row["Selected"] = (object) false;
+        row["Text"] = "Error loading certificates list!";
+        row["Value"] = -1;
+        row["Selected"] = false;
         certificatesTable.Rows.Add(row);
       }
       this.cmbCertificate.BeginUpdate();
-      this.cmbCertificate.DataSource = (object) null;
+      this.cmbCertificate.DataSource = null;
       this.cmbCertificate.Items.Clear();
-      this.cmbCertificate.DataSource = (object) certificatesTable;
+      this.cmbCertificate.DataSource = certificatesTable;
       this.cmbCertificate.DisplayMember = "Text";
       this.cmbCertificate.ValueMember = "Value";
       this.cmbCertificate.EndUpdate();
@@ -700,20 +700,20 @@ namespace EasySign
       if (this.Intesi_Cloud_Certificates != null)
       {
         this.Intesi_Cloud_Certificates.Clear();
-        this.Intesi_Cloud_Certificates = (List<Tuple<Credentials_Info_Response_IT, int>>) null;
-        this.Cloud_Certificates_IDs = (string[]) null;
+        this.Intesi_Cloud_Certificates = null;
+        this.Cloud_Certificates_IDs = null;
         this.Intesi_Cloud_Certificates = new List<Tuple<Credentials_Info_Response_IT, int>>();
       }
       else
         this.Intesi_Cloud_Certificates = new List<Tuple<Credentials_Info_Response_IT, int>>();
       CSC_API_Client_IT cscApiClientIt = new CSC_API_Client_IT();
-      this.log.Info((object) "Try to authenticate to (test)services.clousignature.com");
+      this.log.Info("Try to authenticate to (test)services.clousignature.com");
       string accessToken = cscApiClientIt.Auth_Login(username, password);
       // A null token means the login failed; the combo box is then left empty and the caller
       // reports that nothing was found.
       if (accessToken == null)
       {
-        this.log.Error((object) "Wrong username or password");
+        this.log.Error("Wrong username or password");
       }
       else
       {
@@ -774,7 +774,7 @@ namespace EasySign
     private void LoadGratzCertificate(string mobile_phone, string alias)
     {
       // A match of an earlier lookup is forgotten.
-      this.Gratz_Cloud_Certificates = (Tuple<Credentials_Info_Response, int>) null;
+      this.Gratz_Cloud_Certificates = null;
       CSC_API_Client cscApiClient = new CSC_API_Client();
       this.Cloud_Certificates_IDs = cscApiClient.Credentials_List(mobile_phone);
       if (this.Cloud_Certificates_IDs == null)
@@ -782,15 +782,15 @@ namespace EasySign
       int index = 0;
       foreach (string credentialId in this.Cloud_Certificates_IDs)
       {
-        Credentials_Info_Response InCertificate = (Credentials_Info_Response) null;
+        Credentials_Info_Response InCertificate = null;
         try
         {
           InCertificate = cscApiClient.Credentials_Info(credentialId);
         }
         catch (Exception ex)
         {
-          InCertificate = (Credentials_Info_Response) null;
-          this.log.Error((object) ex);
+          InCertificate = null;
+          this.log.Error(ex);
         }
         // A failure fetching one credential is logged and that credential is skipped; the index
         // still advances.
@@ -819,7 +819,7 @@ namespace EasySign
           // index saved with the tuple (the row's value), followed by a space and a fixed suffix. Item2 counts every
           // id returned by Credentials_List, including ones filtered out as not valid, so it must
           // index Cloud_Certificates_IDs, not the filtered list.
-          Win32.CRYPT_KEY_PROV_INFO structure = new Win32.CRYPT_KEY_PROV_INFO()
+          Win32.CRYPT_KEY_PROV_INFO provInfo = new Win32.CRYPT_KEY_PROV_INFO()
           {
             pwszProvName = "Trans Sped Cloud Key Storage Provider",
             pwszContainerName = this.Cloud_Certificates_IDs[Convert.ToInt32(this.cmbCertificate.SelectedValue)] + " ghUG33VJjhsYJ47",
@@ -832,7 +832,7 @@ namespace EasySign
           // The unmanaged copy of the structure is freed in the finally block; the pointer starts
           // as IntPtr.Zero so the free is skipped when an exception occurs before allocation.
           provInfoPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof (Win32.CRYPT_KEY_PROV_INFO)));
-          Marshal.StructureToPtr<Win32.CRYPT_KEY_PROV_INFO>(structure, provInfoPointer, false);
+          Marshal.StructureToPtr<Win32.CRYPT_KEY_PROV_INFO>(provInfo, provInfoPointer, false);
           // Property id 2 attaches the CRYPT_KEY_PROV_INFO to this in-memory context, so the store
           // entry added next carries the link to the cloud key provider; if the call fails,
           // nothing is added to the store and the general error is shown.
@@ -861,7 +861,7 @@ namespace EasySign
       {
         using (FMessage fmessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
           fmessage.ShowDialog();
-        this.log.Error((object) ex);
+        this.log.Error(ex);
       }
       finally
       {
@@ -885,18 +885,18 @@ namespace EasySign
         // Uses the last credential whose description matched the alias in LoadGratzCertificate,
         // independent of the combo selection; if none matched, Gratz_Cloud_Certificates is null.
         X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(this.Gratz_Cloud_Certificates.Item1.cert.certificates[0]));
-        Win32.CRYPT_KEY_PROV_INFO structure = new Win32.CRYPT_KEY_PROV_INFO();
-        structure.pwszProvName = "Trans Sped Cloud Key Storage Provider";
+        Win32.CRYPT_KEY_PROV_INFO provInfo = new Win32.CRYPT_KEY_PROV_INFO();
+        provInfo.pwszProvName = "Trans Sped Cloud Key Storage Provider";
         // Here the container name is the credential id followed by the card alias, with the "Card
         // alias: " prefix removed from the description.
-        structure.pwszContainerName = this.Cloud_Certificates_IDs[this.Gratz_Cloud_Certificates.Item2] + " " + this.Gratz_Cloud_Certificates.Item1.description.Replace("Card alias: ", "");
-        structure.dwProvType = 0U;
-        structure.dwFlags = 2U;
-        structure.cProvParam = 0U;
-        structure.rgProvParam = IntPtr.Zero;
-        structure.dwKeySpec = 2U;
+        provInfo.pwszContainerName = this.Cloud_Certificates_IDs[this.Gratz_Cloud_Certificates.Item2] + " " + this.Gratz_Cloud_Certificates.Item1.description.Replace("Card alias: ", "");
+        provInfo.dwProvType = 0U;
+        provInfo.dwFlags = 2U;
+        provInfo.cProvParam = 0U;
+        provInfo.rgProvParam = IntPtr.Zero;
+        provInfo.dwKeySpec = 2U;
         provInfoPointer = Marshal.AllocHGlobal(Marshal.SizeOf(typeof (Win32.CRYPT_KEY_PROV_INFO)));
-        Marshal.StructureToPtr<Win32.CRYPT_KEY_PROV_INFO>(structure, provInfoPointer, false);
+        Marshal.StructureToPtr<Win32.CRYPT_KEY_PROV_INFO>(provInfo, provInfoPointer, false);
         if (Win32.CertSetCertificateContextProperty(certificate.Handle, 2, 0, provInfoPointer))
         {
           X509Store x509Store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
@@ -916,7 +916,7 @@ namespace EasySign
       {
         using (FMessage fmessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
           fmessage.ShowDialog();
-        this.log.Error((object) ex);
+        this.log.Error(ex);
       }
       finally
       {

@@ -438,7 +438,7 @@ namespace EasySign
                 }
                 // This sets the default proxy for every WebRequest in the process, not only for
                 // this dialog.
-                System.Net.WebRequest.DefaultWebProxy = (System.Net.IWebProxy)this.webProxy;
+                System.Net.WebRequest.DefaultWebProxy = this.webProxy;
             }
         }
 
@@ -486,33 +486,33 @@ namespace EasySign
 
                         // Shown only after the certificate has been added to the CurrentUser
                         // personal store.
-                        using (FMessage fMessage_2 = new FMessage(this.rm.GetString("Cloud_Certificate_Import_Successful"), "Accepta"))
+                        using (FMessage fMessage = new FMessage(this.rm.GetString("Cloud_Certificate_Import_Successful"), "Accepta"))
                         {
-                            fMessage_2.ShowDialog();
+                            fMessage.ShowDialog();
                         }
                     }
                     else
                     {
-                        using (FMessage fSign_main_message_3 = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
+                        using (FMessage fMessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
                         {
-                            fSign_main_message_3.ShowDialog();
+                            fMessage.ShowDialog();
                         }
                     }
                 }
                 else
                 {
-                    using (FMessage fSign_main_message_2 = new FMessage(this.rm.GetString("Must_Select_Certificate"), "Accepta"))
+                    using (FMessage fMessage = new FMessage(this.rm.GetString("Must_Select_Certificate"), "Accepta"))
                     {
-                        fSign_main_message_2.ShowDialog();
+                        fMessage.ShowDialog();
                         return;
                     }
                 }
             }
             catch (System.Exception exception)
             {
-                using (FMessage fSign_main_message_3 = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
+                using (FMessage fMessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
                 {
-                    fSign_main_message_3.ShowDialog();
+                    fMessage.ShowDialog();
                 }
 
                 this.log.Error(exception);
@@ -534,16 +534,16 @@ namespace EasySign
         {
 
             this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
-            FMessage fSign_main_message = null;
+            FMessage fMessage = null;
             try
             {
 
                 // Both fields must be non-empty before any network call is made.
                 if (txtUsername.Text.Equals("") || txtPassword.Text.Equals(""))
                 {
-                    using (FMessage fMessage_3 = new FMessage(this.rm.GetString("Insert_Credentials"), "Accepta"))
+                    using (FMessage fMessageCredentials = new FMessage(this.rm.GetString("Insert_Credentials"), "Accepta"))
                     {
-                        fMessage_3.ShowDialog();
+                        fMessageCredentials.ShowDialog();
                     }
                     return;
                 }
@@ -593,9 +593,9 @@ namespace EasySign
             }
             catch (System.Exception exception)
             {
-                using (FMessage fMessage_4 = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
+                using (FMessage fMessageError = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
                 {
-                    fMessage_4.ShowDialog();
+                    fMessageError.ShowDialog();
                 }
 
                 this.log.Error(exception);
@@ -604,10 +604,10 @@ namespace EasySign
             {
                 try
                 {
-                    if (fSign_main_message != null)
+                    if (fMessage != null)
                     {
-                        fSign_main_message.Dispose();
-                        fSign_main_message = null;
+                        fMessage.Dispose();
+                        fMessage = null;
                     }
                 }
                 catch (System.Exception)
@@ -632,11 +632,11 @@ namespace EasySign
             {
                 // The blank first row is the "nothing selected" entry; both buttons treat index 0
                 // as no choice.
-                DataRow dataRow_2 = dataTable.NewRow();
-                dataRow_2["Text"] = "";
-                dataRow_2["Value"] = -1;
-                dataRow_2["Selected"] = false;
-                dataTable.Rows.Add(dataRow_2);
+                DataRow emptyRow = dataTable.NewRow();
+                emptyRow["Text"] = "";
+                emptyRow["Value"] = -1;
+                emptyRow["Selected"] = false;
+                dataTable.Rows.Add(emptyRow);
 
                 if (this.Cloud_Certificates != null)
                 {
@@ -645,54 +645,51 @@ namespace EasySign
                         Credentials_Info_Response_IT info = this.Cloud_Certificates[i].Item1;
 
 
-                        SBX509.TElX509Certificate tElX509Certificate = null;
+                        SBX509.TElX509Certificate certificate = null;
                         try
                         {
                             byte[] buff = Convert.FromBase64String(info.cert.certificates[0]);
-                            tElX509Certificate = new SBX509.TElX509Certificate();
-                            tElX509Certificate.LoadFromBufferAuto(buff, 0, buff.Length, "");
-                            DataRow dataRow_3 = dataTable.NewRow();
-                            dataRow_3["Text"] = "Unknown";
-                            dataRow_3["Text"] = tElX509Certificate.SubjectName.CommonName;
+                            certificate = new SBX509.TElX509Certificate();
+                            certificate.LoadFromBufferAuto(buff, 0, buff.Length, "");
+                            DataRow certificateRow = dataTable.NewRow();
+                            certificateRow["Text"] = "Unknown";
+                            certificateRow["Text"] = certificate.SubjectName.CommonName;
                             // Pads or cuts the subject name to exactly 20 characters, so the
                             // issuer starts in the same column in the Courier New list. A
                             // 25-character name becomes its first 17 characters plus "..." (20); a
                             // 12-character name gets 8 trailing spaces.
-                            if (dataRow_3["Text"].ToString().Length > 20)
+                            if (certificateRow["Text"].ToString().Length > 20)
                             {
-                                dataRow_3["Text"] = dataRow_3["Text"].ToString().Substring(0, 17) + "...";
+                                certificateRow["Text"] = certificateRow["Text"].ToString().Substring(0, 17) + "...";
                             }
                             else
                             {
-                                for (int j = dataRow_3["Text"].ToString().Length; j < 20; j++)
+                                for (int j = certificateRow["Text"].ToString().Length; j < 20; j++)
                                 {
-                                    DataRow dataRow_4;
-                                    (dataRow_4 = dataRow_3)["Text"] = ((dataRow_4 != null) ? dataRow_4["Text"] : null) + " ";
+                                    certificateRow["Text"] += " ";
                                 }
                             }
                             // When the issuer has no common name, the organizational unit is shown
                             // instead.
-                            if (!tElX509Certificate.IssuerName.CommonName.Equals(""))
+                            if (!certificate.IssuerName.CommonName.Equals(""))
                             {
-                                DataRow dataRow_5;
-                                (dataRow_5 = dataRow_3)["Text"] = ((dataRow_5 != null) ? dataRow_5["Text"] : null) + tElX509Certificate.IssuerName.CommonName;
+                                certificateRow["Text"] += certificate.IssuerName.CommonName;
                             }
                             else
                             {
-                                DataRow dataRow_5;
-                                (dataRow_5 = dataRow_3)["Text"] = ((dataRow_5 != null) ? dataRow_5["Text"] : null) + tElX509Certificate.IssuerName.OrganizationUnit;
+                                certificateRow["Text"] += certificate.IssuerName.OrganizationUnit;
                             }
 
                             // Caps the whole entry at 70 characters: 67 characters plus "..." when
                             // longer.
-                            if (dataRow_3["Text"].ToString().Length > 70)
+                            if (certificateRow["Text"].ToString().Length > 70)
                             {
-                                dataRow_3["Text"] = dataRow_3["Text"].ToString().Substring(0, 67) + "...";
+                                certificateRow["Text"] = certificateRow["Text"].ToString().Substring(0, 67) + "...";
                             }
                             // Value holds the same index into Cloud_Certificates_IDs as Item2; the
                             // blank first row uses -1.
-                            dataRow_3["Value"] = this.Cloud_Certificates[i].Item2;
-                            dataTable.Rows.Add(dataRow_3);
+                            certificateRow["Value"] = this.Cloud_Certificates[i].Item2;
+                            dataTable.Rows.Add(certificateRow);
                         }
                         catch (System.Exception exception)
                         {
@@ -702,10 +699,10 @@ namespace EasySign
                         {
                             try
                             {
-                                if (tElX509Certificate != null)
+                                if (certificate != null)
                                 {
-                                    tElX509Certificate.Dispose();
-                                    tElX509Certificate = null;
+                                    certificate.Dispose();
+                                    certificate = null;
                                 }
                             }
                             catch (System.Exception)
@@ -715,19 +712,19 @@ namespace EasySign
                     }
                 }
             }
-            catch (System.Exception exception_3)
+            catch (System.Exception exception)
             {
-                using (FMessage fSign_main_message = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
+                using (FMessage fMessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
                 {
-                    fSign_main_message.ShowDialog();
+                    fMessage.ShowDialog();
                 }
 
-                this.log.Error(exception_3);
-                DataRow dataRow_6 = dataTable.NewRow();
-                dataRow_6["Text"] = "Error loading certificates list!";
-                dataRow_6["Value"] = -1;
-                dataRow_6["Selected"] = false;
-                dataTable.Rows.Add(dataRow_6);
+                this.log.Error(exception);
+                DataRow errorRow = dataTable.NewRow();
+                errorRow["Text"] = "Error loading certificates list!";
+                errorRow["Value"] = -1;
+                errorRow["Selected"] = false;
+                dataTable.Rows.Add(errorRow);
             }
             // The data source is cleared before it is reassigned, so the combo rebinds to the new
             // table instead of keeping rows from the previous one.
@@ -741,21 +738,21 @@ namespace EasySign
         }
         private void btnVCertificat_Click(object sender, EventArgs e)
         {
-            SBX509.TElX509Certificate tElX509Certificate = null;
+            SBX509.TElX509Certificate certificate = null;
             try
             {
                 // Index 0 is the blank row, so nothing is selected until the index is above 0.
                 if (cmbCertificate.SelectedIndex > 0)
                 {
                     byte[] buff = Convert.FromBase64String(this.Cloud_Certificates.Find(c => c.Item2 == Convert.ToInt32(cmbCertificate.SelectedValue)).Item1.cert.certificates[0]);
-                    tElX509Certificate = new SBX509.TElX509Certificate();
-                    tElX509Certificate.LoadFromBufferAuto(buff, 0, buff.Length, "");
-                    if (tElX509Certificate != null)
+                    certificate = new SBX509.TElX509Certificate();
+                    certificate.LoadFromBufferAuto(buff, 0, buff.Length, "");
+                    if (certificate != null)
                     {
                         // The certificate object is disposed in finally as soon as the details
                         // dialog closes, so FCertificate must not keep using it after ShowDialog
                         // returns.
-                        using (FCertificate fCertificate = new FCertificate(this._ApplicationData, tElX509Certificate, this))
+                        using (FCertificate fCertificate = new FCertificate(this._ApplicationData, certificate, this))
                             fCertificate.ShowDialog();
                     }
                     else
@@ -768,17 +765,17 @@ namespace EasySign
                 }
                 else
                 {
-                    using (FMessage fMessage2 = new FMessage(this.rm.GetString("Must_Select_Certificate"), "Accepta"))
+                    using (FMessage fMessage = new FMessage(this.rm.GetString("Must_Select_Certificate"), "Accepta"))
                     {
-                        fMessage2.ShowDialog();
+                        fMessage.ShowDialog();
                     }
                 }
             }
             catch (System.Exception exception)
             {
-                using (FMessage fMessage3 = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
+                using (FMessage fMessage = new FMessage(this.rm.GetString("General_Error"), "Accepta"))
                 {
-                    fMessage3.ShowDialog();
+                    fMessage.ShowDialog();
                 }
 
                 this.log.Error(exception);
@@ -787,10 +784,10 @@ namespace EasySign
             {
                 try
                 {
-                    if (tElX509Certificate != null)
+                    if (certificate != null)
                     {
-                        tElX509Certificate.Dispose();
-                        tElX509Certificate = null;
+                        certificate.Dispose();
+                        certificate = null;
                     }
                 }
                 catch (System.Exception)
