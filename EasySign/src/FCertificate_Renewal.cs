@@ -1372,7 +1372,7 @@ namespace EasySign
 
                         #region Background
 
-                        pdfSignature.WidgetProps.BackgroundStyle = SBPDF.TSBPDFWidgetBackgroundStyle.pwbsNoBackground;
+                        pdfSignature.WidgetProps.BackgroundStyle = SBPDF.TSBPDFWidgetBackgroundStyle.pbsNoBackground;
 
                         #endregion
 

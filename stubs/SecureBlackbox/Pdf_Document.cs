@@ -26,9 +26,7 @@ namespace SBPDF
     public enum TSBPDFWidgetBackgroundStyle
     {
         pbsNoBackground,
-        pbsCustom,
-        // name used by FCertificate_Renewal for the same style
-        pwbsNoBackground = pbsNoBackground
+        pbsCustom
     }
 
     /// <summary>Format of the bytes in TElPDFImage.Data.</summary>
