@@ -1606,19 +1606,19 @@ namespace EasySign
             string s;
             switch (validity)
             {
-                case TSBCertificateValidity.ctValid:
+                case TSBCertificateValidity.cvOk:
                     s = "valid";
                     break;
-                case TSBCertificateValidity.ctSelfSigned:
+                case TSBCertificateValidity.cvSelfSigned:
                     s = "self signed";
                     break;
-                case TSBCertificateValidity.ctInvalid:
+                case TSBCertificateValidity.cvInvalid:
                     s = "invalid";
                     break;
-                case TSBCertificateValidity.ctStorageError:
+                case TSBCertificateValidity.cvStorageError:
                     s = "storage error";
                     break;
-                case TSBCertificateValidity.ctChainUnvalidated:
+                case TSBCertificateValidity.cvChainUnvalidated:
                     s = "chain unvalidated";
                     break;
                 default:
@@ -1690,16 +1690,16 @@ namespace EasySign
                 // Validity values not named here add nothing to the log line.
                 switch (Response.Validate())
                 {
-                    case TSBCMSSignatureValidity.svValid:
+                    case TSBCMSSignatureValidity.csvValid:
                         s += ", validity=valid";
                         break;
-                    case TSBCMSSignatureValidity.svInvalid:
+                    case TSBCMSSignatureValidity.csvInvalid:
                         s += ", validity=invalid";
                         break;
-                    case TSBCMSSignatureValidity.svSignerNotFound:
+                    case TSBCMSSignatureValidity.csvSignerNotFound:
                         s += ", validity=signer not found";
                         break;
-                    case TSBCMSSignatureValidity.svGeneralFailure:
+                    case TSBCMSSignatureValidity.csvGeneralFailure:
                         s += ", validity=general failure";
                         break;
                 }
@@ -1884,7 +1884,7 @@ namespace EasySign
 
                 log.Info("Start validation process of the certificate for which renewal has been demanded.\r\n");
 
-                TSBCertificateValidity Validity = TSBCertificateValidity.ctInvalid;
+                TSBCertificateValidity Validity = TSBCertificateValidity.cvInvalid;
                 Int32 Reason = 0;
                 validator = new TElX509CertificateValidator();
 
@@ -1958,9 +1958,9 @@ namespace EasySign
 
                 log.Info("End of validation process of the certificate for which renewal has been demanded.\r\n");
 
-                // Any result other than ctValid stops the process before the agreement is signed
+                // Any result other than cvOk stops the process before the agreement is signed
                 // and before anything on the token or on the server is touched.
-                if (Validity != TSBCertificateValidity.ctValid)
+                if (Validity != TSBCertificateValidity.cvOk)
                 {
                     using (FMessage fMessage = new FMessage(rm.GetString("Certificate_Not_Valid"), "Accepta"))
                     {

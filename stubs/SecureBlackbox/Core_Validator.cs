@@ -73,7 +73,7 @@ namespace SBCertValidator
                     if (!isTrusted)
                     {
                         if (depth > 0) reasonBits |= UnknownCABit;
-                        return depth == 0 ? TSBCertificateValidity.ctSelfSigned : TSBCertificateValidity.ctInvalid;
+                        return depth == 0 ? TSBCertificateValidity.cvSelfSigned : TSBCertificateValidity.cvInvalid;
                     }
                     break;
                 }
@@ -93,7 +93,7 @@ namespace SBCertValidator
                 {
                     Log("Issuer not found: " + current.IssuerDN);
                     reasonBits |= UnknownCABit;
-                    return TSBCertificateValidity.ctInvalid;
+                    return TSBCertificateValidity.cvInvalid;
                 }
                 TElX509Certificate issuerEl = TElX509Certificate.FromBC(issuer);
                 if (OnBeforeCertificateValidation != null)
@@ -101,7 +101,7 @@ namespace SBCertValidator
 
                 Revocation(currentEl, issuerEl);
 
-                TSBCertificateValidity step = reasonBits == 0 ? TSBCertificateValidity.ctValid : TSBCertificateValidity.ctInvalid;
+                TSBCertificateValidity step = reasonBits == 0 ? TSBCertificateValidity.cvOk : TSBCertificateValidity.cvInvalid;
                 bool doContinue = true;
                 if (OnAfterCertificateValidation != null)
                     OnAfterCertificateValidation(this, currentEl, issuerEl, ref step, ref reasonBits, ref doContinue);
@@ -110,7 +110,7 @@ namespace SBCertValidator
                 current = issuer;
                 currentEl = issuerEl;
             }
-            return reasonBits == 0 ? TSBCertificateValidity.ctValid : TSBCertificateValidity.ctInvalid;
+            return reasonBits == 0 ? TSBCertificateValidity.cvOk : TSBCertificateValidity.cvInvalid;
         }
 
         private static bool Verifies(BcCertificate certificate, BcCertificate issuer)

@@ -297,33 +297,23 @@ namespace SBX509
         public string EMailAddress { get; set; }
     }
 
-    /// <summary>Outcome of a certificate validation. The cv* and ct* names are two spellings of one value.</summary>
+    /// <summary>Outcome of a certificate validation.</summary>
     public enum TSBCertificateValidity
     {
         cvOk = 0,
         cvSelfSigned = 1,
         cvInvalid = 2,
         cvStorageError = 3,
-        cvChainUnvalidated = 4,
-        ctValid = cvOk,
-        ctSelfSigned = cvSelfSigned,
-        ctInvalid = cvInvalid,
-        ctStorageError = cvStorageError,
-        ctChainUnvalidated = cvChainUnvalidated
+        cvChainUnvalidated = 4
     }
 
-    /// <summary>Outcome of checking a signature (CMS signer, OCSP response). The csv* and sv* names
-    /// are two spellings of one value.</summary>
+    /// <summary>Outcome of checking a signature (CMS signer, OCSP response).</summary>
     public enum TSBCMSSignatureValidity
     {
         csvValid = 0,
         csvInvalid = 1,
         csvSignerNotFound = 2,
-        csvGeneralFailure = 3,
-        svValid = csvValid,
-        svInvalid = csvInvalid,
-        svSignerNotFound = csvSignerNotFound,
-        svGeneralFailure = csvGeneralFailure
+        csvGeneralFailure = 3
     }
 
     /// <summary>Lets the application judge a TLS server certificate.</summary>
