@@ -608,11 +608,11 @@ namespace EasySign
             this.Name = "Directory_Seal";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "EasySign ( Directory Seal )";
-            this.Closed += new System.EventHandler(this.FSign_Closed);
+            this.Closed += new System.EventHandler(this.Directory_Seal_Closed);
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Directory_Seal_FormClosing);
-            this.Load += new System.EventHandler(this.FSign_Load);
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FSign_KeyDown);
-            this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.FSign_KeyUp);
+            this.Load += new System.EventHandler(this.Directory_Seal_Load);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Directory_Seal_KeyDown);
+            this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.Directory_Seal_KeyUp);
             ((System.ComponentModel.ISupportInitialize)(this.stpMain)).EndInit();
             this.grpMain.ResumeLayout(false);
             this.pnlMain.ResumeLayout(false);
@@ -626,7 +626,7 @@ namespace EasySign
 
         #endregion
 
-        private void FSign_Load(object Sender, System.EventArgs E)
+        private void Directory_Seal_Load(object Sender, System.EventArgs E)
 		{
 			CApplication.log4netConfiguration(Application.LocalUserAppDataPath);
 			this.log = LogManager.GetLogger(typeof(Directory_Seal));
@@ -795,7 +795,7 @@ namespace EasySign
 				EasySign.Properties.Settings.Default.Directory_Seal_Log_Windows_Events = chkLogWindowsEvents.Checked;
 				EasySign.Properties.Settings.Default.Directory_Seal_TimeStamp = chkTimestamp.Checked;
 				EasySign.Properties.Settings.Default.Save();
-				// Reload re-reads what was just saved. FSign_Closed saves the same values again.
+				// Reload re-reads what was just saved. Directory_Seal_Closed saves the same values again.
 				EasySign.Properties.Settings.Default.Reload();
 			}
             Application.Exit();
@@ -936,7 +936,7 @@ namespace EasySign
 			}
 		}
 
-		private void FSign_KeyUp(object Sender, System.Windows.Forms.KeyEventArgs E)
+		private void Directory_Seal_KeyUp(object Sender, System.Windows.Forms.KeyEventArgs E)
 		{
             if (E.KeyCode.ToString().Equals("Menu"))
             {
@@ -944,7 +944,7 @@ namespace EasySign
             }
         }
 
-		private void FSign_KeyDown(object Sender, System.Windows.Forms.KeyEventArgs E)
+		private void Directory_Seal_KeyDown(object Sender, System.Windows.Forms.KeyEventArgs E)
 		{
 			if (E.KeyCode.ToString().Equals("Menu"))
 			{
@@ -965,7 +965,7 @@ namespace EasySign
 			}
 		}
 
-		private void FSign_Closed(object Sender, System.EventArgs E)
+		private void Directory_Seal_Closed(object Sender, System.EventArgs E)
 		{
 			try
 			{

@@ -592,9 +592,9 @@ namespace EasySign
             this.Name = "FBulkSign";
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "EasySign ( Robotic )";
-            this.Closed += new EventHandler(this.FSign_Closed);
+            this.Closed += new EventHandler(this.FBulkSign_Closed);
             this.FormClosing += new FormClosingEventHandler(this.Directory_Seal_FormClosing);
-            this.Load += new EventHandler(this.FSign_Load);
+            this.Load += new EventHandler(this.FBulkSign_Load);
             ((ISupportInitialize)this.stpMain).EndInit();
             this.grpMain.ResumeLayout(false);
             this.pnlMain.ResumeLayout(false);
@@ -603,7 +603,7 @@ namespace EasySign
             this.ResumeLayout(false);
         }
 
-        private void FSign_Load(object Sender, EventArgs E)
+        private void FBulkSign_Load(object Sender, EventArgs E)
         {
             CApplication.log4netConfiguration(Application.LocalUserAppDataPath);
             log = LogManager.GetLogger(typeof(FRobotic));
@@ -862,7 +862,7 @@ namespace EasySign
             }
         }
 
-        private void FSign_Closed(object Sender, EventArgs E)
+        private void FBulkSign_Closed(object Sender, EventArgs E)
         {
             try
             {

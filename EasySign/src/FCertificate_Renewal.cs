@@ -745,7 +745,7 @@ namespace EasySign
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "EasySign (Reinnoire certificat)";
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.FCertificate_Renewal_FormClosed);
-            this.Load += new System.EventHandler(this.FSign_Load);
+            this.Load += new System.EventHandler(this.FCertificate_Renewal_Load);
             ((System.ComponentModel.ISupportInitialize)(this.stpMain)).EndInit();
             this.grpMain.ResumeLayout(false);
             this.pnlMain.ResumeLayout(false);
@@ -755,7 +755,7 @@ namespace EasySign
 
         }
 
-        private void FSign_Load(Object Sender, EventArgs E)
+        private void FCertificate_Renewal_Load(Object Sender, EventArgs E)
         {
             LoadSCReadersList();
         }
@@ -766,13 +766,13 @@ namespace EasySign
             Application.Exit();
         }
 
-        private void FSign_KeyUp(Object Sender, KeyEventArgs E)
+        private void FCertificate_Renewal_KeyUp(Object Sender, KeyEventArgs E)
         {
             if (E.KeyCode.ToString() == "Menu")
                 MenuKey = false;
         }
 
-        private void FSign_KeyDown(Object Sender, KeyEventArgs E)
+        private void FCertificate_Renewal_KeyDown(Object Sender, KeyEventArgs E)
         {
             if (E.KeyCode.ToString() == "Menu")
                 MenuKey = true;
@@ -785,7 +785,7 @@ namespace EasySign
                 }
         }
 
-        private void FSign_Closed(Object Sender, EventArgs E)
+        private void FCertificate_Renewal_Closed(Object Sender, EventArgs E)
         {
             Application.Exit();
         }

@@ -281,7 +281,7 @@ namespace EasySign
             this.Name = "FImport_Cloud_Certificate";
             this.StartPosition = FormStartPosition.CenterScreen;
             this.Text = "EasySign (Import certificat cloud)";
-            this.Load += new EventHandler(this.FSign_Load);
+            this.Load += new EventHandler(this.FImport_Cloud_Certificate_Load);
             ((ISupportInitialize)(this.stpMain)).EndInit();
             this.grpMain.ResumeLayout(false);
             this.pnlMain.ResumeLayout(false);

@@ -57,7 +57,7 @@ namespace EasySign
 
         #region Events
 
-        private void FSign_Load(object Sender, EventArgs E)
+        private void FImport_Cloud_Certificate_Load(object Sender, EventArgs E)
         {
             // Logging is set up only when the form loads, so log stays null until then, and the
             // handlers below depend on it.
@@ -77,13 +77,13 @@ namespace EasySign
             Application.Exit();
         }
 
-        private void FSign_KeyUp(object Sender, KeyEventArgs E)
+        private void FImport_Cloud_Certificate_KeyUp(object Sender, KeyEventArgs E)
         {
             // The "Menu" key code is the Alt key. MenuKey tracks whether it is held down.
             if (E.KeyCode.ToString() == "Menu") MenuKey = false;
         }
 
-        private void FSign_KeyDown(object Sender, KeyEventArgs E)
+        private void FImport_Cloud_Certificate_KeyDown(object Sender, KeyEventArgs E)
         {
             if (E.KeyCode.ToString() == "Menu") MenuKey = true;
 
@@ -93,7 +93,7 @@ namespace EasySign
             }
         }
 
-        private void FSign_Closed(object Sender, EventArgs E)
+        private void FImport_Cloud_Certificate_Closed(object Sender, EventArgs E)
         {
             Application.Exit();
         }

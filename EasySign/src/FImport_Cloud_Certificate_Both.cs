@@ -269,7 +269,7 @@ namespace EasySign
       this.Name = nameof (FImport_Cloud_Certificate_Both);
       this.StartPosition = FormStartPosition.CenterScreen;
       this.Text = "EasySign (Import certificat cloud)";
-      this.Load += new EventHandler(this.FSign_Load);
+      this.Load += new EventHandler(this.FImport_Cloud_Certificate_Both_Load);
       ((ISupportInitialize) this.stpMain).EndInit();
       this.grpMain.ResumeLayout(false);
       this.pnlMain.ResumeLayout(false);
@@ -278,7 +278,7 @@ namespace EasySign
       this.ResumeLayout(false);
     }
 
-    private void FSign_Load(object Sender, EventArgs E)
+    private void FImport_Cloud_Certificate_Both_Load(object Sender, EventArgs E)
     {
       CApplication.log4netConfiguration(Application.LocalUserAppDataPath);
       this.log = LogManager.GetLogger(typeof (FImport_Cloud_Certificate_Both));
@@ -293,20 +293,20 @@ namespace EasySign
     /// </summary>
     private void btnInchide_Click(object Sender, EventArgs E) => Application.Exit();
 
-    private void FSign_KeyUp(object Sender, KeyEventArgs E)
+    private void FImport_Cloud_Certificate_Both_KeyUp(object Sender, KeyEventArgs E)
     {
       if (!(E.KeyCode.ToString() == "Menu"))
         return;
       this.MenuKey = false;
     }
 
-    private void FSign_KeyDown(object Sender, KeyEventArgs E)
+    private void FImport_Cloud_Certificate_Both_KeyDown(object Sender, KeyEventArgs E)
     {
       if (E.KeyCode.ToString() == "Menu")
         this.MenuKey = true;
     }
 
-    private void FSign_Closed(object Sender, EventArgs E) => Application.Exit();
+    private void FImport_Cloud_Certificate_Both_Closed(object Sender, EventArgs E) => Application.Exit();
 
     private void pcbBanner_Click_1(object sender, EventArgs e)
     {

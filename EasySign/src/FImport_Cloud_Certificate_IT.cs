@@ -323,7 +323,7 @@ namespace EasySign
             this.Name = "FImport_Cloud_Certificate_IT";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "EasySign (Import certificat cloud)";
-            this.Load += new System.EventHandler(this.FSign_Load);
+            this.Load += new System.EventHandler(this.FImport_Cloud_Certificate_IT_Load);
             ((System.ComponentModel.ISupportInitialize)(this.stpMain)).EndInit();
             this.grpMain.ResumeLayout(false);
             this.pnlMain.ResumeLayout(false);
@@ -332,7 +332,7 @@ namespace EasySign
             this.ResumeLayout(false);
         }
 
-        private void FSign_Load(object Sender, EventArgs E)
+        private void FImport_Cloud_Certificate_IT_Load(object Sender, EventArgs E)
         {
             // Logging is configured here rather than in the constructor, so log is null until the
             // form has loaded; the button handlers rely on it being set.
@@ -345,7 +345,7 @@ namespace EasySign
             // This ends the whole application, not only this dialog.
             System.Windows.Forms.Application.Exit();
         }
-        private void FSign_KeyUp(object Sender, System.Windows.Forms.KeyEventArgs E)
+        private void FImport_Cloud_Certificate_IT_KeyUp(object Sender, System.Windows.Forms.KeyEventArgs E)
         {
             // Keys.Menu is the Alt key; MenuKey is true only while Alt is held down.
             if (E.KeyCode.ToString() == "Menu")
@@ -353,14 +353,14 @@ namespace EasySign
                 this.MenuKey = false;
             }
         }
-        private void FSign_KeyDown(object Sender, System.Windows.Forms.KeyEventArgs E)
+        private void FImport_Cloud_Certificate_IT_KeyDown(object Sender, System.Windows.Forms.KeyEventArgs E)
         {
             if (E.KeyCode.ToString() == "Menu")
             {
                 this.MenuKey = true;
             }
         }
-        private void FSign_Closed(object Sender, EventArgs E)
+        private void FImport_Cloud_Certificate_IT_Closed(object Sender, EventArgs E)
         {
             System.Windows.Forms.Application.Exit();
         }

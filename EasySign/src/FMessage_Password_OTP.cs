@@ -255,7 +255,7 @@ namespace EasySign
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Trans Sped Digital Certificate";
             this.Load += new System.EventHandler(this.FMessage_Password_OTP_Load);
-            this.Shown += new System.EventHandler(this.FMessage_Shown);
+            this.Shown += new System.EventHandler(this.FMessage_Password_OTP_Shown);
             this.grpUserInfo.ResumeLayout(false);
             this.grpUserInfo.PerformLayout();
             this.grpBottom.ResumeLayout(false);
@@ -310,7 +310,7 @@ namespace EasySign
             }
         }
 
-        private void FMessage_Shown(object sender, EventArgs e)
+        private void FMessage_Password_OTP_Shown(object sender, EventArgs e)
         {
             // Brings the dialog in front, because a modal form opened from a background flow can
             // otherwise appear behind other windows.

@@ -48,7 +48,7 @@ namespace EasySign {
 
 		/// <summary>
 		/// This constructor fixes both folders and locks the folder buttons and the slider.
-		/// ApelatPtIE makes FSign_Load skip the saved settings, and it makes Start sign one batch
+		/// ApelatPtIE makes FRobotic_Load skip the saved settings, and it makes Start sign one batch
 		/// and close.
 		/// </summary>
 		public FRobotic(ApplicationData ApplicationData, string Input_Directory, string Output_Directory) {
@@ -531,11 +531,11 @@ namespace EasySign {
 			this.Name = "FRobotic";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "EasySign ( Robotic )";
-			this.Closed += new System.EventHandler(this.FSign_Closed);
-			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Directory_Seal_FormClosing);
-			this.Load += new System.EventHandler(this.FSign_Load);
-			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FSign_KeyDown);
-			this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.FSign_KeyUp);
+			this.Closed += new System.EventHandler(this.FRobotic_Closed);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FRobotic_FormClosing);
+			this.Load += new System.EventHandler(this.FRobotic_Load);
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FRobotic_KeyDown);
+			this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.FRobotic_KeyUp);
 			((System.ComponentModel.ISupportInitialize)(this.stpMain)).EndInit();
 			this.grpMain.ResumeLayout(false);
 			this.pnlMain.ResumeLayout(false);
@@ -574,7 +574,7 @@ namespace EasySign {
         private bool Optiune_Rimestamp_PDF = false;
 
         private bool Menu_Key = false;
-        private bool Directory_Seal_Started = false;
+        private bool Robotic_Started = false;
 		private TElWinCertStorage	SystemStore;
 		private	ResourceManager		rm;
 
@@ -631,7 +631,7 @@ namespace EasySign {
 
 		#region Events
 
-		private void FSign_Load(object Sender, System.EventArgs E) {
+		private void FRobotic_Load(object Sender, System.EventArgs E) {
 			CApplication.log4netConfiguration(Application.LocalUserAppDataPath);
 			log = LogManager.GetLogger(typeof(FRobotic));
 			log.Info("EasySign Robotic started.\r\n");
@@ -699,7 +699,7 @@ namespace EasySign {
 				log.Error("", Ex);
 			}
 
-			Directory_Seal_Started = false;
+			Robotic_Started = false;
 			Refresh_Controls_Enable_State();
 
 			if (Optiune_LogStartStop) {
@@ -790,7 +790,7 @@ namespace EasySign {
 				txtOutputFile.Text = ShortPath(Output_Directory);
 		}
 
-		private void FSign_KeyUp(object Sender, KeyEventArgs E) {
+		private void FRobotic_KeyUp(object Sender, KeyEventArgs E) {
 			if (E.KeyCode.ToString() == "Menu")
 				Menu_Key = false;
 		}
@@ -799,7 +799,7 @@ namespace EasySign {
 		/// Alt held down together with X exits at once, without the stop logging or the settings
 		/// save.
 		/// </summary>
-		private void FSign_KeyDown(object Sender, KeyEventArgs E) {
+		private void FRobotic_KeyDown(object Sender, KeyEventArgs E) {
 			if (E.KeyCode.ToString() == "Menu")
 				Menu_Key = true;
 
@@ -807,7 +807,7 @@ namespace EasySign {
 				Application.Exit();
 		}
 
-		private void FSign_Closed(object Sender, System.EventArgs E) {
+		private void FRobotic_Closed(object Sender, System.EventArgs E) {
 			try {
 				if (!ApelatPtIE)
 					SaveSettings();
@@ -882,7 +882,7 @@ namespace EasySign {
 			if (PKCS7_Helper.SignBytes("fortare cerere pin", "", SigningCertificate, EasySign.Properties.Settings.Default.Signature_Hash_Algorithm) == "")
 				return;
 
-			Directory_Seal_Started = true;
+			Robotic_Started = true;
 			Refresh_Controls_Enable_State();
 
 			// In this mode the form signs a single batch at once and closes, without starting the
@@ -893,7 +893,7 @@ namespace EasySign {
 				CautaFisiere(Imput_Directory, Files);
 				SorteazaLista(Files);
 				ConstruiesteIesirea(Files);
-				Directory_Seal_Started = false;
+				Robotic_Started = false;
 				Close();
 				return;
 			}
@@ -912,7 +912,7 @@ namespace EasySign {
 				log.Error("", Ex);
 			}
 
-			Directory_Seal_Started = false;
+			Robotic_Started = false;
 			Refresh_Controls_Enable_State();
 
 			if (Optiune_LogStartStop) {
@@ -940,10 +940,10 @@ namespace EasySign {
 
 		/// <summary>
 		/// Closing is refused while signing is running. The user has to press Stop or Inchide
-		/// first, and those clear Directory_Seal_Started.
+		/// first, and those clear Robotic_Started.
 		/// </summary>
-		private void Directory_Seal_FormClosing(object sender, FormClosingEventArgs e) {
-			if (Directory_Seal_Started) {
+		private void FRobotic_FormClosing(object sender, FormClosingEventArgs e) {
+			if (Robotic_Started) {
 				FMessage Message = new FMessage(rm.GetString("Error_Close_SealApplication"), "Accepta");
 				Message.ShowDialog();
 				e.Cancel = true;
@@ -1019,22 +1019,22 @@ namespace EasySign {
 		}
 
 		private void Refresh_Controls_Enable_State() {
-			Application_Start.Enabled = !Directory_Seal_Started;
-			Application_Start.Visible = !Directory_Seal_Started;
-			Application_Stop.Enabled = Directory_Seal_Started;
-			Application_Stop.Visible = Directory_Seal_Started;
-			btnInputFile.Enabled = !Directory_Seal_Started;
-			txtImputFile.Enabled = !Directory_Seal_Started;
-			btnOutputFile.Enabled = !Directory_Seal_Started;
-			txtOutputFile.Enabled = !Directory_Seal_Started;
-			cmbCertificate.Enabled = !Directory_Seal_Started;
-			Interval_Track_Bar.Enabled = !Directory_Seal_Started;
-			lblInterval_Valoare.Enabled = !Directory_Seal_Started;
-			btnVCertificat.Enabled = !Directory_Seal_Started;
-			chkCosemnare.Enabled = !Directory_Seal_Started;
-			chkLogTXT.Enabled = !Directory_Seal_Started;
-			chkLogWindowsEvents.Enabled = !Directory_Seal_Started;
-			chkTimestamp.Enabled = !Directory_Seal_Started;
+			Application_Start.Enabled = !Robotic_Started;
+			Application_Start.Visible = !Robotic_Started;
+			Application_Stop.Enabled = Robotic_Started;
+			Application_Stop.Visible = Robotic_Started;
+			btnInputFile.Enabled = !Robotic_Started;
+			txtImputFile.Enabled = !Robotic_Started;
+			btnOutputFile.Enabled = !Robotic_Started;
+			txtOutputFile.Enabled = !Robotic_Started;
+			cmbCertificate.Enabled = !Robotic_Started;
+			Interval_Track_Bar.Enabled = !Robotic_Started;
+			lblInterval_Valoare.Enabled = !Robotic_Started;
+			btnVCertificat.Enabled = !Robotic_Started;
+			chkCosemnare.Enabled = !Robotic_Started;
+			chkLogTXT.Enabled = !Robotic_Started;
+			chkLogWindowsEvents.Enabled = !Robotic_Started;
+			chkTimestamp.Enabled = !Robotic_Started;
 		}
 
 		private void CautaFisiere(string start, ArrayList lista) {

@@ -441,10 +441,10 @@ namespace EasySign
             this.Name = "FSign_PDF";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "EasySign (Semneaza document PDF)";
-            this.Closed += new System.EventHandler(this.FSign_Closed);
-            this.Load += new System.EventHandler(this.FSign_Load);
-            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FSign_KeyDown);
-            this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.FSign_KeyUp);
+            this.Closed += new System.EventHandler(this.FSign_PDF_Closed);
+            this.Load += new System.EventHandler(this.FSign_PDF_Load);
+            this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FSign_PDF_KeyDown);
+            this.KeyUp += new System.Windows.Forms.KeyEventHandler(this.FSign_PDF_KeyUp);
             ((System.ComponentModel.ISupportInitialize)(this.stpMain)).EndInit();
             this.group.ResumeLayout(false);
             this.pnlMain.ResumeLayout(false);
@@ -628,7 +628,7 @@ namespace EasySign
         /// </summary>
         /// <param name="Sender"></param>
         /// <param name="E"></param>
-        private void FSign_Load(object Sender, EventArgs E)
+        private void FSign_PDF_Load(object Sender, EventArgs E)
         {
 
             // The logger is created only here. Code that logs before Load runs would find log
@@ -1551,7 +1551,7 @@ namespace EasySign
         /// </summary>
         /// <param name="Sender"></param>
         /// <param name="E"></param>
-        private void FSign_KeyUp(object Sender, KeyEventArgs E)
+        private void FSign_PDF_KeyUp(object Sender, KeyEventArgs E)
         {
             // MenuKey tracks whether Alt is held down.
             if (E.KeyCode.ToString() == "Menu") MenuKey = false;
@@ -1562,21 +1562,21 @@ namespace EasySign
         /// </summary>
         /// <param name="Sender"></param>
         /// <param name="E"></param>
-        private void FSign_KeyDown(object Sender, KeyEventArgs E)
+        private void FSign_PDF_KeyDown(object Sender, KeyEventArgs E)
         {
             if (E.KeyCode.ToString() == "Menu") MenuKey = true;
         }
 
         #endregion
 
-        #region Actiunile FSign_Closed
+        #region Actiunile FSign_PDF_Closed
 
         /// <summary>
         ///     Metoda apelata la inchiderea ferestei FSign de catre WindowsForms.
         /// </summary>
         /// <param name="Sender"></param>
         /// <param name="E"></param>
-        private void FSign_Closed(object Sender, EventArgs E)
+        private void FSign_PDF_Closed(object Sender, EventArgs E)
         {
             // Closing this form ends the whole application.
             Application.Exit();
